@@ -1,0 +1,239 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using TMPro;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Market abuse quiz controller. InputGobbler blocks clicks during feedback, and correct and wrong
+/// hold the spawned feedback clones.
+/// </summary>
+public class Minigame_MarketAbuse : MonoBehaviour, IPointerDownHandler
+{
+    public EMOpenCloseMotion animateTabs;
+
+    private int totalScoreThisQuestion;
+
+    [Header("Other")]
+    public GameObject InputGobbler;
+    public GameObject Leaderboard;
+
+    public GameObject explanationBox;
+    public TextMeshProUGUI explanationTitle;
+    public TextMeshProUGUI explanationText;
+
+    public GameObject summaryBox;
+    public TextMeshProUGUI summaryText;
+    private int correctAnswers = 0;
+    private int questionsAsked = 0;
+
+    public GameObject correctPrefab;
+    public GameObject wrongPrefab;
+
+    private GameObject correct;
+    private GameObject wrong;
+    public float countDownTime = 10f;
+
+    private bool started;
+    private int questionCount = -1;
+    private EMOpenCloseMotion link;
+
+    public List<EMOpenCloseMotion> animationObjects = new List<EMOpenCloseMotion>();
+
+    [System.Serializable]
+    public class EMail
+    {
+        public GameObject header;
+        public GameObject headerExpand;
+
+        public TextMeshProUGUI from;
+        public TextMeshProUGUI to;
+        public TextMeshProUGUI[] subject;
+        public TextMeshProUGUI detailsText;
+        public TextMeshProUGUI body;
+
+        public GameObject attach;
+        public TextMeshProUGUI attachText;
+    }
+
+    /// <summary>
+    /// Closes the animated panels instantly and hides both boxes before the first frame.
+    /// </summary>
+    private void Awake()
+    {
+        foreach (EMOpenCloseMotion animObj in animationObjects)
+        {
+            animObj.Close(true);
+        }
+
+        explanationBox.SetActive(false);
+        summaryBox.SetActive(false);
+    }
+
+    public void QuestionReady()
+    {
+    }
+
+    void Start()
+    {
+        started = true;
+        InitialSetup();
+    }
+
+    void InitialSetup()
+    {
+        // Start sets this flag, so the OnEnable call that runs before Start does nothing. Later
+        // re-enables reset the round.
+        if (started)
+        {
+            questionCount = 10;
+            correctAnswers = 0;
+            questionsAsked = 0;
+            // Resets the shared question index so each run begins at the first question.
+            GameDataJSON_Data.data.minigame.QuestionIndex = 0;
+            PreventUserInput();
+            QuestionReady();
+            // Hides the prefabs so only clones appear. Clones inherit the inactive state, so
+            // ShowIncorrect activates its own.
+            if (correctPrefab)
+            {
+                correctPrefab.SetActive(false);
+            }
+            if (wrongPrefab)
+            {
+                wrongPrefab.SetActive(false);
+            }
+        }
+    }
+
+    private void OnEnable()
+    {
+        InitialSetup();
+    }
+
+    public void FinishedMoveOutMinigame()
+    {
+        questionCount--;
+        if (correct)
+        {
+            correct.GetComponentInChildren<Animator>().SetTrigger("disappear");
+        }
+        if (wrong)
+        {
+            wrong.GetComponentInChildren<Animator>().SetTrigger("disappear");
+        }
+    }
+
+    public void RansomWareDone()
+    {
+        if (wrong)
+        {
+            wrong.GetComponentInChildren<Animator>().SetTrigger("disappear");
+        }
+        StartCoroutine(WaitAnimationsSummary());
+    }
+
+    IEnumerator WaitAnimationsQuestionReady()
+    {
+        // Waits frame by frame until the feedback clones are destroyed or inactive. Destroyed
+        // objects compare as false.
+        while ((correct && correct.gameObject.activeSelf) || (wrong && wrong.gameObject.activeSelf))
+        {
+            yield return new WaitForEndOfFrame();
+        }
+        QuestionReady();
+        yield return null;
+    }
+
+    IEnumerator WaitAnimationsSummary()
+    {
+        while ((correct && correct.gameObject.activeSelf) || (wrong && wrong.gameObject.activeSelf))
+        {
+            yield return new WaitForEndOfFrame();
+        }
+
+
+        // Nulled after closing so a second summary skips it.
+        if (link)
+        {
+            link.Close(false);
+            link = null;
+        }
+
+        summaryBox.SetActive(true);
+        summaryBox.GetComponent<EMOpenCloseMotion>().Open(false);
+        summaryText.text = "You got " + correctAnswers.ToString() + " right out of " + questionsAsked.ToString();
+        // Matching counts add the extra line, e.g. 4 right out of 4. Zero out of zero also
+        // matches.
+        if (correctAnswers == questionsAsked)
+        {
+            summaryText.text = summaryText.text + "\nWell done.";
+        }
+        yield return null;
+    }
+
+    private void AllowUserInput()
+    {
+        // Changes state only when needed.
+        if (InputGobbler.activeSelf)
+        {
+            InputGobbler.SetActive(false);
+        }
+    }
+
+    private void PreventUserInput()
+    {
+        if (!InputGobbler.activeSelf)
+        {
+            InputGobbler.SetActive(true);
+        }
+    }
+
+    private void ShowIncorrect(string title)
+    {
+        ButtonAudio.instance.Wrong();
+        // The clone is parented to this object.
+        wrong = Instantiate(wrongPrefab, transform);
+        wrong.SetActive(true);
+
+        // Input stays blocked while the explanation box is shown.
+        PreventUserInput();
+
+        explanationBox.SetActive(true);
+        explanationBox.GetComponent<EMOpenCloseMotion>().Open(false);
+    }
+
+    public void GotIt(Transform place)
+    {
+        explanationBox.GetComponent<EMOpenCloseMotion>().Close(false);
+    }
+
+    void ShowCorrect()
+    {
+        ButtonAudio.instance.Correct();
+        correctAnswers++;
+        PreventUserInput();
+        totalScoreThisQuestion = 0;
+        ScoreSystem.Score(totalScoreThisQuestion, null, 1.5f, false);
+    }
+
+    public void NextQuestion()
+    {
+        questionCount--;
+        FinishedMoveOutMinigame();
+    }
+
+    public void SpamClick()
+    {
+        ShowIncorrect("Wrong");
+    }
+
+    public void ReplyClick()
+    {
+        ShowIncorrect("Wrong");
+    }
+
+    public void OnPointerDown(PointerEventData eventData)
+    {
+    }
+}

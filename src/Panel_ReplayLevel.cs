@@ -1,0 +1,53 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Panel_ReplayLevel : IntroPanel
+{
+  public GameObject NextObjectBack;
+  public GameObject[] NextObjectRetryLevel;
+
+  public Button continueButton;
+
+  /// <summary>
+  /// This finds only active buttons, since GetComponentsInChildren skips inactive ones.
+  /// </summary>
+  void EnableAllButtons(bool enable)
+  {
+    Button[] buttons = GetComponentsInChildren<Button>();
+    if (buttons!=null) {
+      foreach (Button btn in buttons)
+        btn.enabled = enable;
+    }
+  }
+
+  /// <summary>
+  /// The continue button is turned back on here because the button handlers below disable all
+  /// buttons.
+  /// </summary>
+  new void OnEnable()
+  {
+    base.OnEnable();
+
+    if (continueButton!=null)
+      continueButton.enabled = true;
+  }
+
+  public override void PanelButtonPressed()
+  {
+    // All buttons are disabled first so a second tap cannot trigger another transition.
+    EnableAllButtons(false);
+
+    GAWrapper.Marker("Panel_ReplayLevel", "PanelButtonPressed");
+    nextObject = NextObjectBack;
+    base.PanelButtonPressed();
+  }
+
+  public void RetryLevelButtonPressed()
+  {
+    EnableAllButtons(false);
+
+    GAWrapper.Marker("Panel_ReplayLevel", "RetryLevelButtonPressed");
+    nextObject = Continue_Welcome.instance.GetContinuePanel();
+    base.PanelButtonPressed();
+  }
+}

@@ -1,0 +1,318 @@
+using UnityEngine;
+
+[System.Serializable]
+public class playerPrefsLoadSave
+{
+    public static string GetKeyNameUsingPublicID(string keyName)
+    {
+        // Example: keyName "Settings" and public id "42" give "E3CT_MD5_Settings_42".
+        string key = "E3CT_MD5_" + keyName + "_" + GeneralData.Public_id;
+        return key;
+    }
+
+    public static void DeleteKeyWithPublicID(string keyName)
+    {
+        string key = GetKeyNameUsingPublicID(keyName);
+        if (UnityEngine.PlayerPrefs.HasKey(key))
+        {
+            UnityEngine.PlayerPrefs.DeleteKey(key);
+        }
+    }
+
+    /// <summary>
+    /// Objects are written as indented JSON, deflated and then Base64-encoded, since PlayerPrefs
+    /// holds only strings.
+    /// </summary>
+    public static void Save<T>(string keyName, T data, bool listMethod = false) where T : class
+    {
+        try
+        {
+            if (data == null)
+            {
+                return;
+            }
+
+            // An empty public id always blocks saving; a null one blocks it unless the no-internet
+            // dev build is on.
+            if((GeneralData.devVersion_NoInternet == false && GeneralData.Public_id == null) || GeneralData.Public_id == string.Empty)
+            {
+                if(GeneralData.LoggedIn)
+			        Debug.LogError("public_id is null so can't save data");
+                return;
+            }
+
+            Newtonsoft.Json.JsonSerializerSettings tempSettings = null;
+            // The list method writes type names for polymorphic members, and Load must be called
+            // with the same flag to read them back.
+            if (listMethod == true)
+            {
+                tempSettings =
+                new Newtonsoft.Json.JsonSerializerSettings()
+                {
+                    TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto,
+                    Formatting = Newtonsoft.Json.Formatting.Indented
+                };
+            }
+            else
+            {
+                tempSettings =
+                new Newtonsoft.Json.JsonSerializerSettings()
+                {
+                    Formatting = Newtonsoft.Json.Formatting.Indented
+                };
+            }
+            if(tempSettings == null)
+            {
+                Debug.Log("settings is null");
+                return;
+            }
+            var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(data, tempSettings);
+            if (jsonData != null)
+            {
+                var compressedStr = CompressString(jsonData);
+                if (compressedStr != null)
+                {
+                    string tempStr = System.Convert.ToBase64String(compressedStr);
+                    string key = GetKeyNameUsingPublicID(keyName);
+                    UnityEngine.PlayerPrefs.SetString(key, tempStr);
+                }
+                else
+                {
+                    Debug.Log("compressedStr is null");
+                }
+            }
+            else
+            {
+                Debug.Log("jsonData is null");
+            }
+                
+            // After a scoped save the bare legacy key is removed so it cannot shadow or duplicate
+            // the new value.
+            if (UnityEngine.PlayerPrefs.HasKey(keyName) == true)
+            {
+                UnityEngine.PlayerPrefs.DeleteKey(keyName);
+            }
+        }
+        catch (System.Exception ex)
+        {
+            // Rethrowing with throw ex resets the stack trace to this method.
+            Debug.Log("Oops Save<T> exception " + ex.Message + " Key = " + keyName);
+            throw ex;
+        }
+    }
+    /// <summary>
+    /// Clears all three key forms: scoped, prefix-only and bare.
+    /// </summary>
+    public static void DeleteKey(string keyName)
+    {
+        string key = GetKeyNameUsingPublicID(keyName);
+        UnityEngine.PlayerPrefs.DeleteKey(key);
+
+        key = "E3CT_MD5_" + keyName;
+        UnityEngine.PlayerPrefs.DeleteKey(key);
+
+        UnityEngine.PlayerPrefs.DeleteKey(keyName);
+    }
+
+    /// <summary>
+    /// Lookup order is the scoped key, then the prefix-only key (skipped on WebGL unless useWebGL),
+    /// then the bare key holding a BinaryFormatter payload.
+    /// </summary>
+    public static T Load<T>(string keyName, bool listMethod, bool useWebGL) where T : class
+    {
+        try
+        {
+            T d = null;
+            string compressedData = UnityEngine.PlayerPrefs.GetString(GetKeyNameUsingPublicID(keyName), string.Empty);
+            if (GeneralData.IsWebGLBuild==false || useWebGL)
+            {
+                if (compressedData == string.Empty)
+                {
+                    compressedData = UnityEngine.PlayerPrefs.GetString("E3CT_MD5_" + keyName, string.Empty);
+                }
+            }
+
+            // Returns null when nothing is stored under any form of the key.
+            if (compressedData == string.Empty)
+            {
+                if (GeneralData.IsWebGLBuild == true && useWebGL==false)
+                {
+                    return null;
+                }
+                string data = UnityEngine.PlayerPrefs.GetString(keyName, string.Empty);
+                if (data == string.Empty)
+                {
+                    return null;
+                }
+                System.IO.MemoryStream mem = new System.IO.MemoryStream(System.Convert.FromBase64String(data));
+                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                return bf.Deserialize(mem) as T;
+            }
+
+           var uncompressedStr = string.Empty;
+            try
+            {
+                var byteArray = System.Convert.FromBase64String(compressedData);
+                uncompressedStr = UncompressString(byteArray);
+            }
+            catch(System.Exception ex)
+            {
+                Debug.LogError("keyname = " + keyName + " - error = " + ex.Message);
+                return null;
+            }
+
+            Newtonsoft.Json.JsonSerializerSettings tempSettings = null;
+            if (listMethod == true)
+            {
+                tempSettings =
+                new Newtonsoft.Json.JsonSerializerSettings()
+                {
+                    TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto,
+                    Formatting = Newtonsoft.Json.Formatting.Indented
+                };
+            }
+            else
+            {
+                // Replace makes the stored collections take the place of defaults that the
+                // constructor filled, rather than being added to them.
+                tempSettings =
+                new Newtonsoft.Json.JsonSerializerSettings()
+                {
+                    ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace,
+                    Formatting = Newtonsoft.Json.Formatting.Indented
+                };
+            }
+            try
+            {
+                // A payload that is corrupt or does not match gives null instead of an exception,
+                // so callers must handle null.
+                d = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(uncompressedStr,tempSettings);
+            }
+            catch(System.Exception ex)
+            {
+				Debug.LogError("playerPresLoadSave Exception " + keyName + " " + uncompressedStr + " " + ex.Message);
+                d = null;
+            }
+            return d;
+        }
+        catch (System.Exception ex)
+        {
+            Debug.LogError("keyname = " + keyName + " - error = " + ex.Message);
+            return null;
+        }
+    }
+
+    // RETURNS Byte Array of Compressed String
+    public static byte[] CompressString(string s)
+    {
+        using (var memoryStream = new System.IO.MemoryStream())
+        {
+            System.IO.Stream stream;
+            stream = new BestHTTP.Decompression.Zlib.DeflateStream(memoryStream, BestHTTP.Decompression.Zlib.CompressionMode.Compress, BestHTTP.Decompression.Zlib.CompressionLevel.BestCompression);
+            // The deflate stream wraps memoryStream, so the compressed bytes are read from
+            // memoryStream after the helper writes them.
+            BestHTTP.Decompression.Zlib.ZlibBaseStream.CompressString(s, stream);
+            return memoryStream.ToArray();
+        }
+    }
+
+    // RETURNS String result of Uncompressed Byte Array
+    public static string UncompressString(byte[] compressed)
+    {
+        using (var msInput = new System.IO.MemoryStream(compressed))
+        {
+            System.IO.Stream stream;
+            stream = new BestHTTP.Decompression.Zlib.DeflateStream(msInput, BestHTTP.Decompression.Zlib.CompressionMode.Decompress);
+            return BestHTTP.Decompression.Zlib.ZlibBaseStream.UncompressString(compressed, stream);
+        }
+    }
+
+    // call this to save bool/int values (32 bit) for a licence that have a public_id associated
+    public static bool SetBool(string keyName, bool value)
+    {
+        if (UnityEngine.PlayerPrefs.HasKey(keyName))
+        {
+            UnityEngine.PlayerPrefs.DeleteKey(keyName);
+        }
+        return PlayerPrefsX.SetBool(GetKeyNameUsingPublicID(keyName), value);
+    }
+
+    // call this to get bool/int values (32 bit) for a licence that have a public_id associated
+    public static bool GetBool(string keyName)
+    {
+        string key = GetKeyNameUsingPublicID(keyName);
+        if (UnityEngine.PlayerPrefs.HasKey(key))
+        {
+            // Scoped bools are read as an int equal to 1, matching how PlayerPrefsX stores them.
+            return UnityEngine.PlayerPrefs.GetInt(key) == 1;
+        }
+        // Falls back to the bare key; a missing key reads as 0, so false.
+        return UnityEngine.PlayerPrefs.GetInt(keyName) == 1;
+    }
+
+    // call this to save bool/int values (32 bit) for a licence that have a public_id associated
+    public static void SetInt(string keyName, int value)
+    {
+        if (UnityEngine.PlayerPrefs.HasKey(keyName))
+        {
+            UnityEngine.PlayerPrefs.DeleteKey(keyName);
+        }
+        string tempKey = GetKeyNameUsingPublicID(keyName);
+        UnityEngine.PlayerPrefs.SetInt(tempKey, value);
+    }
+
+    // call this to get bool/int values (32 bit) for a licence that have a public_id associated
+    public static int GetInt(string keyName, int defaultValue = 0)
+    {
+        string key = GetKeyNameUsingPublicID(keyName);
+        if (UnityEngine.PlayerPrefs.HasKey(key))
+        {
+            return UnityEngine.PlayerPrefs.GetInt(key);
+        }
+        // The bare key is read only when the scoped key is missing; defaultValue applies only when
+        // neither exists.
+        if (UnityEngine.PlayerPrefs.HasKey(keyName))
+        {
+            return UnityEngine.PlayerPrefs.GetInt(keyName);
+        }
+        return defaultValue;
+    }
+
+    public static bool HasKey( string keyName)
+    {
+        string key = GetKeyNameUsingPublicID(keyName);
+        if (UnityEngine.PlayerPrefs.HasKey(key))
+        {
+            return true;
+        }
+        else
+        {
+            return UnityEngine.PlayerPrefs.HasKey( keyName);
+        }
+    }
+
+    public static string GetString(string keyName, string defaultValue = null)
+    {
+        string key = GetKeyNameUsingPublicID(keyName);
+        if (UnityEngine.PlayerPrefs.HasKey(key))
+        {
+            return UnityEngine.PlayerPrefs.GetString(key);
+        }
+        if (UnityEngine.PlayerPrefs.HasKey(keyName))
+        {
+            return UnityEngine.PlayerPrefs.GetString(keyName);
+        }
+        return defaultValue;
+    }
+
+    // call this to save string values for a licence that have a public_id associated
+    public static void SetString(string keyName, string value)
+    {
+        if (UnityEngine.PlayerPrefs.HasKey(keyName))
+        {
+            UnityEngine.PlayerPrefs.DeleteKey(keyName);
+        }
+        string tempKey = GetKeyNameUsingPublicID(keyName);
+        UnityEngine.PlayerPrefs.SetString(tempKey, value);
+    }
+}
