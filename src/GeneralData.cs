@@ -354,6 +354,7 @@ public class GeneralData : MonoBehaviour
     }
 
     public static int passFailData_lastError_StatusCode = 200;
+    public const int Reply_OK = 200, Reply_CREATED = 201, Reply_NO_CONTENT = 204, Reply_NO_CHANGE = 304, Reply_UNAUTHORIZED = 401, Reply_NOT_FOUND = 404;
 
     private static bool passFailDataSentOK = true;
 

@@ -196,7 +196,7 @@ public class HUB_CoreItemCard : MonoBehaviour
 	public void CheckServer(string UnavailableText, string DownloadText)
 	{
 		Debug.Assert(!(buildInfo == null));
-		string remoteFilename = Singleton<UpdateOperator>.Instance.getServerFilesURL() + buildInfo.productCodeCode + "/" + buildInfo.productName + ".exe.gz";
+		string remoteFilename = EMSingleton<UpdateOperator>.instance.getServerFilesURL() + buildInfo.productCodeCode + "/" + buildInfo.productName + ".exe.gz";
 		HTTPRequest request = new HTTPRequest(new Uri(remoteFilename), HTTPMethods.Head, (originalRequest, response) =>
 		{
 			if (response != null && response.IsSuccess)

@@ -11,6 +11,7 @@ using UnityEngine.Profiling;
 using UnityEngine.UI;
 using Process = System.Diagnostics.Process;
 using DataReceivedEventArgs = System.Diagnostics.DataReceivedEventArgs;
+using Debug = UnityEngine.Debug;
 using BestHTTP;
 
 /// <summary>
@@ -107,7 +108,7 @@ public class HUB_Main : IntroPanel
         // against.
         mainThread = Thread.CurrentThread;
 
-        UnityMainThreadDispatcher currentThreadDispatcher = Singleton<UnityMainThreadDispatcher>.Instance;
+        UnityMainThreadDispatcher currentThreadDispatcher = EMSingleton<UnityMainThreadDispatcher>.instance;
         currentThreadDispatcher.CreateInstance();
 
         needUpdatePanel.SetActive(false);
@@ -461,7 +462,7 @@ public class HUB_Main : IntroPanel
         Debug.Log("Trying to find process " + p.StartInfo.FileName);
         if (disabledButtonList.TryGetValue(id, out bci))
         {
-            Singleton<UnityMainThreadDispatcher>.Instance.Enqueue
+            EMSingleton<UnityMainThreadDispatcher>.instance.Enqueue
             (
                 () =>
                 {
@@ -870,7 +871,7 @@ public class HUB_Main : IntroPanel
         {
             if (mainThread != Thread.CurrentThread)
             {
-                Singleton<UnityMainThreadDispatcher>.Instance.Enqueue
+                EMSingleton<UnityMainThreadDispatcher>.instance.Enqueue
                 (
                     () =>
                     {
@@ -895,7 +896,7 @@ public class HUB_Main : IntroPanel
         {
             if (mainThread != Thread.CurrentThread)
             {
-                Singleton<UnityMainThreadDispatcher>.Instance.Enqueue
+                EMSingleton<UnityMainThreadDispatcher>.instance.Enqueue
                 (
                     () =>
                     {

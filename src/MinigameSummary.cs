@@ -301,7 +301,7 @@ public class MinigameSummary : MonoBehaviour
     return scoreReturn;
   }
 
-  public int AddScore(MinigameScore.ScoreType scoreType, CountdownBar countdown, int score = noScore)
+  public int AddScore(MinigameScore.ScoreType scoreType, CountdownBar countdown = null, int score = noScore)
   {
     int scoreToAdd = 0;
     scoreToAdd = GetScore(scoreType, score);

@@ -145,7 +145,7 @@ public class Panel_Failed : PlaceholderPanel
     }
 
     // The branding screen is placed in front of the chosen next panel and then forwards to it.
-    if (Singleton<BrandingHandler>.Instance.ShowGameOverBrandingScreen())
+    if (BrandingHandler.Instance.ShowGameOverBrandingScreen())
     {
       BrandingPanel.SetNextPanel(nextObject); // change the default panel panel to the passed in one
       SetNextPanel(BrandingPanel.gameObject);

@@ -118,7 +118,7 @@ public class playerPrefsLoadSave
     /// Lookup order is the scoped key, then the prefix-only key (skipped on WebGL unless useWebGL),
     /// then the bare key holding a BinaryFormatter payload.
     /// </summary>
-    public static T Load<T>(string keyName, bool listMethod, bool useWebGL) where T : class
+    public static T Load<T>(string keyName, bool listMethod, bool useWebGL = false) where T : class
     {
         try
         {

@@ -2,15 +2,15 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
+/// OK or Cancel callback
+/// </summary>
+public delegate void OnButtonClicked();
+
+/// <summary>
 /// Used for Server API, a message or error popup
 /// </summary>
 public class reviewpopup : MonoBehaviour
 {
-    /// <summary>
-    /// OK or Cancel callback
-    /// </summary>
-    public delegate void OnButtonClicked();
-
     /// <summary>
     /// Messaging of pop up
     /// </summary>

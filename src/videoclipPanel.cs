@@ -630,7 +630,7 @@ public class videoclipPanel : MonoBehaviour {
 				avProTexture.enabled = true;
 			}
 			// Only fully downloaded files are played; anything else moves on.
-			if (video.videoDownloadState != CourseMediaFileRecord.DownloadState.Downloaded)
+			if (video.videoDownloadState != TopicVideoManagerMP4.DownloadState.Downloaded)
 			{
 				GotoNextPanel();
 				return;
@@ -649,7 +649,7 @@ public class videoclipPanel : MonoBehaviour {
 		{
 			string localFile = video.LocalFullPathSubtitles(0);
 
-			if (video.subtitleDownloadState == CourseMediaFileRecord.DownloadState.Downloaded)
+			if (video.subtitleDownloadState == TopicVideoManagerMP4.DownloadState.Downloaded)
 			{
 				subtitles = LoadSubtitlesFromFile(localFile);
 			}

@@ -1,0 +1,6 @@
+public enum GameMode
+{
+    Undefined,
+    Normal,
+    Ninja
+}

@@ -1,0 +1,298 @@
+// Stand-in for a Unity scene file and its loader. A scene is a text file (scenes/<app>.scene):
+//   path: Type, Type     an object at that path (parents made as needed) with those components;
+//                        a path starting with '!' starts inactive
+//   Type.field = path    sets a serialized field of the first component of that type: to the object at
+//                        the path, to its component of the field's type, to "@file" (a TextAsset read
+//                        from src/Data), to a JSON value ([...] or {...}, for lists and plain classes),
+//                        or to a plain value (bool, number, string)
+//   path.Type.field = .. the same for the component of that type on the object at that path;
+//                        field.field sets a field of an object the field holds (made if null)
+//   path.tag = Tag       sets the object's tag
+//   path -> Type.Method  the Button (or Toggle) at the path calls that public method of the first
+//                        component of that type (or of path.Type), as an Inspector listener would
+//   path -> Type.Method(arg)  the same with a fixed argument (an object path or a plain value); the copy
+//                        Instantiate makes of the control passes its own copy of an argument inside it
+//   Type.field = null    leaves the field empty (Fill skips it); a property (Toggle.isOn) is set like a field
+// Then every serialized field the scene leaves null is filled as Unity would hold it: a new child object
+// named after the field (a GameObject, an engine component, or a project component that the scene does
+// not hold already), empty arrays and lists, new plain serializable objects and "" for strings.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class SceneLoader
+    {
+        static readonly Assembly game = typeof(GeneralData).Assembly;
+
+        public static string ScenePath(string app) => Path.Combine(AppContext.BaseDirectory, "scenes", app + ".scene");
+
+        public static string DataDir => Path.Combine(AppContext.BaseDirectory, "Data");
+
+        public static GameObject Build(string app)
+        {
+            string[] lines = File.ReadAllLines(ScenePath(app));
+            GameObject root = null;
+            Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
+            List<(string path, bool active)> activation = new List<(string, bool)>();
+            foreach (string raw in lines)
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#") || line.Contains("->") || line.Contains(" = ")) continue;
+                int colon = line.IndexOf(':');
+                string path = (colon < 0 ? line : line.Substring(0, colon)).Trim();
+                bool active = !path.StartsWith("!");
+                path = path.TrimStart('!');
+                GameObject go = Object(objects, path);
+                if (root == null) { root = go; root.SetActive(false); }
+                else activation.Add((path, active));
+                if (colon >= 0)
+                    foreach (string typeName in line.Substring(colon + 1).Split(',', StringSplitOptions.RemoveEmptyEntries))
+                        go.AddComponent(TypeOf(typeName.Trim()));
+            }
+            foreach ((string path, bool active) in activation) objects[path].SetActive(active);
+            foreach (string raw in lines)
+            {
+                string line = raw.Trim();
+                if (line.StartsWith("#")) continue;
+                if (line.Contains("->")) Listen(root, objects, line);
+                else if (line.Contains(" = ")) Link(root, objects, line);
+            }
+            Fill(root);
+            root.SetActive(true);
+            return root;
+        }
+
+        static GameObject Object(Dictionary<string, GameObject> objects, string path)
+        {
+            if (objects.TryGetValue(path, out GameObject go)) return go;
+            int slash = path.LastIndexOf('/');
+            go = new GameObject(path.Substring(slash + 1), typeof(RectTransform));
+            if (slash >= 0) go.transform.SetParent(Object(objects, path.Substring(0, slash)).transform, false);
+            return objects[path] = go;
+        }
+
+        static Type TypeOf(string name) =>
+            game.GetType(name) ?? typeof(Image).Assembly.GetType(name) ?? typeof(Image).Assembly.GetTypes().FirstOrDefault(t => t.Name == name)
+            ?? throw new ArgumentException("scene: no type " + name);
+
+        static Component First(GameObject root, string typeName) =>
+            root.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName)
+            ?? throw new ArgumentException("scene: no component " + typeName);
+
+        static GameObject At(GameObject root, string path)
+        {
+            Transform t = root.transform;
+            foreach (string name in path.Split('/').Skip(1))
+                t = t.Cast<Transform>().FirstOrDefault(c => c.name == name) ?? throw new ArgumentException("scene: no object " + path);
+            return t.gameObject;
+        }
+
+        static void Link(GameObject root, Dictionary<string, GameObject> objects, string line)
+        {
+            string[] sides = line.Split(" = ", 2);
+            string target = sides[0].Trim(), value = sides[1].Trim();
+            string[] names = target.Split('.');
+            if (names.Length == 2 && names[1] == "tag" && objects.TryGetValue(names[0], out GameObject tagged)) { tagged.tag = value; return; }
+            object owner = Owner(root, objects, names, out int next);
+            for (int i = next; i < names.Length; i++)
+            {
+                FieldInfo f = null;
+                for (Type t = owner.GetType(); f == null && t != null; t = t.BaseType)
+                    f = t.GetField(names[i], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                PropertyInfo p = f == null && i == names.Length - 1 ? owner.GetType().GetProperty(names[i]) : null;
+                if (f == null && p == null) throw new ArgumentException("scene: no field " + target);
+                if (p != null) p.SetValue(owner, Value(root, objects, p.PropertyType, value));
+                else if (i == names.Length - 1 && value == "null") empty.Add((owner, f));
+                else if (i == names.Length - 1) f.SetValue(owner, Value(root, objects, f.FieldType, value));
+                else if (f.GetValue(owner) is object inner) owner = inner;
+                else { inner = Activator.CreateInstance(f.FieldType, true); f.SetValue(owner, inner); owner = inner; }
+            }
+        }
+
+        /// <summary>"Type.x": the first component of that type in the scene; "path.Type.x": the one on the object at that
+        /// path. next is the index of the first name after the component.</summary>
+        static Component Owner(GameObject root, Dictionary<string, GameObject> objects, string[] names, out int next)
+        {
+            Component c = null;
+            if (names.Length > 2 && objects.TryGetValue(names[0], out GameObject go))
+                c = go.GetComponents<Component>().FirstOrDefault(k => k.GetType().Name == names[1]);
+            next = c ? 2 : 1;
+            return c ? c : First(root, names[0]);
+        }
+
+        static object Value(GameObject root, Dictionary<string, GameObject> objects, Type type, string value)
+        {
+            if (value.StartsWith("@"))
+            {
+                string file = Path.Combine(DataDir, value.Substring(1));
+                TextAsset asset = new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
+                if (type.IsArray) { Array a = Array.CreateInstance(type.GetElementType(), 1); a.SetValue(asset, 0); return a; }
+                if (typeof(IList).IsAssignableFrom(type)) { IList l = (IList)Activator.CreateInstance(type); l.Add(asset); return l; }
+                return asset;
+            }
+            if (objects.TryGetValue(value, out GameObject go))
+            {
+                if (type == typeof(GameObject)) return go;
+                if (typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type) ?? throw new ArgumentException("scene: no " + type.Name + " on " + value);
+                if (type.IsArray)
+                {
+                    Type e = type.GetElementType();
+                    List<object> items = go.transform.Cast<Transform>().Select(t => e == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(e)).Where(x => x != null).ToList();
+                    Array a = Array.CreateInstance(e, items.Count);
+                    for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i);
+                    return a;
+                }
+            }
+            if (value.StartsWith("[") || value.StartsWith("{")) return Newtonsoft.Json.JsonConvert.DeserializeObject(value, type);
+            if (type.IsEnum) return Enum.Parse(type, value);
+            return System.Convert.ChangeType(value.Trim('"'), type, CultureInfo.InvariantCulture);
+        }
+
+        static void Listen(GameObject root, Dictionary<string, GameObject> objects, string line)
+        {
+            string[] sides = line.Split("->", 2);
+            GameObject go = At(root, sides[0].Trim());
+            string call = sides[1].Trim(), arg = null;
+            int paren = call.IndexOf('(');
+            if (paren > 0) { arg = call.Substring(paren + 1).TrimEnd(')').Trim(); call = call.Substring(0, paren); }
+            string[] names = call.Split('.');
+            string methodName = names[names.Length - 1];
+            Func<Component> target = () => Owner(root, objects, names, out _);
+            Type type = TypeOf(names[names.Length - 2]);
+            MethodInfo m = (arg == null ? type.GetMethod(methodName, Type.EmptyTypes)
+                : type.GetMethods().FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length == 1)) ?? throw new ArgumentException("scene: no method " + call);
+            UnityAction action = () => m.Invoke(m.IsStatic ? null : target(), null);
+            if (arg != null)
+            {
+                SceneCall sc = go.AddComponent<SceneCall>();
+                sc.target = target; sc.method = m; sc.argument = Value(root, objects, m.GetParameters()[0].ParameterType, arg);
+                action = sc.Call;
+            }
+            Toggle toggle = go.GetComponent<Toggle>();
+            if (toggle) toggle.onValueChanged.AddPersistentListener(action);
+            else (go.GetComponent<Button>() ?? go.AddComponent<Button>()).onClick.AddListener(action);
+        }
+
+        /// <summary>Fills the serialized fields left null in every project component under root.</summary>
+        public static void Fill(GameObject root)
+        {
+            Queue<Component> work = new Queue<Component>(root.GetComponentsInChildren<Component>(true).Where(c => c.GetType().Assembly == game));
+            HashSet<Component> done = new HashSet<Component>();
+            while (work.Count > 0)
+            {
+                Component c = work.Dequeue();
+                if (!done.Add(c)) continue;
+                FillObject(root, c, c.gameObject, work, 0);
+            }
+        }
+
+        /// <summary>Fields the scene leaves empty ("= null"): Fill does not fill them.</summary>
+        static readonly HashSet<(object, FieldInfo)> empty = new HashSet<(object, FieldInfo)>();
+
+        static bool Serialized(FieldInfo f) =>
+            !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
+
+        static void FillObject(GameObject root, object owner, GameObject holder, Queue<Component> work, int depth)
+        {
+            for (Type t = owner.GetType(); t != null && t.Assembly == game; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if (!Serialized(f) || empty.Contains((owner, f))) continue;
+                    object value = f.GetValue(owner);
+                    if (value is UnityEngine.Object uo ? uo : value != null)
+                    {
+                        if (depth < 3 && value != null && !(value is UnityEngine.Object) && f.FieldType.IsClass && f.FieldType.Assembly == game && f.FieldType.IsSerializable)
+                            FillObject(root, value, holder, work, depth + 1);
+                        continue;
+                    }
+                    object made = Make(root, f.FieldType, f.Name, holder, work, depth);
+                    if (made != null) f.SetValue(owner, made);
+                }
+        }
+
+        static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>
+        {
+            { typeof(Graphic), typeof(Image) }, { typeof(MaskableGraphic), typeof(Image) }, { typeof(Selectable), typeof(Button) },
+            { typeof(TMP_Text), typeof(TextMeshProUGUI) }, { typeof(Transform), typeof(RectTransform) }, { typeof(Behaviour), typeof(Image) },
+        };
+
+        static object Make(GameObject root, Type type, string name, GameObject holder, Queue<Component> work, int depth)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (type == typeof(GameObject)) return Child(holder, name, !Hidden(name));
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.Assembly == game)
+                {
+                    Component existing = holder.GetComponentInChildren(type, true);
+                    Component[] all = root.GetComponentsInChildren<Component>(true).Where(type.IsInstanceOfType).ToArray();
+                    if (!existing && all.Length == 1) existing = all[0];
+                    if (existing) return existing;
+                    GameObject go = Child(holder, name, !(Hidden(name) || typeof(IntroPanel).IsAssignableFrom(type) || typeof(PlaceholderPanel).IsAssignableFrom(type) || typeof(SimplePanel).IsAssignableFrom(type)));
+                    Component made = go.AddComponent(type);
+                    work.Enqueue(made);
+                    return made;
+                }
+                Type use = concrete.TryGetValue(type, out Type k) ? k : type;
+                if (use.IsAbstract) return null;
+                GameObject child = Child(holder, name, true);
+                if (typeof(Transform).IsAssignableFrom(use)) return child.transform;
+                return child.GetComponent(use) ?? child.AddComponent(use);
+            }
+            if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+            {
+                if (type == typeof(TextAsset)) return new TextAsset("") { name = name };
+                if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero, 100) ;
+                ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
+                if (ctor == null || type.IsAbstract) return null;
+                UnityEngine.Object o = (UnityEngine.Object)ctor.Invoke(null);
+                o.name = name;
+                return o;
+            }
+            if (type.IsClass && !type.IsAbstract && (type.IsSerializable || typeof(UnityEventBase).IsAssignableFrom(type)) && depth < 3 && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                object o = Activator.CreateInstance(type);
+                if (type.Assembly == game) FillObject(root, o, holder, work, depth + 1);
+                return o;
+            }
+            return null;
+        }
+
+        static bool Hidden(string name)
+        {
+            string n = name.ToLowerInvariant();
+            return n.Contains("panel") || n.Contains("dialog") || n.Contains("popup") || n.Contains("screen");
+        }
+
+        static GameObject Child(GameObject holder, string name, bool active)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(active);
+            go.transform.SetParent(holder.transform, false);
+            return go;
+        }
+    }
+
+    /// <summary>A scene listener's fixed argument, kept on the control so that Instantiate's copy of the control
+    /// calls with the copy's own objects.</summary>
+    public class SceneCall : MonoBehaviour
+    {
+        public Func<Component> target;
+        public MethodInfo method;
+        public object argument;
+
+        public void Call() => method.Invoke(method.IsStatic ? null : target(), new[] { argument });
+    }
+}
