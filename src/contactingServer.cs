@@ -78,15 +78,13 @@ public class contactingServer : MonoBehaviour
     }
 
     /// <summary>
-    /// Offline builds accept any e-mail and only the offline test PIN, as the hub does.
+    /// Offline builds cannot check a PIN.
     /// </summary>
     IEnumerator OfflineReply()
     {
         yield return new WaitForSeconds(1f);
         if (firstTimeLogin)
             SignIn.instance.ShowEnterPinScreen();
-        else if (GeneralData.UserEnteredPin == "998877")
-            SignIn.instance.OnPinOK("contactingServer offline");
         else
             Help(translate.instance.ConvertString("Incorrect pin number. Please try again."));
     }

@@ -139,7 +139,7 @@ namespace Player
             return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>The active objects with their texts, inputs, toggles and buttons, one a line.</summary>
+        /// <summary>The active objects with their texts, inputs, toggles and buttons, one a line, and an empty line.</summary>
         public static string Show()
         {
             StringWriter w = new StringWriter();
@@ -165,6 +165,7 @@ namespace Player
                     }
                     if (items.Count > 0) w.WriteLine(PathOf(t) + ": " + string.Join(", ", items));
                 }
+            w.WriteLine();
             return w.ToString();
         }
     }

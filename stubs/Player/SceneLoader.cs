@@ -6,10 +6,13 @@
 //                        from src/Data), to a JSON value ([...] or {...}, for lists and plain classes),
 //                        or to a plain value (bool, number, string)
 //   path.Type.field = .. the same for the component of that type on the object at that path;
-//                        field.field sets a field of an object the field holds (made if null)
+//                        field.field sets a field of an object the field holds (made if null); field.N an element
+//   Type = @file|{...}   fills the component's fields from JSON (a file of src/Data, or inline)
 //   path.tag = Tag       sets the object's tag
+//   an array field takes a path (its children) or a list "a, b, c"; a Sprite takes a name (a blank placeholder)
 //   path -> Type.Method  the Button (or Toggle) at the path calls that public method of the first
 //                        component of that type (or of path.Type), as an Inspector listener would
+//   path -> obj.GameObject.SetActive(true)  a GameObject's own method, as a listener can call
 //   path -> Type.Method(arg)  the same with a fixed argument (an object path or a plain value); the copy
 //                        Instantiate makes of the control passes its own copy of an argument inside it
 //   Type.field = null    leaves the field empty (Fill skips it); a property (Toggle.isOn) is set like a field
@@ -104,8 +107,15 @@ namespace Player
             string[] names = target.Split('.');
             if (names.Length == 2 && names[1] == "tag" && objects.TryGetValue(names[0], out GameObject tagged)) { tagged.tag = value; return; }
             object owner = Owner(root, objects, names, out int next);
+            if (next == names.Length) { Newtonsoft.Json.JsonConvert.PopulateObject(value.StartsWith("@") ? File.ReadAllText(Path.Combine(DataDir, value.Substring(1))) : value, owner); return; }
             for (int i = next; i < names.Length; i++)
             {
+                if (owner is IList list && int.TryParse(names[i], out int index))
+                {
+                    if (i < names.Length - 1) owner = list[index];
+                    else list[index] = Value(root, objects, list.GetType().IsArray ? list.GetType().GetElementType() : list.GetType().GetGenericArguments()[0], value);
+                    continue;
+                }
                 FieldInfo f = null;
                 for (Type t = owner.GetType(); f == null && t != null; t = t.BaseType)
                     f = t.GetField(names[i], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
@@ -124,7 +134,7 @@ namespace Player
         static Component Owner(GameObject root, Dictionary<string, GameObject> objects, string[] names, out int next)
         {
             Component c = null;
-            if (names.Length > 2 && objects.TryGetValue(names[0], out GameObject go))
+            if (names.Length > 1 && objects.TryGetValue(names[0], out GameObject go))
                 c = go.GetComponents<Component>().FirstOrDefault(k => k.GetType().Name == names[1]);
             next = c ? 2 : 1;
             return c ? c : First(root, names[0]);
@@ -154,6 +164,14 @@ namespace Player
                 }
             }
             if (value.StartsWith("[") || value.StartsWith("{")) return Newtonsoft.Json.JsonConvert.DeserializeObject(value, type);
+            if (type.IsArray && value.Contains(','))
+            {
+                string[] items = value.Split(',');
+                Array a = Array.CreateInstance(type.GetElementType(), items.Length);
+                for (int i = 0; i < items.Length; i++) a.SetValue(Value(root, objects, type.GetElementType(), items[i].Trim()), i);
+                return a;
+            }
+            if (type == typeof(Sprite)) return Placeholder(value);
             if (type.IsEnum) return Enum.Parse(type, value);
             return System.Convert.ChangeType(value.Trim('"'), type, CultureInfo.InvariantCulture);
         }
@@ -167,7 +185,7 @@ namespace Player
             if (paren > 0) { arg = call.Substring(paren + 1).TrimEnd(')').Trim(); call = call.Substring(0, paren); }
             string[] names = call.Split('.');
             string methodName = names[names.Length - 1];
-            Func<Component> target = () => Owner(root, objects, names, out _);
+            Func<object> target = names[names.Length - 2] == "GameObject" ? () => objects[names[0]] : () => Owner(root, objects, names, out _);
             Type type = TypeOf(names[names.Length - 2]);
             MethodInfo m = (arg == null ? type.GetMethod(methodName, Type.EmptyTypes)
                 : type.GetMethods().FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length == 1)) ?? throw new ArgumentException("scene: no method " + call);
@@ -254,7 +272,7 @@ namespace Player
             if (typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
                 if (type == typeof(TextAsset)) return new TextAsset("") { name = name };
-                if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero, 100) ;
+                if (type == typeof(Sprite)) return Placeholder(name);
                 ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
                 if (ctor == null || type.IsAbstract) return null;
                 UnityEngine.Object o = (UnityEngine.Object)ctor.Invoke(null);
@@ -268,6 +286,13 @@ namespace Player
                 return o;
             }
             return null;
+        }
+
+        static Sprite Placeholder(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero, 100);
+            sprite.name = name;
+            return sprite;
         }
 
         static bool Hidden(string name)
@@ -289,7 +314,7 @@ namespace Player
     /// calls with the copy's own objects.</summary>
     public class SceneCall : MonoBehaviour
     {
-        public Func<Component> target;
+        public Func<object> target;
         public MethodInfo method;
         public object argument;
 

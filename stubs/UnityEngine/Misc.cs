@@ -32,7 +32,11 @@ namespace UnityEngine
         {
             if (wantsToQuit != null)
                 foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
-                    if (!handler()) return;
+                {
+                    // As in Unity, a handler that throws is logged and does not stop the quit.
+                    try { if (!handler()) return; }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             EngineHost.QuitRequested = true;
         }
         public static void OpenURL(string url)
