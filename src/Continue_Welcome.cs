@@ -28,6 +28,9 @@ public class Continue_Welcome : IntroPanel
     {
         base.OnEnable();
         nextObject = GetContinuePanel();
+        // The topic videos and subtitles are fetched once the quiz data is final (after loading).
+        if (!TopicVideoManagerMP4.Instance.AreVideosDownloading() && TopicVideoManagerMP4.Instance.InitialiseDataFromQuizData())
+            TopicVideoManagerMP4.Instance.DownloadVideos();
 
         switch (GeneralData.GetGameStateMode())
         {

@@ -805,6 +805,8 @@ public class HUB_Main : IntroPanel
                     {
                         HUB_CourseList newCourseList = new HUB_CourseList();
                         newCourseList.Decode(response.DataAsText);
+                        // Trimmed as the sign-in trims it, so an unchanged list compares equal.
+                        newCourseList.hub_download_url = newCourseList.hub_download_url.TrimEnd('/');
 
                         // This local hides the static field, which is why the flag is set through
                         // HUB_Main.updateList below.

@@ -138,9 +138,7 @@ public class Minigame_ABC : MonoBehaviour
     }
     public void SetQuestionData()
     {
-        // currentQuestion is set to null just before it is tested, so the block below is never
-        // entered.
-        currentQuestion = null;
+        currentQuestion = GameDataJSON_Data.data.minigame_ABC.GetQuestion();
         if (currentQuestion != null)
         {
             questionsAsked++;

@@ -49,6 +49,7 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
 
     private GameObject correct;
     private GameObject wrong;
+    private MinigameQuestionClientAssets currentQuestion;
     private int totalScoreThisQuestion;
     private MinigameIcons iconMapping;
 
@@ -71,6 +72,23 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
 
     public void QuestionReady()
     {
+        currentQuestion = GameDataJSON_Data.data.minigame_CLIENT_ASSETS.GetQuestion();
+        if (currentQuestion == null)
+        {
+            return;
+        }
+        if (wrong)
+        {
+            Destroy(wrong);
+            wrong = null;
+        }
+        if (correct)
+        {
+            Destroy(correct);
+            correct = null;
+        }
+        AllowUserInput();
+        questionsAsked++;
     }
 
     void Start()
@@ -123,6 +141,15 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
         if (wrong)
         {
             wrong.GetComponentInChildren<Animator>().SetTrigger("disappear");
+        }
+        if (questionCount > 0)
+        {
+            MinigameQuestionsData.Instance.AdvanceToNextQuestion();
+            StartCoroutine(WaitAnimationsQuestionReady());
+        }
+        else
+        {
+            StartCoroutine(WaitAnimationsSummary());
         }
     }
 
@@ -186,14 +213,16 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
     }
 
     /// <summary>
-    /// A new wrong marker is created on every call and only the latest one is tracked; the title
-    /// argument is not used.
+    /// A new wrong marker is created on every call and only the latest one is tracked.
     /// </summary>
     void ShowIncorrect(string title)
     {
         ButtonAudio.instance.Wrong();
         wrong = Instantiate(wrongPrefab, transform);
         wrong.SetActive(true);
+        wrong.GetComponentInChildren<TMP_Text>().text = currentQuestion.wrong;
+        explanationTitle.text = title;
+        explanationText.text = currentQuestion.explanation;
         PreventUserInput();
 
         explanationBox.SetActive(true);
@@ -226,14 +255,40 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
         FinishedMoveOutMinigame();
     }
 
+    /// <summary>
+    /// As in the cyber security minigame: "Spam" is the answer of a question to report, any other
+    /// answer is one to reply to.
+    /// </summary>
     public void SpamClick()
     {
-        ShowIncorrect("Wrong");
+        if (currentQuestion.answer == "Spam")
+        {
+            Correct();
+        }
+        else
+        {
+            ShowIncorrect("Wrong");
+        }
     }
 
     public void ReplyClick()
     {
-        ShowIncorrect("Wrong");
+        if (currentQuestion.answer != "Spam")
+        {
+            Correct();
+        }
+        else
+        {
+            ShowIncorrect("Wrong");
+        }
+    }
+
+    void Correct()
+    {
+        correct = Instantiate(correctPrefab, transform);
+        correct.SetActive(true);
+        correct.GetComponentInChildren<TMP_Text>().text = currentQuestion.right;
+        ShowCorrect();
     }
     public void OnPointerDown(PointerEventData eventData)
     {

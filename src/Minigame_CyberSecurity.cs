@@ -272,8 +272,6 @@ public class Minigame_CyberSecurity : Minigame
 
     public void FinishedMoveOutMinigame()
     {
-        // NextQuestion also decrements before calling this, so that path uses up two from
-        // questionsToAsk.
         questionsToAsk--;
         if (correct)
         {
@@ -420,7 +418,6 @@ public class Minigame_CyberSecurity : Minigame
 
     public void NextQuestion()
     {
-        questionsToAsk--;
         FinishedMoveOutMinigame();
     }
 

@@ -353,7 +353,9 @@ public class Minigame_Equality : Minigame {
 
     public void Equality_ReportButton(Minigame_MediaPanel panel)
     {
-        // Reporting slides the panel right without adding to either answer count.
+        // Reporting slides the panel right; it is scored neither way, but counts as answered so
+        // PanelRemoved reaches the summary.
+        ++wrongAnswers;
         MoveToNextPanel(panel, false);
         countDown.StopCountDown();
     }

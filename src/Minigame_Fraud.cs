@@ -33,6 +33,7 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
 
     private GameObject correct;
     private GameObject wrong;
+    private MinigameQuestionFraud currentQuestion;
     public float countDownTime = 10f;
 
     private bool started;
@@ -74,6 +75,23 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
 
     public void QuestionReady()
     {
+        currentQuestion = GameDataJSON_Data.data.minigame_FRAUD.GetQuestion();
+        if (currentQuestion == null)
+        {
+            return;
+        }
+        if (wrong)
+        {
+            Destroy(wrong);
+            wrong = null;
+        }
+        if (correct)
+        {
+            Destroy(correct);
+            correct = null;
+        }
+        AllowUserInput();
+        questionsAsked++;
     }
 
     void Start()
@@ -123,6 +141,15 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
         if (wrong)
         {
             wrong.GetComponentInChildren<Animator>().SetTrigger("disappear");
+        }
+        if (questionCount > 0)
+        {
+            MinigameQuestionsData.Instance.AdvanceToNextQuestion();
+            StartCoroutine(WaitAnimationsQuestionReady());
+        }
+        else
+        {
+            StartCoroutine(WaitAnimationsSummary());
         }
     }
 
@@ -197,6 +224,9 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
         // The clone is parented to this object.
         wrong = Instantiate(wrongPrefab, transform);
         wrong.SetActive(true);
+        wrong.GetComponentInChildren<TMP_Text>().text = currentQuestion.wrong;
+        explanationTitle.text = title;
+        explanationText.text = currentQuestion.explanation;
 
         // Input stays blocked while the explanation box is open.
         PreventUserInput();
@@ -225,14 +255,40 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
         FinishedMoveOutMinigame();
     }
 
+    /// <summary>
+    /// As in the cyber security minigame: "Spam" is the answer of a question to report, any other
+    /// answer is one to reply to.
+    /// </summary>
     public void SpamClick()
     {
-        ShowIncorrect("Wrong");
+        if (currentQuestion.answer == "Spam")
+        {
+            Correct();
+        }
+        else
+        {
+            ShowIncorrect("Wrong");
+        }
     }
 
     public void ReplyClick()
     {
-        ShowIncorrect("Wrong");
+        if (currentQuestion.answer != "Spam")
+        {
+            Correct();
+        }
+        else
+        {
+            ShowIncorrect("Wrong");
+        }
+    }
+
+    void Correct()
+    {
+        correct = Instantiate(correctPrefab, transform);
+        correct.SetActive(true);
+        correct.GetComponentInChildren<TMP_Text>().text = currentQuestion.right;
+        ShowCorrect();
     }
 
     public void OnPointerDown(PointerEventData eventData)

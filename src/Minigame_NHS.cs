@@ -290,6 +290,7 @@ public class Minigame_NHS : MonoBehaviour
             MinigameQuestionsData.Instance.AdvanceToNextQuestion();
 
             SetupQuestionData();
+            QuestionReady();
 
             MoveInMinigame();
         }
@@ -334,7 +335,7 @@ public class Minigame_NHS : MonoBehaviour
 
     public void QuestionReady()
     {
-        currentQuestion = null;
+        currentQuestion = GameDataJSON_Data.data.minigame_NHS.GetQuestion();
 
         if (currentQuestion == null)
             return;

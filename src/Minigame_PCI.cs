@@ -218,8 +218,7 @@ public class Minigame_PCI : MonoBehaviour
     public void QuestionReady()
     {
 
-        currentQuestion = null;
-       
+        currentQuestion = GameDataJSON_Data.data.minigame_PCI.GetQuestion();
 
         if (currentQuestion == null)
             return;

@@ -39,7 +39,11 @@ public class Minigame_WBFCA : MonoBehaviour
 
     MinigameIcons iconMapping;
 
-    private MultiQuestion currentQuestion;
+    private Minigame_WBFCA_Question currentQuestion;
+    /// <summary>
+    /// answerIndex[k] is the slot that shows picture k+1, so answerIndex[0] holds the right answer.
+    /// </summary>
+    private int[] answerIndex = { 0, 1, 2, 3 };
     private int correctAnswers;
     private int questionsAsked;
 
@@ -161,6 +165,21 @@ public class Minigame_WBFCA : MonoBehaviour
 
     public void QuestionReady()
     {
+        currentQuestion = GameDataJSON_Data.data.minigame_WBFCA.GetQuestion();
+        if (currentQuestion == null)
+            return;
+        SpriteNameMapping images = GetComponent<SpriteNameMapping>();
+        answerIndex = QuizQuestionsData.ShuffleArray2(answerIndex);
+        pictures[answerIndex[0]].sprite = images.FindSpriteFromName(currentQuestion.picture1);
+        pictures[answerIndex[1]].sprite = images.FindSpriteFromName(currentQuestion.picture2);
+        pictures[answerIndex[2]].sprite = images.FindSpriteFromName(currentQuestion.picture3);
+        pictures[answerIndex[3]].sprite = images.FindSpriteFromName(currentQuestion.picture4);
+
+        AllowUserInput();
+        pictureHolder.OpenClose(true);
+        countDown.SetCountDownAmount(countDownTime);
+        countDown.StartCountDown();
+        questionsAsked++;
     }
 
     #region Wrong and right answers 
@@ -208,5 +227,10 @@ public class Minigame_WBFCA : MonoBehaviour
 
     public void PictureSelect(int answer)
     {
+        countDown.StopCountDown();
+        if (answer == answerIndex[0])
+            ShowCorrect();
+        else
+            ShowIncorrect("Wrong", currentQuestion.explanation);
     }
 }

@@ -686,6 +686,8 @@ public class ServerDataSender : MonoBehaviour
     /// delay has passed, nothing is in flight and the network checks pass. It returns true only
     /// when a request went out.
     /// </summary>
+    void Update() { SendData(); }
+
     public bool SendData()
     {
 

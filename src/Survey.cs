@@ -273,7 +273,7 @@ public class Survey : MonoBehaviour
 
     void OnEnable()
     {
-        Done();
+        GetServerSurveyData(OnGetLatestSurveyFinished);
     }
 
     void Update()
@@ -1365,6 +1365,7 @@ public class Survey : MonoBehaviour
                 }
                 break;
 
+            case HTTPRequestStates.Error:
             case HTTPRequestStates.ConnectionTimedOut:
             case HTTPRequestStates.TimedOut:
                 if (GeneralData.IsMobileBuild)
@@ -1383,8 +1384,7 @@ public class Survey : MonoBehaviour
     }
 
 	/// <summary>
-	/// OnEnable calls this, so enabling the object clears the survey, deactivates it and quits
-	/// straight away.
+	/// Clears the survey, deactivates it and quits.
 	/// </summary>
 	public void Done ()
     {

@@ -109,8 +109,9 @@ public class translate : MonoBehaviour
                 LoadJSON(translation);
             }
         }
-        // GeneralData.Instance must already be set up when this first OnEnable runs.
-        LoadCourseTranslation(GeneralData.Instance.courseDataLoader);
+        // The course's own translations; the hub has no GeneralData (and no course).
+        if (GeneralData.Instance != null)
+            LoadCourseTranslation(GeneralData.Instance.courseDataLoader);
         ProcessStrings(gameObject);
 
         // These statics are converted in place. They run once only because of the instance and

@@ -1111,8 +1111,6 @@ public class videoclipPanel : MonoBehaviour {
 					}
 					else
 					{
-						EndVideoPlayback();
-
 						StartCoroutine(GotoNextPanelCoRoutine());
 					}
 				}
@@ -1263,8 +1261,6 @@ public class videoclipPanel : MonoBehaviour {
 			{
 				if (_mediaPlayer.Control.IsPlaying())
 				{
-					EndVideoPlayback();
-				
 					StartCoroutine(GotoNextPanelCoRoutine());
 				}
 				currentPoint = timeSlider.maxValue;

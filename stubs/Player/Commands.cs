@@ -88,13 +88,17 @@ namespace Player
                 foreach (Transform c in Walk(t.GetChild(i))) yield return c;
         }
 
-        /// <summary>The active object whose path ends with the given path (a name, or names joined by '/').</summary>
+        /// <summary>The active object whose path ends with the given path (a name, or names joined by '/');
+        /// "path#N": the Nth of them in scene order (copies that share a name).</summary>
         public static GameObject Find(string path)
         {
             if (string.IsNullOrEmpty(path)) throw new ArgumentException("a path is needed");
+            int hash = path.LastIndexOf('#'), n = 0;
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n)) path = path.Substring(0, hash);
             List<GameObject> found = Roots().SelectMany(r => Walk(r.transform)).Select(t => t.gameObject)
                 .Where(g => g.activeInHierarchy && ("/" + PathOf(g.transform)).EndsWith("/" + path)).ToList();
             if (found.Count == 0) throw new ArgumentException("nothing active at " + path);
+            if (n > 0) return n <= found.Count ? found[n - 1] : throw new ArgumentException("only " + found.Count + " active at " + path);
             return found.FirstOrDefault(g => g.GetComponent<Selectable>() != null) ?? found[0];
         }
 
@@ -107,8 +111,17 @@ namespace Player
             handler.OnPointerClick(data);
         }
 
+        /// <summary>Types into an input field, or picks the dropdown option with that text (as a player would).</summary>
         public static void Type(GameObject go, string text)
         {
+            TMP_Dropdown dropdown = go.GetComponent<TMP_Dropdown>();
+            if (dropdown != null)
+            {
+                int index = dropdown.options.FindIndex(o => o.text == text);
+                if (index < 0) throw new ArgumentException(go.name + " has no option " + text);
+                dropdown.value = index;
+                return;
+            }
             InputField field = go.GetComponent<InputField>();
             if (field == null) throw new ArgumentException(go.name + " is not an input field");
             EventSystem.current.SetSelectedGameObject(go);
@@ -122,12 +135,13 @@ namespace Player
             string[] words = (rest ?? "").Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) throw new ArgumentException("call TYPE METHOD [ARGS]");
             Type type = typeof(GeneralData).Assembly.GetType(typeName) ?? throw new ArgumentException("no type " + typeName);
-            Component target = UnityEngine.Object.FindObjectsOfType(type).OfType<Component>().FirstOrDefault()
-                ?? throw new ArgumentException("no active " + typeName);
             string[] args = words.Length > 1 ? words[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
             MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .FirstOrDefault(m => m.Name == words[0] && m.GetParameters().Length == args.Length)
                 ?? throw new ArgumentException("no method " + typeName + "." + words[0] + " with " + args.Length + " arguments");
+            // A static method (of a static class too) needs no active component.
+            Component target = method.IsStatic ? null : UnityEngine.Object.FindObjectsOfType(type).OfType<Component>().FirstOrDefault()
+                ?? throw new ArgumentException("no active " + typeName);
             object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
             return method.Invoke(method.IsStatic ? null : target, values);
         }
@@ -139,7 +153,7 @@ namespace Player
             return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>The active objects with their texts, inputs, toggles and buttons, one a line, and an empty line.</summary>
+        /// <summary>The active objects with their texts, inputs, toggles, buttons and pictures, one a line, and an empty line.</summary>
         public static string Show()
         {
             StringWriter w = new StringWriter();
@@ -161,8 +175,12 @@ namespace Player
                             case Button x: items.Add("button" + (x.interactable ? "" : " (disabled)")); break;
                             case TMP_Dropdown x: items.Add("dropdown " + x.value + (x.options.Count > x.value && x.value >= 0 ? " \"" + x.options[x.value].text + "\"" : "")); break;
                             case Slider x: items.Add("slider " + x.value.ToString(CultureInfo.InvariantCulture)); break;
+                            case Image x when x.type == Image.Type.Filled: items.Add("fill " + x.fillAmount.ToString("0.##", CultureInfo.InvariantCulture)); break;
                         }
                     }
+                    // A picture shows its sprite (named after its asset), last on the line.
+                    Image picture = g.GetComponent<Image>();
+                    if (picture && picture.enabled && picture.sprite && picture.type != Image.Type.Filled) items.Add("image " + picture.sprite.name);
                     if (items.Count > 0) w.WriteLine(PathOf(t) + ": " + string.Join(", ", items));
                 }
             w.WriteLine();

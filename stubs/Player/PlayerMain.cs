@@ -13,7 +13,7 @@ namespace Player
         {
             if (args.Length == 0 || (args[0] != "course" && args[0] != "hub"))
             {
-                Console.Error.WriteLine("usage: Player course|hub [--server URL] [--data DIR] [--script FILE] [game args]");
+                Console.Error.WriteLine("usage: Player course|hub [--server URL] [--data DIR] [--script FILE] [--set SCENE-LINE]... [game args]");
                 return 2;
             }
             string server = "http://127.0.0.1:5080", data = Path.Combine(Directory.GetCurrentDirectory(), "playerdata"), script = null;
@@ -22,6 +22,7 @@ namespace Player
                 if (args[i] == "--server") server = args[++i];
                 else if (args[i] == "--data") data = args[++i];
                 else if (args[i] == "--script") script = args[++i];
+                else if (args[i] == "--set") SceneLoader.Extra.Add(args[++i]);
             }
             GameObject root = Start(args[0], server, data);
             TextReader input = script != null ? new StreamReader(script) : Console.In;

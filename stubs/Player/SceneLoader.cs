@@ -9,12 +9,15 @@
 //                        field.field sets a field of an object the field holds (made if null); field.N an element
 //   Type = @file|{...}   fills the component's fields from JSON (a file of src/Data, or inline)
 //   path.tag = Tag       sets the object's tag
-//   an array field takes a path (its children) or a list "a, b, c"; a Sprite takes a name (a blank placeholder)
+//   an array or List field takes a path (its children), an array a list "a, b, c"; a Sprite takes a name (a blank
+//                        placeholder, one a name)
 //   path -> Type.Method  the Button (or Toggle) at the path calls that public method of the first
 //                        component of that type (or of path.Type), as an Inspector listener would
 //   path -> obj.GameObject.SetActive(true)  a GameObject's own method, as a listener can call
 //   path -> Type.Method(arg)  the same with a fixed argument (an object path or a plain value); the copy
 //                        Instantiate makes of the control passes its own copy of an argument inside it
+//   Type.field -> Type.Method a UnityEvent field (field.field: one inside a plain class; path.Type.field) calls it
+//                        (with a fixed argument too: Type.field -> Type.Method(arg))
 //   Type.field = null    leaves the field empty (Fill skips it); a property (Toggle.isOn) is set like a field
 // Then every serialized field the scene leaves null is filled as Unity would hold it: a new child object
 // named after the field (a GameObject, an engine component, or a project component that the scene does
@@ -41,9 +44,12 @@ namespace Player
 
         public static string DataDir => Path.Combine(AppContext.BaseDirectory, "Data");
 
+        /// <summary>Scene lines read after the file's (the Player's --set): the same scene set up for another course.</summary>
+        public static readonly List<string> Extra = new List<string>();
+
         public static GameObject Build(string app)
         {
-            string[] lines = File.ReadAllLines(ScenePath(app));
+            string[] lines = File.ReadAllLines(ScenePath(app)).Concat(Extra).ToArray();
             GameObject root = null;
             Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
             List<(string path, bool active)> activation = new List<(string, bool)>();
@@ -154,10 +160,12 @@ namespace Player
             {
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type) ?? throw new ArgumentException("scene: no " + type.Name + " on " + value);
-                if (type.IsArray)
+                bool isList = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+                if (type.IsArray || isList)
                 {
-                    Type e = type.GetElementType();
+                    Type e = isList ? type.GetGenericArguments()[0] : type.GetElementType();
                     List<object> items = go.transform.Cast<Transform>().Select(t => e == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(e)).Where(x => x != null).ToList();
+                    if (isList) { IList l = (IList)Activator.CreateInstance(type); items.ForEach(x => l.Add(x)); return l; }
                     Array a = Array.CreateInstance(e, items.Count);
                     for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i);
                     return a;
@@ -179,7 +187,8 @@ namespace Player
         static void Listen(GameObject root, Dictionary<string, GameObject> objects, string line)
         {
             string[] sides = line.Split("->", 2);
-            GameObject go = At(root, sides[0].Trim());
+            string left = sides[0].Trim();
+            GameObject go = left.Contains('.') ? null : At(root, left);
             string call = sides[1].Trim(), arg = null;
             int paren = call.IndexOf('(');
             if (paren > 0) { arg = call.Substring(paren + 1).TrimEnd(')').Trim(); call = call.Substring(0, paren); }
@@ -190,6 +199,12 @@ namespace Player
             MethodInfo m = (arg == null ? type.GetMethod(methodName, Type.EmptyTypes)
                 : type.GetMethods().FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length == 1)) ?? throw new ArgumentException("scene: no method " + call);
             UnityAction action = () => m.Invoke(m.IsStatic ? null : target(), null);
+            if (go == null)
+            {
+                object value = arg == null ? null : Value(root, objects, m.GetParameters()[0].ParameterType, arg);
+                ((UnityEvent)EventField(root, objects, left)).AddPersistentListener(arg == null ? action : () => m.Invoke(target(), new[] { value }));
+                return;
+            }
             if (arg != null)
             {
                 SceneCall sc = go.AddComponent<SceneCall>();
@@ -199,6 +214,21 @@ namespace Player
             Toggle toggle = go.GetComponent<Toggle>();
             if (toggle) toggle.onValueChanged.AddPersistentListener(action);
             else (go.GetComponent<Button>() ?? go.AddComponent<Button>()).onClick.AddListener(action);
+        }
+
+        /// <summary>"Type.field.field" (or "path.Type.field"): a UnityEvent field, made (with the objects holding it) when null.</summary>
+        static object EventField(GameObject root, Dictionary<string, GameObject> objects, string target)
+        {
+            string[] names = target.Split('.');
+            object owner = Owner(root, objects, names, out int next);
+            for (int i = next; i < names.Length; i++)
+            {
+                FieldInfo f = owner.GetType().GetField(names[i]) ?? throw new ArgumentException("scene: no field " + target);
+                object inner = f.GetValue(owner) ?? Activator.CreateInstance(f.FieldType, true);
+                f.SetValue(owner, inner);
+                owner = inner;
+            }
+            return owner;
         }
 
         /// <summary>Fills the serialized fields left null in every project component under root.</summary>
@@ -288,11 +318,15 @@ namespace Player
             return null;
         }
 
+        /// <summary>One blank sprite a name: the scene's lines that name the same sprite asset share it.</summary>
+        static readonly Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>();
+
         static Sprite Placeholder(string name)
         {
+            if (sprites.TryGetValue(name, out Sprite known) && known) return known;
             Sprite sprite = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero, 100);
             sprite.name = name;
-            return sprite;
+            return sprites[name] = sprite;
         }
 
         static bool Hidden(string name)

@@ -66,6 +66,15 @@ namespace GameServer
             }
         }
 
+        /// <summary>The records of one kind ("/video_stats", "/stats"...) the game sent for this e-mail's registrations.</summary>
+        public static List<Dictionary<string, string>> Records(string email, string kind)
+        {
+            var key = email.Trim().ToLowerInvariant();
+            var s = Holding(x => x.players.ContainsKey(key));
+            if (s == null) return new List<Dictionary<string, string>>();
+            lock (s.gate) return s.players[key].Regs.SelectMany(r => r.Log).Where(l => l["kind"] == kind).ToList();
+        }
+
         public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
@@ -86,7 +95,8 @@ namespace GameServer
             app.MapPut("/player_registrations/{id}", async (HttpContext c, string id) => Verify(id, await Fields(c.Request)));
             app.MapMethods("/player_verify", new[] { "PUT", "POST" }, async (HttpRequest q) => { var f = await Fields(q); return Verify(f.GetValueOrDefault("public_id"), f); });
 
-            app.MapGet("/session/{id}", (string id) => WithReg(id, r => r.Session == null ? Results.NoContent() : Results.Text(r.Session, "application/json")));
+            // A registration starts with an empty session, so a new player's first start gets "{}".
+            app.MapGet("/session/{id}", (string id) => WithReg(id, r => Results.Text(r.Session ?? "{}", "application/json")));
             app.MapPut("/session/{id}", async (HttpContext c, string id) => { var f = await Fields(c.Request); return WithReg(id, r => { r.Session = f.GetValueOrDefault("session"); return Ok(); }); });
 
             app.MapGet("/questions/version/{id}", (string id) => WithReg(id, r => VersionInfo(r.Course)));

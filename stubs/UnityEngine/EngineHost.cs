@@ -81,6 +81,8 @@ namespace UnityEngine
             if (quitSent) return;
             quitSent = true;
             SendToAll("OnApplicationQuit", null);
+            // As in Unity, quitting then unloads the scene: every object is disabled and destroyed (OnDestroy).
+            foreach (GameObject g in objects.ToList()) if (g && g.transform.parent == null) DestroyNow(g);
         }
         public static void SendApplicationPause(bool paused) => SendToAll("OnApplicationPause", paused);
         public static void SendApplicationFocus(bool focused) => SendToAll("OnApplicationFocus", focused);

@@ -242,13 +242,20 @@ namespace UnityEngine
         public bool isPlaying => isActiveAndEnabled && Time.time < playingUntil;
     }
 
-    /// <summary>Records the triggers and the state asked for; there are no animation graphs here.</summary>
+    /// <summary>Records the triggers and the state asked for; there are no animation graphs here. hidingTriggers
+    /// stands for the controller's states whose clip ends with the object switched off (it animates the active
+    /// flag): such a trigger switches it off at once.</summary>
     public class Animator : Behaviour
     {
         readonly List<string> triggers = new List<string>();
+        public List<string> hidingTriggers = new List<string>();
         public string currentState { get; private set; } = "Default";
         public float normalizedTime { get; private set; }
-        public void SetTrigger(string name) => triggers.Add(name);
+        public void SetTrigger(string name)
+        {
+            triggers.Add(name);
+            if (hidingTriggers.Contains(name)) gameObject.SetActive(false);
+        }
         public void ResetTrigger(string name) => triggers.Remove(name);
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {

@@ -1,0 +1,92 @@
+using System.Text.Json;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Job 6: the topic video (TopicVideoManagerMP4 fetches, videoclipPanel plays, POST /video_stats).</summary>
+    public class VideoTests
+    {
+        const string Email = "viewer@example.com";
+
+        /// <summary>A signed-in player on the main screen, the course's questions already saved on the device.</summary>
+        static Player AtMainScreen(Server server, string email = Email)
+        {
+            string pin = server.Register(email, "amll");
+            string dataDir = Player.NewDataDir();
+            string questions = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "questions.json"));
+            File.WriteAllText(Path.Combine(dataDir, "GameDataJSON_Data.json"), questions.Replace("http://127.0.0.1:5080", server.Url));
+            Player player = new Player("course", server.Url, dataDir);
+            string screen = player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2\ntype EnterPin/pin {pin}\nclick EnterPin/Next\nwait 3");
+            if (screen.Contains("ChooseAvatar/Done")) screen = player.Do("click ChooseAvatar/Done\nwait 3");
+            Assert.Contains("Continue_Welcome/Play", screen);
+            return player;
+        }
+
+        static JsonElement[] VideoStats(string email = Email) =>
+            GameServer.ServerApp.Records(email, "/video_stats").Select(r => JsonDocument.Parse(r["video_stats"]).RootElement).ToArray();
+
+        [Fact]
+        public void TopicVideo_IsFetchedAndPlayedWithSubtitles_ThenStatsSentAndRoundIntroShown()
+        {
+            using Server server = new Server();
+            using Player player = AtMainScreen(server);
+            Assert.Equal(144, new FileInfo(Path.Combine(player.DataDir, "topic1.mp4")).Length);
+            Assert.True(File.Exists(Path.Combine(player.DataDir, "topic1.srt")));
+
+            string screen = player.Do("click Continue_Welcome/Play\nwait 1\nclick VideoPanel/Subtitles\nwait 2");
+            Assert.Contains("VideoPanel/videoTitle: text \"Know your customer\"", screen);
+            Assert.Contains("VideoPanel/subtitleTextBoxPanel: text \"Always check who a new customer is.\"", screen);
+
+            Assert.Contains("Round1Intro/Start", player.Do("click VideoPanel/Skip\nwait 1"));
+            player.Do("wait 1");
+            JsonElement stats = Assert.Single(VideoStats());
+            Assert.Equal(11, stats.GetProperty("topicID").GetInt32());
+            Assert.Equal(8000, stats.GetProperty("lenMs").GetInt32());
+            Assert.Equal(1, stats.GetProperty("skipPress").GetInt32());
+            Assert.True(stats.GetProperty("subtitleMs").GetInt32() > 1500);
+        }
+
+        [Fact]
+        public void PauseRewindForward_AreCounted_AndAVideoWatchedToItsEndIsReportedOnce()
+        {
+            using Server server = new Server();
+            using Player player = AtMainScreen(server);
+            player.Do("click Continue_Welcome/Play\nwait 2\nclick VideoPanel/PlayPause\nwait 2");
+            string slider = player.Do("click VideoPanel/PlayPause\nclick VideoPanel/Rewind\nclick VideoPanel/Forward\nclick VideoPanel/Forward");
+            Assert.Matches("VideoPanel/timeSlider: slider 3[01]", slider);   // paused near 2 s, back 1 s, on 2 s
+
+            Assert.Contains("Round1Intro/Start", player.Do("wait 6"));
+            player.Do("wait 1");
+            JsonElement stats = Assert.Single(VideoStats());
+            Assert.Equal(1, stats.GetProperty("pausePress").GetInt32());
+            Assert.Equal(1, stats.GetProperty("rewPress").GetInt32());
+            Assert.Equal(2, stats.GetProperty("fastFPress").GetInt32());
+            Assert.Equal(0, stats.GetProperty("skipPress").GetInt32());
+            Assert.True(stats.GetProperty("pauseMs").GetInt32() >= 1900);
+        }
+
+        [Theory]
+        [InlineData("topic1.mp4")]
+        [InlineData("topic1.srt")]
+        public void AMissingMediaFile_IsNotSaved_AndTheTopicGoesOnWithoutIt(string missing)
+        {
+            string data = Player.NewDataDir();
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data"), "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "Data"), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                if (Path.GetFileName(file) != missing) File.Copy(file, to);
+            }
+            using Server server = new Server("--data-dir", data);
+            using Player player = AtMainScreen(server);
+            Assert.False(File.Exists(Path.Combine(player.DataDir, missing)));
+            Assert.True(File.Exists(Path.Combine(player.DataDir, "topic2.mp4")));
+
+            string screen = player.Do("click Continue_Welcome/Play\nwait 1\nclick VideoPanel/Subtitles\nwait 2");
+            if (missing.EndsWith(".mp4"))
+                Assert.Contains("Round1Intro/Start", screen);   // no video to play: straight on to the round
+            else
+                Assert.Contains("VideoPanel/subtitleTextBoxPanel: text \"\"", screen);   // plays, without subtitles
+        }
+    }
+}
