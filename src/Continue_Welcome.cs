@@ -27,6 +27,8 @@ public class Continue_Welcome : IntroPanel
     new void OnEnable()
     {
         base.OnEnable();
+        // The topic to play next: the first one not completed (this also ends a replay).
+        QuizQuestionsData.SetupTopic();
         nextObject = GetContinuePanel();
         // The topic videos and subtitles are fetched once the quiz data is final (after loading).
         if (!TopicVideoManagerMP4.Instance.AreVideosDownloading() && TopicVideoManagerMP4.Instance.InitialiseDataFromQuizData())

@@ -50,13 +50,18 @@ public class EMOpenCloseMotion : EMBaseMotion
         onOpened.Invoke();
     }
 
+    /// <summary>
+    /// A motion that is already closed does not move, so it reports no "finished" (onClosed).
+    /// </summary>
     public void Close(bool force = false)
     {
+        bool moves = motionState != MotionState.Closed;
         stateSet = true;
         motionState = MotionState.Closed;
         if (disableAfterClose && gameObject.activeSelf)
             gameObject.SetActive(false);
-        onClosed.Invoke();
+        if (moves)
+            onClosed.Invoke();
     }
 
     public void OpenClose(bool open = true)

@@ -98,7 +98,7 @@ public class Leaderboards : MonoBehaviour
             {
                 LeaderboardScores.ScoreEntry se;
                 ls.FindMyScore(GeneralData.Public_id, out se);
-                if ((se!= null) && (se.avatarName != GeneralData.AvatarSprite_global.name))
+                if ((se!= null) && GeneralData.AvatarSprite_global && (se.avatarName != GeneralData.AvatarSprite_global.name))
                 {
                     se.avatarName = GeneralData.AvatarSprite_global.name;
                     Leaderboards.AddMyGlobalScore((uint)i, se.score, se.stars, se.timeInSeconds, true);

@@ -184,7 +184,7 @@ public class Minigame_AML : Minigame
 	}
 
 	private void Awake()
-	{ Debug.Log("DBG AML Awake");
+	{
 		base.Awake();
 		instance = this;
 		summary.SetCallbacks(SummaryDone, SummaryDone, RetryCallback);
@@ -289,7 +289,7 @@ public class Minigame_AML : Minigame
 	}
 
 	private void OnDisable()
-	{ Debug.Log("DBG AML OnDisable " + System.Environment.StackTrace);
+	{
 		StopCoroutine(HandleScore());
 		RemoveGestures();
 	}

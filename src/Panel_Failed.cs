@@ -31,6 +31,7 @@ public class Panel_Failed : PlaceholderPanel
 
   void SendEndOfGameData()
   {
+    GeneralData.PassFailData_SendResult();
     if (ComplianceGame.HasPlayerPassedAllTopics())
       GeneralData.SetGameStateModeTo_Passed();
     else

@@ -8,14 +8,11 @@ namespace Tests
     {
         const string Email = "viewer@example.com";
 
-        /// <summary>A signed-in player on the main screen, the course's questions already saved on the device.</summary>
+        /// <summary>A player signed in by e-mail and PIN, on the main screen (the questions and media fetched meanwhile).</summary>
         static Player AtMainScreen(Server server, string email = Email)
         {
             string pin = server.Register(email, "amll");
-            string dataDir = Player.NewDataDir();
-            string questions = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "questions.json"));
-            File.WriteAllText(Path.Combine(dataDir, "GameDataJSON_Data.json"), questions.Replace("http://127.0.0.1:5080", server.Url));
-            Player player = new Player("course", server.Url, dataDir);
+            Player player = new Player("course", server.Url);
             string screen = player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2\ntype EnterPin/pin {pin}\nclick EnterPin/Next\nwait 3");
             if (screen.Contains("ChooseAvatar/Done")) screen = player.Do("click ChooseAvatar/Done\nwait 3");
             Assert.Contains("Continue_Welcome/Play", screen);

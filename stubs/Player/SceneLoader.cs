@@ -124,7 +124,7 @@ namespace Player
                 }
                 FieldInfo f = null;
                 for (Type t = owner.GetType(); f == null && t != null; t = t.BaseType)
-                    f = t.GetField(names[i], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                    f = t.GetField(names[i], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly); // as Fill sees it (= null)
                 PropertyInfo p = f == null && i == names.Length - 1 ? owner.GetType().GetProperty(names[i]) : null;
                 if (f == null && p == null) throw new ArgumentException("scene: no field " + target);
                 if (p != null) p.SetValue(owner, Value(root, objects, p.PropertyType, value));

@@ -1,0 +1,154 @@
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The hub app (jobs 19-22): sign-in, course grid, progress on the cards, launching a course.</summary>
+    public class HubTests
+    {
+        const string Email = "jo@x.com";
+
+        /// <summary>Types the e-mail, then the PIN the server mailed for it (or the given one); gives back the screen.</summary>
+        static string SignIn(Player hub, string email = Email, string pin = null)
+        {
+            hub.Do($"type SignIn/panelSignin/email {email}\nclick SignIn/panelSignin/Next\nwait 1");
+            return hub.Do($"type panelEnterPin/pin {pin ?? GameServer.ServerApp.LastPin(email)}\nclick panelEnterPin/Next\nwait 1");
+        }
+
+        /// <summary>The Debug log, once the lines written with the last screen have been read.</summary>
+        static string LogAfter(Player hub)
+        {
+            Thread.Sleep(300);
+            return hub.Log;
+        }
+
+        static void Put(Server server, string path, params (string, string)[] fields)
+        {
+            using HttpClient http = new HttpClient();
+            http.PutAsync(server.Url + path, new FormUrlEncodedContent(fields.ToDictionary(f => f.Item1, f => f.Item2))).Result.EnsureSuccessStatusCode();
+        }
+
+        [Fact] // job 19
+        public void EmailAndPinSignInOpensTheCourseGrid()
+        {
+            using Server server = new Server("--courses", "amll");
+            using Player hub = new Player("hub", server.Url);
+            string screen = SignIn(hub);
+            Assert.Contains("Hub/HUB_Main/Courses/Grid/amll/courseNameText: text \"Anti Money Laundering\"", screen);
+            Assert.DoesNotContain("Hub/SignIn/", screen);
+        }
+
+        [Fact] // job 20
+        public void OneCardPerKnownRegisteredCourseAndTheAvatar()
+        {
+            using Server server = new Server("--courses", "pulse,amll,nudges,no_such_app");
+            using Player hub = new Player("hub", server.Url);
+            string screen = SignIn(hub);
+            Assert.Equal(new[] { "amll", "nudges", "pulse" }, Regex.Matches(screen, @"Grid/(\w+)/Launch:").Select(m => m.Groups[1].Value));
+            Assert.Contains("Hub/HUB_Main/Avatar: button", screen);
+        }
+
+        [Fact] // job 21
+        public void CardShowsTheProgressFromTheServer()
+        {
+            using Server server = new Server("--courses", "amll");
+            using Player hub = new Player("hub", server.Url);
+            SignIn(hub);
+            string id = Regex.Match(hub.Log, @"GetProgress (\w+) Anti").Groups[1].Value;
+            Put(server, "/topic_scores", ("public_id", id), ("score", "1500"), ("topic_id", "11"), ("app_duration", "60000"));
+            Put(server, "/scores", ("public_id", id), ("score", "1500"), ("app_duration", "60000"));
+            string screen = hub.Do("click Filters/Core\nwait 1");
+            Assert.Contains("amll/status: text \"IN PROGRESS\"", screen);
+            Assert.Contains("amll/progress: text \"33%\"", screen);
+            Assert.Contains("amll/score: text \"1500\"", screen);
+            Assert.Contains("amll/ranking: text \"1st\"", screen);
+            Assert.Matches("amll/daysRemaining: text \"Days Remaining 2[89]\"", screen);
+        }
+
+        [Fact] // job 22
+        public void LaunchStartsTheCourseWithTheSignInShowsRunningAndReenablesTheCardOnExit()
+        {
+            using Server server = new Server("--courses", "amll");
+            string data = Player.NewDataDir(), exe = Path.Combine(data, "amll", "amll.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(exe));
+            File.WriteAllText(exe, "#!/bin/sh\necho \"$@\" > \"$0.args\"\nsleep 1\n");
+            File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            using Player hub = new Player("hub", server.Url, data);
+            SignIn(hub);
+            string screen = hub.Do("click Grid/amll/Launch");
+            Assert.Contains("amll/Launch: button (disabled)", screen);
+            Assert.Contains("amll/Launch/Text: text \"RUNNING\"", screen);
+            Thread.Sleep(2500);
+            screen = hub.Do("wait 1");
+            Assert.Contains("amll/Launch: button\n", screen.Replace("\r", ""));
+            Assert.Contains("amll/Launch/Text: text \"Start\"", screen); // progress fetched again (PostRun shows "Continue" until then)
+            Assert.Equal($"--LaunchedFromHub --UserName {Email} --PinNumber {GameServer.ServerApp.LastPin(Email)}", File.ReadAllText(exe + ".args").Trim());
+        }
+
+        [Fact]
+        public void WrongPinShowsItsErrorAndOkGoesBackToTheEmail()
+        {
+            using Server server = new Server("--courses", "amll");
+            using Player hub = new Player("hub", server.Url);
+            string screen = SignIn(hub, pin: "000000");
+            Assert.Contains("errorText: text \"The pin you entered was incorrect.", screen);
+            Assert.DoesNotContain("HUB_Main", screen);
+            Assert.Contains("Hub/SignIn/panelSignin/email", hub.Do("click serverErrorScreen/OK\nwait 1"));
+        }
+
+        [Fact]
+        public void UnknownEmailShowsTheNotRegisteredErrorAndTheContactForm()
+        {
+            using Server server = new Server("--courses", "amll", "--email-domains", "x.com");
+            using Player hub = new Player("hub", server.Url);
+            string screen = hub.Do("type SignIn/panelSignin/email jo@y.com\nclick SignIn/panelSignin/Next\nwait 1");
+            Assert.Contains("errorText: text \"This email address is not registered for this course.", screen);
+            Assert.Contains("Hub/SignIn/contactPanel/email: input \"jo@y.com\"", hub.Do("click serverErrorScreen/optionalButton"));
+            screen = hub.Do("click contactPanel/Back\nwait 1");
+            Assert.Contains("Hub/SignIn/panelSignin/email", screen);
+            Assert.DoesNotContain("contactPanel", screen);
+        }
+
+        [Fact]
+        public void FilterTogglesShowOnlyThatTypeOfCourse()
+        {
+            using Server server = new Server("--courses", "amll,nudges,pulse");
+            using Player hub = new Player("hub", server.Url);
+            SignIn(hub);
+            string screen = hub.Do("click Filters/Pulse");
+            Assert.Equal(new[] { "pulse" }, Regex.Matches(screen, @"Grid/(\w+)/Launch:").Select(m => m.Groups[1].Value));
+            screen = hub.Do("click Filters/All");
+            Assert.Equal(3, Regex.Matches(screen, @"Grid/(\w+)/Launch:").Count);
+        }
+
+        [Fact]
+        public void PollRebuildsTheGridOnlyWhenTheCourseListChanges()
+        {
+            using Server server = new Server();
+            server.Register(Email, "amll");
+            using Player hub = new Player("hub", server.Url);
+            SignIn(hub);
+            hub.Do("wait 61\nwait 1");
+            server.Register(Email, "pulse");
+            string screen = hub.Do("wait 61\nwait 1"), log = LogAfter(hub);
+            Assert.Equal(2, Regex.Matches(log, "OnPollCourseList").Count);
+            Assert.Equal(1, Regex.Matches(log, "Courses changed").Count);
+            Assert.Contains("Grid/pulse/Launch:", screen);
+        }
+
+        [Fact]
+        public void MissingCourseFileOffersTheDownloadOnlyWhenTheServerHasIt()
+        {
+            string files = Player.NewDataDir();
+            Directory.CreateDirectory(Path.Combine(files, "files", "amll"));
+            File.WriteAllText(Path.Combine(files, "files", "amll", "amll.exe.gz"), "x");
+            using Server server = new Server("--data-dir", files, "--courses", "amll,pulse");
+            using Player hub = new Player("hub", server.Url);
+            string screen = SignIn(hub);
+            Assert.Contains("pulse/Launch: button (disabled)", screen);
+            Assert.Contains("Hub/HUB_Main/downloadCoursePanel", hub.Do("click Grid/amll/Launch"));
+            Assert.Contains("course file missing, code:404 url:" + server.Url + "/files/pulse/pulse.exe.gz", LogAfter(hub));
+        }
+    }
+}

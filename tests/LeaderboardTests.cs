@@ -1,0 +1,87 @@
+using System.Net.Http;
+using System.Text.Json;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Job 10: Leaderboards (saved in PlayerPrefs, my score, tables from the server) and the leaderboard screen.</summary>
+    public class LeaderboardTests
+    {
+        /// <summary>A player signed in by e-mail and PIN (the PIN the e-mail step mailed), on the main screen.</summary>
+        public static Player SignedIn(Server server, string email, string dataDir = null)
+        {
+            Player player = new Player("course", server.Url, dataDir);
+            player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2");
+            string screen = player.Do($"type EnterPin/pin {GameServer.ServerApp.LastPin(email)}\nclick EnterPin/Next\nwait 3");
+            if (screen.Contains("ChooseAvatar/Done")) screen = player.Do("click ChooseAvatar/Done\nwait 2");
+            Assert.Contains("Continue_Welcome/Leaderboard", screen);
+            return player;
+        }
+
+        /// <summary>Another player of the course, signed in on the server, with a course score (PUT /scores); gives the public id.</summary>
+        public static string OtherPlayer(Server server, string email, int score, int seconds)
+        {
+            using HttpClient http = new HttpClient();
+            string Send(HttpMethod method, string path, params (string, string)[] fields) =>
+                http.Send(new HttpRequestMessage(method, server.Url + path) { Content = new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))) })
+                    .EnsureSuccessStatusCode().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            string id = JsonDocument.Parse(Send(HttpMethod.Post, "/player_registrations", ("email", email), ("course_mnemonic", "amll")))
+                .RootElement.GetProperty("player_registration").GetProperty("public_id").GetString();
+            Send(HttpMethod.Put, "/player_registrations/" + id, ("confirmation_code_response", GameServer.ServerApp.LastPin(email)));
+            Send(HttpMethod.Put, "/scores", ("public_id", id), ("score", score.ToString()), ("app_duration", (seconds * 1000).ToString()), ("star_count", "3"));
+            return id;
+        }
+
+        [Fact]
+        public void Leaderboard_ShowsPodiumAndMyRow_AndKeepsItsTablesAcrossARestartWithTheServerDown()
+        {
+            string dataDir;
+            using (Server server = new Server())
+            {
+                OtherPlayer(server, "bob@example.com", 900, 300);
+                OtherPlayer(server, "cat@example.com", 700, 200);
+                OtherPlayer(server, "dan@example.com", 500, 250);
+                using Player player = SignedIn(server, "ann@example.com");
+                dataDir = player.DataDir;
+                string screen = player.Do("call Leaderboards AddMyGlobalScore 0 450 4 100 false\nwait 1\nclick Continue_Welcome/Leaderboard\nwait 1");
+                Assert.Contains("Leaderboard/Podium1/UI_Name: text \"Bob\"", screen);
+                Assert.Contains("Leaderboard/Places23/Podium2/UI_Score: text \"00700\"", screen);
+                Assert.Contains("Leaderboard/Places23/Podium3/UI_Name: text \"Dan\"", screen);
+                Assert.Contains("LB List 3/UI_Name: text \"Ann\"", screen);
+                Assert.Contains("LB List 3/UI_Position: text \"4\"", screen);
+            }
+            using (Player restarted = new Player("course", "http://127.0.0.1:9", dataDir))
+            {
+                string screen = restarted.Do("wait 3\nclick Continue_Welcome/Leaderboard\nwait 1");
+                Assert.Contains("Leaderboard/Podium1/UI_Name: text \"Bob\"", screen);
+                Assert.Contains("LB List 3/UI_Name: text \"Ann\"", screen);
+                Assert.Contains("Leaderboard/messageText: text \"There was a problem communicating with the server.\"", screen);
+            }
+        }
+
+        [Fact]
+        public void MyScore_OnlyABetterScoreReplacesMineAndIsSent()
+        {
+            using Server server = new Server();
+            string bob = OtherPlayer(server, "bob@example.com", 900, 300);
+            using Player player = SignedIn(server, "ann@example.com");
+            string screen = player.Do("call Leaderboards AddMyGlobalScore 0 600 4 100 false\ncall Leaderboards AddMyGlobalScore 0 550 4 90 false\nwait 1\nclick Continue_Welcome/Leaderboard\nwait 1");
+            Assert.Contains("Places23/Podium2/UI_Score: text \"00600\"", screen);
+            JsonElement mine = JsonDocument.Parse(server.Get("/scores/" + bob)).RootElement.GetProperty("scores").EnumerateArray().Single(e => e.GetProperty("name").GetString() == "Ann");
+            Assert.Equal(600, mine.GetProperty("score").GetInt32());
+            Assert.Single(player.Log.Split('\n'), l => l.Contains("Sent SendLeaderboardData"));
+        }
+
+        [Fact]
+        public void TableButtons_SwitchTables_AndAnEmptyTableHidesThePodiumAndSaysSo()
+        {
+            using Server server = new Server();
+            OtherPlayer(server, "bob@example.com", 900, 300);
+            using Player player = SignedIn(server, "ann@example.com");
+            string screen = player.Do("click Continue_Welcome/Leaderboard\nwait 1\nclick Leaderboard/Tables/Streak\nwait 1");
+            Assert.Contains("Leaderboard/messageText: text \"The high score table is empty.\"", screen);
+            Assert.DoesNotContain("Podium", screen);
+            Assert.Contains("Leaderboard/Podium1/UI_Name: text \"Bob\"", player.Do("click Leaderboard/Tables/Total\nwait 1"));
+        }
+    }
+}

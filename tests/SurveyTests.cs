@@ -1,0 +1,143 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Job 13: the pulse survey (GET /questions/{id}, its pages, PUT /session/{id}, POST /progress/{id}).</summary>
+    public class SurveyTests
+    {
+        /// <summary>A player of the pulse course, launched from the hub, with the survey open on its first page.</summary>
+        static Player AtSurvey(Server server, string email, string url = null)
+        {
+            string pin = server.Register(email, "amll");
+            Player player = new Player("course", url ?? server.Url, null);
+            player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2\ntype EnterPin/pin {pin}\nclick EnterPin/Next\nwait 3");
+            Assert.Contains("Survey/title: text \"Pulse Survey\"", player.Do("click Continue_Welcome/Survey\nwait 2"));
+            return player;
+        }
+
+        static string PublicId(Player player) => Regex.Match(player.Log, @"/questions/(\w+)\?public_id=").Groups[1].Value;
+
+        const string ToEnding = "type Selectors/Division Corporate\ntype Selectors/Team Payments\nclick Survey/Buttons/Next\n" +
+            "click Star(Clone)#4\nclick Star(Clone)#7\nclick Survey/Buttons/Next\nclick RadioAnswer(Clone)/toggle#2\nclick Survey/Buttons/Next\n" +
+            "click Scores/4/toggle\ntype Scale/comment Good videos\nclick Survey/Buttons/Next";
+
+        [Fact]
+        public void Survey_IsFetched_EveryPageAnswered_AnswersAndCompletionSent()
+        {
+            using Server server = new Server("--data-dir", "/tmp/survey/data");
+            using Player player = AtSurvey(server, "pulse.taker@example.com");
+            string screen = player.Do("wait 0");
+            Assert.Contains("Survey/Logos/Logo: image", screen);   // the logo from the "pulse" bundle
+            Assert.Contains("Survey/Progress: fill 0\n", screen.Replace("\r", ""));
+            Assert.Contains("[AssetBundles] Loading pulse_logo", player.Log);
+
+            screen = player.Do(ToEnding);
+            Assert.Contains("Ending/endingText: text \"That is the end of the survey.", screen);
+            Assert.Contains("nextButtonText: text \"Finished\"", screen);
+            Assert.Contains("Survey/Progress: fill 0.6", screen);   // select page 1 of 5, the comment's edit and end 2 more
+
+            Assert.Contains("Thanks/thanksText: text \"Thank you for taking part.\"", player.Do("click Survey/Buttons/Next\nwait 2"));
+            string id = PublicId(player);
+            Assert.Equal("{\"selectors\":[\"Corporate\",\"Payments\"],\"stars\":[4,2],\"radio\":[1],\"scale\":[{\"value\":3,\"comment\":\"Good videos\"}]}",
+                server.Get("/session/" + id));
+            JsonElement progress = JsonDocument.Parse(server.Get("/progress/" + id)).RootElement;
+            Assert.Equal("amll", progress.GetProperty("mnemonic").GetString());
+            Assert.Equal(3, progress.GetProperty("appType").GetInt32());   // PULSE_SURVEY
+            Assert.Equal(5, progress.GetProperty("status").GetInt32());    // completeDone
+        }
+
+        [Fact]
+        public void NextIsRefused_UntilTheShownDropdownsAndEveryStarRowAreAnswered_AndTheCascadeFollowsTheChoice()
+        {
+            using Server server = new Server("--data-dir", "/tmp/survey/data");
+            using Player player = AtSurvey(server, "pulse.checker@example.com");
+            Assert.Contains("Division/unanswered: text \"Please select your division\"", player.Do("click Survey/Buttons/Next"));
+
+            string screen = player.Do("type Selectors/Division Corporate\nclick Survey/Buttons/Next");
+            Assert.Contains("Team/unanswered: text \"Please select your team\"", screen);
+            Assert.DoesNotContain("Selectors/Branch", screen);
+            screen = player.Do("type Selectors/Division Retail");
+            Assert.Contains("Selectors/Branch: dropdown", screen);
+            Assert.DoesNotContain("Selectors/Team", screen);
+
+            screen = player.Do("type Selectors/Branch York\nclick Survey/Buttons/Next\nclick Star(Clone)#2\nclick Survey/Buttons/Next");
+            Assert.Contains("Star/question: text \"How would you rate the course?\"", screen);
+            Assert.Contains("unanswered: text \"Please select a rating\"", screen);
+            Assert.Single(Regex.Matches(screen, "Please select a rating"));   // only the unrated row
+            Assert.Contains("Radio/question:", player.Do("click Star(Clone)#10\nclick Survey/Buttons/Next"));
+        }
+
+        [Fact]
+        public void AFailedSend_OffersRetry_AndTheRetrySendsTheAnswers()
+        {
+            using Server server = new Server("--data-dir", "/tmp/survey/data");
+            using Relay relay = new Relay(server.Url);
+            using Player player = AtSurvey(server, "pulse.offline@example.com", relay.Url);
+            player.Do(ToEnding);
+
+            relay.Stop();
+            string screen = player.Do("click Survey/Buttons/Next\nwait 2");
+            Assert.Contains("ErrorScreen/messageText: text \"Oops... The server timed out.", screen);
+            Assert.Contains("ErrorScreen/retryButton: button", screen);
+            Assert.DoesNotContain("Thanks/thanksText", screen);
+
+            relay.Start();
+            Assert.Contains("Thanks/thanksText", player.Do("click ErrorScreen/retryButton\nwait 2"));
+            Assert.Contains("\"selectors\":[\"Corporate\",\"Payments\"]", server.Get("/session/" + PublicId(player)));
+        }
+
+        /// <summary>A port that passes connections on to the server: Stop makes the server unreachable, Start reopens it.</summary>
+        sealed class Relay : IDisposable
+        {
+            readonly int target;
+            readonly List<TcpClient> open = new List<TcpClient>();
+            TcpListener listener;
+            public int Port { get; }
+            public string Url => "http://127.0.0.1:" + Port;
+
+            public Relay(string serverUrl)
+            {
+                target = new Uri(serverUrl).Port;
+                listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                Accept(listener);
+            }
+
+            async void Accept(TcpListener l)
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient client = await l.AcceptTcpClientAsync(), server = new TcpClient();
+                        await server.ConnectAsync(IPAddress.Loopback, target);
+                        lock (open) open.AddRange(new[] { client, server });
+                        _ = client.GetStream().CopyToAsync(server.GetStream()).ContinueWith(_ => server.Dispose());
+                        _ = server.GetStream().CopyToAsync(client.GetStream()).ContinueWith(_ => client.Dispose());
+                    }
+                }
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
+            }
+
+            public void Stop()
+            {
+                listener.Stop();
+                lock (open) { open.ForEach(c => c.Dispose()); open.Clear(); }
+            }
+
+            public void Start()
+            {
+                listener = new TcpListener(IPAddress.Loopback, Port);
+                listener.Start();
+                Accept(listener);
+            }
+
+            public void Dispose() => Stop();
+        }
+    }
+}
