@@ -391,6 +391,9 @@ public class GetProgressFromServer : SimplePanel
                 ServerDataSender.ClearListRetryCounters();
                 GeneralData.UpdateHandler_WipeRetriedFlag();
                 GeneralData.UpdateHandler_SendUnsentData();
+                // The push service's id for this device, registered for the signed-in player.
+                OSSubscriptionState push = OneSignal.GetPermissionSubscriptionState().subscriptionStatus;
+                ServerDataSender.AddOneSignalInfo(push.userId, push.pushToken);
                 loadingStage++;
                 break;
             case 7:

@@ -443,7 +443,7 @@ public class leaderboardlist : MonoBehaviour
 
     public void ScoreUpdateFromServer(uint topicID)
     {
-        if (topicID == 0)
+        if (topicID == 0 || topicID == (uint)NudgeData.Table)
         {
             if (updateCoroutine != null)
             {

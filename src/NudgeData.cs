@@ -346,6 +346,22 @@ public static class NudgeData
     }
 
     /// <summary>
+    /// Days from the current day to the next one with a question due (0: none is due).
+    /// </summary>
+    public static int DaysToNextNudge()
+    {
+        int next = questionList.available.Count > 0 ? Save.day + 1 : int.MaxValue;
+        foreach (Question q in questionList.asked)
+        {
+            if (q.day > Save.day && q.day < next)
+            {
+                next = q.day;
+            }
+        }
+        return next == int.MaxValue ? 0 : next - Save.day;
+    }
+
+    /// <summary>
     /// True when a topic of that course still has questions never asked (QuestionHelp marks its
     /// help material for review).
     /// </summary>

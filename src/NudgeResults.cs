@@ -227,6 +227,8 @@ public class NudgeResults : IntroPanel {
     // LastPlayedDateTime.
     NudgeData.LastPlayedDateTime = NudgeData.VirtualDateTime;
     ServerDataSender.AddPlayerSession();
+    int daysToNext = NudgeData.DaysToNextNudge();
+    ServerDataSender.AddNudgeSession(daysToNext, NudgeData.VirtualDateTime.AddDays(daysToNext), GeneralData.PlayerSessionToString());
 
     if (continueButton) {
       continueButton.interactable = true;

@@ -28,6 +28,15 @@ public class Panel_ReplayLevel : IntroPanel
   {
     base.OnEnable();
 
+    // Each row shows its topic's progress (score list order) and replays it through this panel.
+    ProgressItem[] items = GetComponentsInChildren<ProgressItem>(true);
+    for (int i = 0; i < items.Length && i < GeneralData.GetScoreDataEntryLength(); i++)
+    {
+      items[i].SetParentPanel(this);
+      items[i].SetEntryProgress(GeneralData.ScoreEntry_GetScoreEntryTopicID(i), GeneralData.GetScoreEntryTopic(i), GeneralData.GetScoreEntryStars(i),
+        GeneralData.ScoreEntry_GetTotalScore(i), GeneralData.ScoreEntry_GetTotalTime(i), GeneralData.ScoreEntry_IsPassed(i), GeneralData.ScoreEntry_HasStarted(i));
+    }
+
     if (continueButton!=null)
       continueButton.enabled = true;
   }

@@ -1406,7 +1406,20 @@ public class QuizQuestionsGame:MonoBehaviour
 
 	void OnDoneNudge()
 	{
-		//Do nothing
+		// The day's next round (through the round intro), after the last one the day's results.
+		PlaceholderPanel panel = GetComponentInParent<PlaceholderPanel>();
+		GeneralData.Round++;
+		if (GeneralData.Round < NudgeData.currentRounds.Count)
+		{
+			panel.SetNextPanel(Continue_Welcome.instance.roundIntros[0]);
+		}
+		else
+		{
+			GeneralData.Round = 0;
+			panel.SetNextPanel(GeneralData.Instance.endOfNudgeScore);
+		}
+		panel.PanelButtonPressed();
+		done = true;
 	}
 
 	void CheckAllMovedOut()

@@ -553,8 +553,9 @@ public class ServerDataSender : MonoBehaviour
         try
         {
             // A topicID of 0 selects the overall high-score endpoint. Any other value selects the
-            // per-topic endpoint and adds topic_id and topic_stats.
-            string url = (item.topicID>0) ? GeneralData.TopicScore_URL: GeneralData.HighScore_URL;
+            // per-topic endpoint and adds topic_id and topic_stats. In nudge mode the topicID is the
+            // nudge table, sent to the nudge score endpoint as table.
+            string url = NudgeData.IsNudgeMode() ? GeneralData.NudgeScore_URL : (item.topicID>0) ? GeneralData.TopicScore_URL: GeneralData.HighScore_URL;
             HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Put, item);
             if (req != null)
             {
@@ -563,6 +564,8 @@ public class ServerDataSender : MonoBehaviour
                 req.AddField("public_id", GeneralData.Public_id);
                 if (item.topicID != 0)
                     req.AddField("topic_id", item.topicID.ToString());
+                if (NudgeData.IsNudgeMode())
+                    req.AddField("table", item.topicID.ToString());
 
                 req.AddField("score", item.score.ToString());
                 req.AddField("app_duration", item.uTime.ToString());

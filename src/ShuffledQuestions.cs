@@ -71,6 +71,9 @@ public class ShuffledQuestions
 
     public int GetCurrentQuestionIndex(int topicIndex, int round)
     {
+        // Nudge rounds come from the nudge sets, not the course's topics: no order kept for them.
+        if (topicIndex >= topics.Count)
+            return 0;
         RoundOrder roundOrder = topics[topicIndex].rounds[round];
         if (roundOrder.order.Count == 0)
             return 0;

@@ -66,6 +66,8 @@ public class SignIn : MonoBehaviour
         GeneralData.AvatarSprite_global = null;
         GeneralData.savedData.avatarSprite = string.Empty;
 
+        ProcessCommandLineParamaters();
+
         if (panelCountdownToStart != null) panelCountdownToStart.Close(true);
 
         if (signIn != null)

@@ -138,10 +138,11 @@ public class infobox : MonoBehaviour
     /// </summary>
 	public void OnClickRound1()
 	{
+        // round is 0 or 1, the same index used for a topic's round array. It is set first, so the
+        // editor's OnEnable shows the round chosen.
+        round = 0;
         round2.SetActive(false);
         round1.SetActive(true);
-        // round is 0 or 1, the same index used for a topic's round array.
-        round = 0;
 	}
 
     /// <summary>
@@ -149,9 +150,9 @@ public class infobox : MonoBehaviour
     /// </summary>
 	public void OnClickRound2()
 	{
+        round = 1;
         round1.SetActive(false);
         round2.SetActive(true);
-        round = 1;
 	}
 
     /// <summary>

@@ -18,17 +18,17 @@ namespace Tests
             return player;
         }
 
-        /// <summary>Another player of the course, signed in on the server, with a course score (PUT /scores); gives the public id.</summary>
-        public static string OtherPlayer(Server server, string email, int score, int seconds)
+        /// <summary>Another player of the course, signed in on the server, with a score (PUT /scores, or the path and fields given); gives the public id.</summary>
+        public static string OtherPlayer(Server server, string email, int score, int seconds, string mnemonic = "amll", string path = "/scores", params (string, string)[] more)
         {
             using HttpClient http = new HttpClient();
-            string Send(HttpMethod method, string path, params (string, string)[] fields) =>
-                http.Send(new HttpRequestMessage(method, server.Url + path) { Content = new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))) })
+            string Send(HttpMethod method, string to, params (string, string)[] fields) =>
+                http.Send(new HttpRequestMessage(method, server.Url + to) { Content = new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2))) })
                     .EnsureSuccessStatusCode().Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            string id = JsonDocument.Parse(Send(HttpMethod.Post, "/player_registrations", ("email", email), ("course_mnemonic", "amll")))
+            string id = JsonDocument.Parse(Send(HttpMethod.Post, "/player_registrations", ("email", email), ("course_mnemonic", mnemonic)))
                 .RootElement.GetProperty("player_registration").GetProperty("public_id").GetString();
             Send(HttpMethod.Put, "/player_registrations/" + id, ("confirmation_code_response", GameServer.ServerApp.LastPin(email)));
-            Send(HttpMethod.Put, "/scores", ("public_id", id), ("score", score.ToString()), ("app_duration", (seconds * 1000).ToString()), ("star_count", "3"));
+            Send(HttpMethod.Put, path, new[] { ("public_id", id), ("score", score.ToString()), ("app_duration", (seconds * 1000).ToString()), ("star_count", "3") }.Concat(more).ToArray());
             return id;
         }
 
@@ -82,6 +82,21 @@ namespace Tests
             Assert.Contains("Leaderboard/messageText: text \"The high score table is empty.\"", screen);
             Assert.DoesNotContain("Podium", screen);
             Assert.Contains("Leaderboard/Podium1/UI_Name: text \"Bob\"", player.Do("click Leaderboard/Tables/Total\nwait 1"));
+        }
+
+        [Fact]
+        public void NudgeTable_ShowsTheServersRowsOnFirstOpen_AndMyNudgeScoreGoesToThatTable()
+        {
+            using Server server = new Server();
+            string ned = OtherPlayer(server, "ned@example.com", 40, 0, "nudges", "/nudges/scores", ("table", "3"));
+            OtherPlayer(server, "ola@example.com", 25, 0, "nudges", "/nudges/scores", ("table", "3"));
+            string pin = server.Register("nia@example.com", "nudges");
+            using Player player = new Player("course", server.Url, null, "--LaunchedFromHub", "--UserName", "nia@example.com", "--PinNumber", pin, "--CourseMnemonic", "nudges");
+            string screen = player.Do("wait 4\ncall Leaderboards AddMyGlobalScore 3 35 1 0 false\nwait 1\nclick Continue_Welcome/Leaderboard\nwait 1\nclick Leaderboard/Tables/Streak\nwait 1");
+            Assert.Contains("Leaderboard/Podium1/UI_Name: text \"Ned\"", screen);
+            Assert.Contains("Places23/Podium2/UI_Name: text \"Nia\"", screen);
+            Assert.Contains("Places23/Podium3/UI_Name: text \"Ola\"", screen);
+            Assert.Contains("\"name\":\"Nia\"", server.Get("/nudges/scores/3/" + ned));
         }
     }
 }

@@ -202,7 +202,8 @@ namespace Player
             if (go == null)
             {
                 object value = arg == null ? null : Value(root, objects, m.GetParameters()[0].ParameterType, arg);
-                ((UnityEvent)EventField(root, objects, left)).AddPersistentListener(arg == null ? action : () => m.Invoke(target(), new[] { value }));
+                object ev = EventField(root, objects, left); // UnityEvent or UnityEvent<T> (InputField.onEndEdit): both take a no-arg call
+                ev.GetType().GetMethod("AddPersistentListener", new[] { typeof(UnityAction) }).Invoke(ev, new object[] { arg == null ? action : () => m.Invoke(target(), new[] { value }) });
                 return;
             }
             if (arg != null)
@@ -223,7 +224,10 @@ namespace Player
             object owner = Owner(root, objects, names, out int next);
             for (int i = next; i < names.Length; i++)
             {
-                FieldInfo f = owner.GetType().GetField(names[i]) ?? throw new ArgumentException("scene: no field " + target);
+                FieldInfo f = owner.GetType().GetField(names[i]);
+                PropertyInfo p = f == null ? owner.GetType().GetProperty(names[i]) : null; // an engine event property (onEndEdit)
+                if (p != null) { owner = p.GetValue(owner); continue; }
+                if (f == null) throw new ArgumentException("scene: no field " + target);
                 object inner = f.GetValue(owner) ?? Activator.CreateInstance(f.FieldType, true);
                 f.SetValue(owner, inner);
                 owner = inner;

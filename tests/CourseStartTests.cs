@@ -1,0 +1,207 @@
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The course app's start, sign-in and loading (jobs 1-5, 15, 16, 18) and the sign-in error screens.</summary>
+    public class CourseStartTests
+    {
+        const string Email = "sam@example.com";
+        const string Main = "Continue_Welcome/welcomeText: text \"Welcome\"";
+        const string EmailPanel = "SignIn/Email/SignIn: button";
+
+        /// <summary>Starts the course as the hub launches it (signed in without typing), with the PIN the server mailed.</summary>
+        static Player FromHub(Server server, string dataDir = null, string pin = null) =>
+            new Player("course", server.Url, dataDir, "--LaunchedFromHub", "--UserName", Email, "--PinNumber", pin ?? server.Register(Email, "amll"));
+
+        static string TypeEmail(Player player, string email = Email) => player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 1");
+
+        static string TypePin(Player player, string pin) => player.Do($"type SignIn/EnterPin/pin {pin}\nclick SignIn/EnterPin/Next\nwait 2");
+
+        static string PublicId(Player player) => Regex.Match(player.Log, @"public_id=(\w+)").Groups[1].Value;
+
+        [Fact] // job 1
+        public void StartUp_ShowsTheSignIn_PingsTheServer_AndTheSelfTestFindsAMissingLink()
+        {
+            using Server server = new Server();
+            using (Player player = new Player("course", server.Url))
+            {
+                string screen = player.Do("wait 1");
+                Assert.Contains(EmailPanel, screen);
+                Assert.DoesNotContain("NoInternetPanel", screen);
+                Assert.DoesNotContain("InternalError", screen);
+                Assert.Matches("\\{\"pong\":\"\\d+\"\\}", player.Log);
+            }
+            using Player broken = new Player("course", server.Url, null, "--set", "GeneralData.quitDialog = null");
+            Assert.Contains("quitDialog ==null", broken.Do("wait 1"));
+        }
+
+        [Fact] // job 2
+        public void EmailThenThePinFromTheMail_SignsInToTheMainScreen()
+        {
+            using Server server = new Server();
+            using Player player = new Player("course", server.Url);
+            Assert.Contains("SignIn/EnterPin/pin: input", TypeEmail(player));
+            Assert.Contains(Main, TypePin(player, GameServer.ServerApp.LastPin(Email)));
+        }
+
+        [Fact] // job 3
+        public void LaunchedFromTheHub_SignsInWithoutTyping_AndAWrongPinFromTheHubShowsTheError()
+        {
+            using Server server = new Server();
+            using (Player player = FromHub(server))
+                Assert.Contains(Main, player.Do("wait 3"));
+            using Player wrong = FromHub(server, null, "000000");
+            Assert.Contains("The pin you entered was incorrect", wrong.Do("wait 2"));
+        }
+
+        [Fact] // job 4
+        public void Loading_MergesTheSession_DownloadsAndSavesTheQuestions()
+        {
+            using Server server = new Server();
+            using Player player = FromHub(server);
+            Assert.Contains(Main, player.Do("wait 3"));
+            Assert.Contains("/session/" + PublicId(player), player.Log);
+            string saved = File.ReadAllText(Path.Combine(player.DataDir, "GameDataJSON_Data.json"));
+            Assert.Contains("\"topicID\"", saved);
+            Assert.Contains("Round1Intro", player.Do("click Continue_Welcome/Play\nwait 1\nclick VideoPanel/Skip\nwait 1"));
+        }
+
+        [Fact] // job 4: a newer app version required by the server's questions
+        public void NewerMinAppVersion_ShowsTheUpdateScreen_WhoseButtonOpensTheStoreAndQuits()
+        {
+            string dir = Player.NewDataDir();
+            string questions = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "questions.json"));
+            File.WriteAllText(Path.Combine(dir, "questions.json"), "{\"min_app_version\":\"9.0.0\"," + questions.TrimStart().Substring(1));
+            using Server server = new Server("--data-dir", dir);
+            using Player player = FromHub(server);
+            string screen = player.Do("wait 3");
+            Assert.Contains("UpdateVersion/Update: button", screen);
+            Assert.DoesNotContain(Main, screen);
+            player.Do("click UpdateVersion/Update");
+            Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.course.amll", player.Log);
+        }
+
+        [Fact] // job 4: device reset asked for by the server
+        public void DeviceReset_Logout_SignsThePlayerOut_AndIsConfirmedOnce()
+        {
+            using Server server = new Server();
+            string dataDir, id;
+            using (Player player = FromHub(server)) { player.Do("wait 3"); dataDir = player.DataDir; id = PublicId(player); }
+            GameServer.ServerApp.RequestReset(id, "logout");
+            using (Player again = new Player("course", server.Url, dataDir))
+            {
+                Assert.Contains(EmailPanel, again.Do("wait 3"));
+                Assert.DoesNotContain(Main, again.Do(""));
+            }
+            using Player third = new Player("course", server.Url, dataDir);
+            Assert.Contains(EmailPanel, third.Do("wait 2"));
+        }
+
+        [Fact] // job 5
+        public void MainScreen_AvatarChoice_IsShownAndSentToTheServer()
+        {
+            using Server server = new Server();
+            using Player player = FromHub(server);
+            player.Do("wait 3\nclick Continue_Welcome/Avatar\nwait 1");
+            Assert.Contains(Main, player.Do("click ChooseAvatar/Avatars/avatar2\nclick ChooseAvatar/Done\nwait 2"));
+            using HttpClient http = new HttpClient();
+            http.PutAsync(server.Url + "/scores", new FormUrlEncodedContent(new Dictionary<string, string> { { "public_id", PublicId(player) }, { "score", "10" }, { "app_duration", "1000" } })).Result.EnsureSuccessStatusCode();
+            Assert.Contains("\"avatarName\":\"avatar2\"", server.Get("/scores/" + PublicId(player)));
+        }
+
+        [Fact] // job 15
+        public void Translation_ShowsTheLanguageFilesText_ForAKey()
+        {
+            using Server server = new Server();
+            using Player player = new Player("course", server.Url, null, "--set", "GeneralData/Canvas/SignIn/Email/title: TextMeshProUGUI",
+                "--set", "GeneralData/Canvas/SignIn/Email/title.TextMeshProUGUI.text = [Error Oops...]");
+            Assert.Contains("SignIn/Email/title: text \"Oops... \"", player.Do("wait 1"));
+            Assert.DoesNotContain("Missing Translation", player.Log);
+        }
+
+        [Fact] // job 16
+        public void Escape_TogglesTheQuitDialog_AndSignOut_ClearsTheSavedLogin()
+        {
+            using Server server = new Server();
+            string dataDir;
+            using (Player player = FromHub(server))
+            {
+                player.Do("wait 3");
+                Assert.Contains("QuitDialog/SignOut: button", player.Do("key Escape"));
+                Assert.DoesNotContain("QuitDialog/SignOut", player.Do("key Escape"));
+                player.Do("key Escape\nclick QuitDialog/SignOut");
+                dataDir = player.DataDir;
+            }
+            using Player again = new Player("course", server.Url, dataDir);
+            Assert.Contains("SignIn/Email/email: input \"\"", again.Do("wait 1"));
+        }
+
+        [Fact] // job 18
+        public void PushServiceId_IsRegisteredForTheSignedInPlayer()
+        {
+            using Server server = new Server();
+            using Player player = FromHub(server);
+            player.Do("wait 3");
+            Assert.Matches("^[0-9a-f-]{36}$", Assert.Single(GameServer.ServerApp.Records(Email, "onesignal"))["onesignal_user_id"]);
+        }
+
+        [Fact]
+        public void EmptyEmail_IsRefusedWithItsMessage_AndTryAgainGoesBack()
+        {
+            using Server server = new Server();
+            using Player player = new Player("course", server.Url);
+            Assert.Contains("Please enter your email address to sign in.", player.Do("click SignIn/Email/SignIn\nwait 1"));
+            Assert.Contains(EmailPanel, player.Do("click SignIn/ServerError/TryAgain\nwait 1"));
+            Assert.DoesNotContain("SendLoginRequest", player.Log);
+        }
+
+        [Fact]
+        public void WrongPin_ShowsTheError_AndTryAgainReturnsToThePin()
+        {
+            using Server server = new Server();
+            using Player player = new Player("course", server.Url);
+            TypeEmail(player);
+            Assert.Contains("The pin you entered was incorrect", TypePin(player, "000000"));
+            Assert.Contains("SignIn/EnterPin/Next", player.Do("click SignIn/ServerError/TryAgain\nwait 1"));
+            Assert.Contains(Main, TypePin(player, GameServer.ServerApp.LastPin(Email)));
+        }
+
+        [Fact]
+        public void CourseNotStarted_ShowsTheCountdownScreen()
+        {
+            using Server server = new Server("--course-start", "amll=+90");
+            using Player player = new Player("course", server.Url);
+            string screen = TypeEmail(player);
+            Assert.Contains("SignIn/Countdown/TryAgain", screen);
+            Assert.DoesNotContain("EnterPin", screen);
+            Assert.Contains(EmailPanel, player.Do("click SignIn/Countdown/TryAgain\nwait 1"));
+        }
+
+        [Fact]
+        public void ServerUnreachable_ShowsTheConnectionError_AndTryAgainGoesBack()
+        {
+            using Player player = new Player("course", "http://127.0.0.1:9");
+            Assert.Contains("I can't connect to the internet, so you can't sign in.", TypeEmail(player));
+            Assert.Contains("SignIn/Email/email: input \"sam@example.com\"", player.Do("click SignIn/ServerError/TryAgain\nwait 1"));
+        }
+
+        [Fact]
+        public void SecondStart_WithTheSameData_FindsThePlayerSignedIn()
+        {
+            using Server server = new Server();
+            string dataDir;
+            using (Player player = new Player("course", server.Url))
+            {
+                TypeEmail(player);
+                TypePin(player, GameServer.ServerApp.LastPin(Email));
+                player.Do("key Escape\nclick QuitDialog/Quit");
+                dataDir = player.DataDir;
+            }
+            using Player again = new Player("course", server.Url, dataDir);
+            Assert.Contains(Main, again.Do("wait 2"));
+            Assert.DoesNotContain("SendLoginRequest", again.Log);
+        }
+    }
+}
