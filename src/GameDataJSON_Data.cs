@@ -89,7 +89,8 @@ public class GameDataJSON_Data
 
     public bool HasLoadedData()
     {
-        return quiz != null && quiz.topic != null && quiz.topic.Count > 0;
+        // A nudges course holds its topics in its nudge question sets.
+        return quiz != null && quiz.topic != null && (quiz.topic.Count > 0 || nudges_questions.Exists(s => s.quiz != null && s.quiz.topic.Count > 0));
     }
 
     public void CreateMinigameQuestionsList(int shuffleFrom)

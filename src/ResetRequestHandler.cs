@@ -89,9 +89,8 @@ public static class ResetRequestHandler
     {
         if ((requested & ResetTypes.logout) != 0)
         {
-            GeneralData.LoggedIn = false;
+            GeneralData.Instance.ResetLogin();   // also ends a silent sign-in with kept credentials
             GeneralData.KeepLoggedIn = false;
-            GeneralData.UserEnteredPin = string.Empty;
         }
     }
 

@@ -113,7 +113,8 @@ public class UpdateQuestions : PlaceholderPanel
 		}
         else
         { 
-			GeneralData.GetServerQuestionsData(OnGetLatestQuestionsFinished);
+			// The nudge versions first; their reply asks for the questions.
+			GeneralData.GetServerNudgesVersionsData(OnGetLatestNudgesQuestionsFinished);
         }
 	}
 
@@ -220,6 +221,8 @@ public class UpdateQuestions : PlaceholderPanel
 					GeneralData.savedData.nudgesVersions = new NudgesVersions();
 
 					GeneralData.FromJsonOverwrite(response.DataAsText, GeneralData.savedData.nudgesVersions);
+					// Kept on the device: the loader's next pass reloads the saved data.
+					GeneralData.Save_SavedData();
 					// The questions request is only sent after nudge versions have been stored.
 					GeneralData.GetServerQuestionsData(OnGetLatestQuestionsFinished);
 				}

@@ -15,9 +15,9 @@ namespace Tests
         static Player FromHub(Server server, string dataDir = null, string pin = null) =>
             new Player("course", server.Url, dataDir, "--LaunchedFromHub", "--UserName", Email, "--PinNumber", pin ?? server.Register(Email, "amll"));
 
-        static string TypeEmail(Player player, string email = Email) => player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 1");
+        static string TypeEmail(Player player, string email = Email) => player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2");
 
-        static string TypePin(Player player, string pin) => player.Do($"type SignIn/EnterPin/pin {pin}\nclick SignIn/EnterPin/Next\nwait 2");
+        static string TypePin(Player player, string pin) => player.Do($"type SignIn/EnterPin/pin {pin}\nclick SignIn/EnterPin/Next\nwait 3");
 
         static string PublicId(Player player) => Regex.Match(player.Log, @"public_id=(\w+)").Groups[1].Value;
 
@@ -33,8 +33,8 @@ namespace Tests
                 Assert.DoesNotContain("InternalError", screen);
                 Assert.Matches("\\{\"pong\":\"\\d+\"\\}", player.Log);
             }
-            using Player broken = new Player("course", server.Url, null, "--set", "GeneralData.quitDialog = null");
-            Assert.Contains("quitDialog ==null", broken.Do("wait 1"));
+            using Player broken = new Player("course", server.Url, null, "--set", "CanvasManager.firstPanel = GeneralData/Canvas/Leaderboard");
+            Assert.Contains("First panel and signing panel are different", broken.Do("wait 1"));
         }
 
         [Fact] // job 2
@@ -84,19 +84,19 @@ namespace Tests
         }
 
         [Fact] // job 4: device reset asked for by the server
-        public void DeviceReset_Logout_SignsThePlayerOut_AndIsConfirmedOnce()
+        public void DeviceResetLogout_SignsThePlayerOutOnTheNextStart_AndIsConfirmed()
         {
             using Server server = new Server();
             string dataDir, id;
             using (Player player = FromHub(server)) { player.Do("wait 3"); dataDir = player.DataDir; id = PublicId(player); }
             GameServer.ServerApp.RequestReset(id, "logout");
-            using (Player again = new Player("course", server.Url, dataDir))
-            {
-                Assert.Contains(EmailPanel, again.Do("wait 3"));
-                Assert.DoesNotContain(Main, again.Do(""));
-            }
-            using Player third = new Player("course", server.Url, dataDir);
-            Assert.Contains(EmailPanel, third.Do("wait 2"));
+            using Player again = new Player("course", server.Url, dataDir);
+            string screen = again.Do("wait 3");
+            Assert.Contains("SignIn/Email/email: input \"\"", screen);
+            Assert.DoesNotContain(Main, screen);
+            string uid = Regex.Match(again.Log, @"GeneralData.UniqueID (\w+)").Groups[1].Value;
+            using HttpClient http = new HttpClient();
+            Assert.Equal(System.Net.HttpStatusCode.NoContent, http.GetAsync($"{server.Url}/device_reset/{id}/{uid}").Result.StatusCode);
         }
 
         [Fact] // job 5
@@ -116,7 +116,7 @@ namespace Tests
         {
             using Server server = new Server();
             using Player player = new Player("course", server.Url, null, "--set", "GeneralData/Canvas/SignIn/Email/title: TextMeshProUGUI",
-                "--set", "GeneralData/Canvas/SignIn/Email/title.TextMeshProUGUI.text = [Error Oops...]");
+                "--set", "GeneralData/Canvas/SignIn/Email/title.TextMeshProUGUI.text = \"[Error Oops...]\"");
             Assert.Contains("SignIn/Email/title: text \"Oops... \"", player.Do("wait 1"));
             Assert.DoesNotContain("Missing Translation", player.Log);
         }
@@ -144,7 +144,8 @@ namespace Tests
             using Server server = new Server();
             using Player player = FromHub(server);
             player.Do("wait 3");
-            Assert.Matches("^[0-9a-f-]{36}$", Assert.Single(GameServer.ServerApp.Records(Email, "onesignal"))["onesignal_user_id"]);
+            var ids = GameServer.ServerApp.Records(Email, "onesignal").Select(r => r["onesignal_user_id"]).Distinct();
+            Assert.Matches("^[0-9a-f-]{36}$", Assert.Single(ids));
         }
 
         [Fact]

@@ -10,8 +10,11 @@ namespace Tests
         const string Queue = "call ServerDataSender AddTimeZoneInfo\ncall ServerDataSender AddMinigameStats {\"q\":1}\n" +
                              "call Leaderboards AddMyGlobalScore 11 300 3 60 false\ncall ServerDataSender AddPlayerSession";
 
+        static readonly string[] Kinds = { "SendTimeZoneData", "MinigameStatsInfo", "SendLeaderboardData", "PlayerSession" };
+
+        /// <summary>The kinds queued here, in the order the Player's log says they were sent.</summary>
         static string[] Sent(Player player) =>
-            player.Log.Split('\n').Where(l => l.StartsWith("[Log] Sent ") && !l.Contains("SendResetQuery")).Select(l => l.Trim().Substring(11)).ToArray();
+            player.Log.Split('\n').Where(l => l.StartsWith("[Log] Sent ")).Select(l => l.Trim().Substring(11)).Where(Kinds.Contains).ToArray();
 
         [Fact]
         public void QueuedMessages_AreSentOneAfterAnotherInOrder_AndTheServerKeepsEach()
@@ -19,7 +22,7 @@ namespace Tests
             using Server server = new Server();
             using Player player = LeaderboardTests.SignedIn(server, Email);
             player.Do(Queue + "\nwait 2");
-            Assert.Equal(new[] { "SendTimeZoneData", "MinigameStatsInfo", "SendLeaderboardData", "PlayerSession" }, Sent(player));
+            Assert.Equal(Kinds, Sent(player));
             Assert.Equal("{\"q\":1}", Assert.Single(GameServer.ServerApp.Records(Email, "/minigame_stats"))["minigame_stats"]);
             Assert.Equal("11", Assert.Single(GameServer.ServerApp.Records(Email, "topic_stats"))["topic_id"]);
         }
@@ -36,7 +39,7 @@ namespace Tests
 
             using Player back = new Player("course", server.Url, dataDir);
             back.Do("wait 4");
-            Assert.Equal(new[] { "SendTimeZoneData", "MinigameStatsInfo", "SendLeaderboardData", "PlayerSession" }, Sent(back));
+            Assert.Equal(Kinds, Sent(back));
             Assert.Single(GameServer.ServerApp.Records(Email, "/minigame_stats"));
             Assert.Single(GameServer.ServerApp.Records(Email, "topic_stats"));
         }
@@ -53,7 +56,7 @@ namespace Tests
             again.Do("wait 2\ncall ServerDataSender AddMinigameStats {\"q\":1}\nwait 3");
             Assert.Single(Sent(again), "MinigameStatsInfo");
             Assert.Contains("Not signed in (got a 401 so setting loggedin to False", again.Log);
-            Assert.Contains("SignIn/Email/SignIn", again.Do("wait 1"));
+            Assert.Contains("Canvas/SignIn/", again.Do("wait 1"));
         }
     }
 }

@@ -12,9 +12,9 @@ namespace Tests
         /// <summary>A player of the pulse course, launched from the hub, with the survey open on its first page.</summary>
         static Player AtSurvey(Server server, string email, string url = null)
         {
-            string pin = server.Register(email, "amll");
-            Player player = new Player("course", url ?? server.Url, null);
-            player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2\ntype EnterPin/pin {pin}\nclick EnterPin/Next\nwait 3");
+            string pin = server.Register(email, "pulse");
+            Player player = new Player("course", url ?? server.Url, null, "--LaunchedFromHub", "--UserName", email, "--PinNumber", pin, "--CourseMnemonic", "pulse");
+            player.Do("wait 5");
             Assert.Contains("Survey/title: text \"Pulse Survey\"", player.Do("click Continue_Welcome/Survey\nwait 2"));
             return player;
         }
@@ -28,7 +28,7 @@ namespace Tests
         [Fact]
         public void Survey_IsFetched_EveryPageAnswered_AnswersAndCompletionSent()
         {
-            using Server server = new Server("--data-dir", "/tmp/survey/data");
+            using Server server = new Server();
             using Player player = AtSurvey(server, "pulse.taker@example.com");
             string screen = player.Do("wait 0");
             Assert.Contains("Survey/Logos/Logo: image", screen);   // the logo from the "pulse" bundle
@@ -45,7 +45,7 @@ namespace Tests
             Assert.Equal("{\"selectors\":[\"Corporate\",\"Payments\"],\"stars\":[4,2],\"radio\":[1],\"scale\":[{\"value\":3,\"comment\":\"Good videos\"}]}",
                 server.Get("/session/" + id));
             JsonElement progress = JsonDocument.Parse(server.Get("/progress/" + id)).RootElement;
-            Assert.Equal("amll", progress.GetProperty("mnemonic").GetString());
+            Assert.Equal("pulse", progress.GetProperty("mnemonic").GetString());
             Assert.Equal(3, progress.GetProperty("appType").GetInt32());   // PULSE_SURVEY
             Assert.Equal(5, progress.GetProperty("status").GetInt32());    // completeDone
         }
@@ -53,7 +53,7 @@ namespace Tests
         [Fact]
         public void NextIsRefused_UntilTheShownDropdownsAndEveryStarRowAreAnswered_AndTheCascadeFollowsTheChoice()
         {
-            using Server server = new Server("--data-dir", "/tmp/survey/data");
+            using Server server = new Server();
             using Player player = AtSurvey(server, "pulse.checker@example.com");
             Assert.Contains("Division/unanswered: text \"Please select your division\"", player.Do("click Survey/Buttons/Next"));
 
@@ -74,7 +74,7 @@ namespace Tests
         [Fact]
         public void AFailedSend_OffersRetry_AndTheRetrySendsTheAnswers()
         {
-            using Server server = new Server("--data-dir", "/tmp/survey/data");
+            using Server server = new Server();
             using Relay relay = new Relay(server.Url);
             using Player player = AtSurvey(server, "pulse.offline@example.com", relay.Url);
             player.Do(ToEnding);

@@ -33,7 +33,7 @@ namespace Player
                 switch (verb)
                 {
                     case "show": output.Write(Show()); break;
-                    case "click": Click(Find(arg)); break;
+                    case "click": Click(Find(rest == null ? arg : arg + " " + rest)); break;   // a name may hold spaces
                     case "type": Type(Find(arg), rest ?? ""); break;
                     case "call": Call(arg, rest); break;
                     case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;

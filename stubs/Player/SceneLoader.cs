@@ -206,10 +206,13 @@ namespace Player
                 ev.GetType().GetMethod("AddPersistentListener", new[] { typeof(UnityAction) }).Invoke(ev, new object[] { arg == null ? action : () => m.Invoke(target(), new[] { value }) });
                 return;
             }
-            if (arg != null)
+            // A call on the control's own component (left.Type.Method): a copy calls its own, as Unity re-points it.
+            bool own = names.Length == 3 && names[0] == left;
+            if (arg != null || own)
             {
                 SceneCall sc = go.AddComponent<SceneCall>();
-                sc.target = target; sc.method = m; sc.argument = Value(root, objects, m.GetParameters()[0].ParameterType, arg);
+                sc.target = target; sc.method = m; sc.own = own ? type : null;
+                sc.argument = arg == null ? null : Value(root, objects, m.GetParameters()[0].ParameterType, arg);
                 action = sc.Call;
             }
             Toggle toggle = go.GetComponent<Toggle>();
@@ -355,7 +358,9 @@ namespace Player
         public Func<object> target;
         public MethodInfo method;
         public object argument;
+        public Type own;
 
-        public void Call() => method.Invoke(method.IsStatic ? null : target(), new[] { argument });
+        public void Call() => method.Invoke(method.IsStatic ? null : own != null ? GetComponent(own) : target(),
+            method.GetParameters().Length == 0 ? null : new[] { argument });
     }
 }
