@@ -57,7 +57,7 @@ namespace Tests
         }
 
         [Fact] // job 4
-        public void Loading_MergesTheSession_DownloadsAndSavesTheQuestions()
+        public void Loading_FetchesTheSession_SavesTheDownloadedQuestions_AndPlayOpensTheFirstTopic()
         {
             using Server server = new Server();
             using Player player = FromHub(server);

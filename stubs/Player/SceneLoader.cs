@@ -242,7 +242,7 @@ namespace Player
         public static void Fill(GameObject root)
         {
             Queue<Component> work = new Queue<Component>(root.GetComponentsInChildren<Component>(true).Where(c => c.GetType().Assembly == game));
-            HashSet<Component> done = new HashSet<Component>();
+            HashSet<Component> done = new HashSet<Component>(ReferenceEqualityComparer.Instance);
             while (work.Count > 0)
             {
                 Component c = work.Dequeue();
@@ -252,7 +252,14 @@ namespace Player
         }
 
         /// <summary>Fields the scene leaves empty ("= null"): Fill does not fill them.</summary>
-        static readonly HashSet<(object, FieldInfo)> empty = new HashSet<(object, FieldInfo)>();
+        static readonly HashSet<(object, FieldInfo)> empty = new HashSet<(object, FieldInfo)>(new ByReference());
+
+        /// <summary>Owners compared as objects, not by a project class's own Equals (which may read unset fields).</summary>
+        sealed class ByReference : IEqualityComparer<(object, FieldInfo)>
+        {
+            public bool Equals((object, FieldInfo) a, (object, FieldInfo) b) => ReferenceEquals(a.Item1, b.Item1) && a.Item2 == b.Item2;
+            public int GetHashCode((object, FieldInfo) k) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(k.Item1) ^ k.Item2.GetHashCode();
+        }
 
         static bool Serialized(FieldInfo f) =>
             !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
