@@ -135,7 +135,6 @@ namespace BestHTTP
 
         void PostFragment(HTTPResponse response, byte[] fragment, bool last, long read, long length)
         {
-            if (last) Interlocked.Decrement(ref InFlight);
             UnityEngine.EngineHost.Post(() =>
             {
                 OnProgress?.Invoke(this, read, length);
@@ -144,16 +143,17 @@ namespace BestHTTP
                 State = last ? HTTPRequestStates.Finished : HTTPRequestStates.Processing;
                 Invoke(response);
             });
+            if (last) Interlocked.Decrement(ref InFlight);
         }
 
         void Finish(HTTPRequestStates state, HTTPResponse response, Exception ex)
         {
-            Interlocked.Decrement(ref InFlight);
             UnityEngine.EngineHost.Post(() =>
             {
                 State = state; Response = response; Exception = ex;
                 Invoke(response);
             });
+            Interlocked.Decrement(ref InFlight);
         }
 
         // As BestHTTP does, an exception thrown by the callback is logged, not passed on.

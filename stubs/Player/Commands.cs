@@ -52,15 +52,16 @@ namespace Player
             return !EngineHost.QuitRequested;
         }
 
-        /// <summary>Runs frames for that many simulated seconds; while HTTP requests are out, frames keep pace with the clock so replies arrive in time.</summary>
+        /// <summary>Runs frames for that many simulated seconds. The clock waits for HTTP requests that are
+        /// out (up to 2 s each frame), so a reply arrives in the frame after its request, however slow the machine.</summary>
         public void Wait(float seconds)
         {
             int frames = Math.Max(1, (int)Math.Round(seconds / EngineHost.FrameStep));
             for (int i = 0; i < frames && !EngineHost.QuitRequested; i++)
             {
+                for (int ms = 0; ms < 2000 && HTTPManager.GetGeneralStatistics(StatisticsQueryFlags.All).ActiveConnections > 0; ms += 2)
+                    System.Threading.Thread.Sleep(2);
                 EngineHost.Frame();
-                if (HTTPManager.GetGeneralStatistics(StatisticsQueryFlags.All).ActiveConnections > 0)
-                    System.Threading.Thread.Sleep((int)(EngineHost.FrameStep * 1000));
             }
         }
 
