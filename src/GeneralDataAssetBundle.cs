@@ -178,6 +178,8 @@ public class GeneralDataAssetBundle : MonoBehaviour
 
     public void LoadMinigame(string levelName, LoadMinigameCallback loadMinigameCallback, bool wait = true)
     {
+        finished = !wait;
+        StartCoroutine(BeginMinigame(levelName, loadMinigameCallback));
     }
 
     private IEnumerator BeginMinigame(string levelName, LoadMinigameCallback loadMinigameCallback)

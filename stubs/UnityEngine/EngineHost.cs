@@ -114,7 +114,6 @@ namespace UnityEngine
             Application.ResetState();
             PlayerPrefs.cache = null;
             Random.InitState(Environment.TickCount);
-            SceneManagement.SceneManager.scenes.Clear();
         }
 
         internal static void Write(LogType type, string message)
@@ -426,8 +425,21 @@ namespace UnityEngine
                 if (t == typeof(Behaviour)) ((Behaviour)dst).enabledRaw = ((Behaviour)src).enabled;
                 if (engineBases.Contains(t)) continue;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    f.SetValue(dst, Remap(f.GetValue(src), map));
+                {
+                    object v = f.GetValue(src);
+                    // An object of a project class Unity cannot serialize is not copied: the copy keeps its own.
+                    if (v != null && f.GetValue(dst) != null && Unserializable(v)) continue;
+                    f.SetValue(dst, Remap(v, map));
+                }
             }
+        }
+
+        static bool Unserializable(object v)
+        {
+            Type t = v.GetType();
+            string ns = t.Namespace ?? "";
+            return !(v is string || v is Object || v is Delegate || v is Array || t.IsValueType || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                || t.IsDefined(typeof(SerializableAttribute), false) || ns.StartsWith("System") || ns.StartsWith("UnityEngine") || ns.StartsWith("TMPro"));
         }
 
         static object Remap(object v, Dictionary<object, object> map)

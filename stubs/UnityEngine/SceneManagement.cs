@@ -1,8 +1,5 @@
-// Stand-in for UnityEngine.SceneManagement: scenes loaded additively by name are empty (no scene files
-// exist here); the AsyncOperation is done on the next frame.
-using System.Collections.Generic;
-using System.Linq;
-
+// Stand-in for UnityEngine.SceneManagement. No scene file or asset bundle exists here, so, as Unity does
+// for a scene it cannot find, LoadSceneAsync logs an error and returns null.
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
@@ -10,33 +7,18 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal string sceneName;
-        internal List<GameObject> roots;
         public string name => sceneName;
-        public bool IsValid() => roots != null;
-        public bool isLoaded => roots != null && SceneManager.scenes.Contains(sceneName);
-        public GameObject[] GetRootGameObjects() => roots == null ? new GameObject[0] : roots.Where(g => g).ToArray();
+        public GameObject[] GetRootGameObjects() => new GameObject[0];
     }
 
     public static class SceneManager
     {
-        internal static readonly List<string> scenes = new List<string>();
-        static readonly Dictionary<string, List<GameObject>> roots = new Dictionary<string, List<GameObject>>();
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            if (mode == LoadSceneMode.Single) { Application.LoadLevel(sceneName); scenes.Clear(); }
-            if (!scenes.Contains(sceneName)) scenes.Add(sceneName);
-            roots[sceneName] = new List<GameObject>();
-            return new AsyncOperation();
+            Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+            return null;
         }
-        public static Scene GetSceneByName(string name) =>
-            scenes.Contains(name) ? new Scene { sceneName = name, roots = roots[name] } : new Scene { sceneName = name };
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            if (scene.roots != null) foreach (GameObject g in scene.roots.ToList()) Object.Destroy(g);
-            scenes.Remove(scene.name);
-            return new AsyncOperation();
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+        public static Scene GetSceneByName(string name) => new Scene { sceneName = name };
+        public static AsyncOperation UnloadSceneAsync(Scene scene) => null;
     }
 }
