@@ -52,7 +52,7 @@ namespace Tests
                 if (screen.Contains("\"Alex Moore\""))   // Refer is right: the passport checks out, address and funds do not
                 {
                     screen = player.Do("click Tab1/Good\nclick Tab2/No\nclick Tab3/No\nclick Minigame_amll/Refer\nwait 3");
-                    Assert.Contains("WrongPopup/explanationText: text \"<color=#FFF568>Explanation:</color>\nYou got passport, address and funds correct and correctly answered <b><i><nobr>REFER", screen);
+                    Assert.Contains("WrongPopup/explanationText: text \"<color=#FFF568>Explanation:</color>\\nYou got passport, address and funds correct and correctly answered <b><i><nobr>REFER", screen);
                 }
                 else   // Jo Bloggs: accepting an expired passport is wrong
                 {

@@ -154,6 +154,9 @@ namespace Player
             return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>A text on one line: its line breaks written as \n.</summary>
+        static string Quote(string text) => "\"" + (text ?? "").Replace("\r", "").Replace("\n", "\\n") + "\"";
+
         /// <summary>The active objects with their texts, inputs, toggles, buttons and pictures, one a line, and an empty line.</summary>
         public static string Show()
         {
@@ -169,9 +172,9 @@ namespace Player
                         if (c is Behaviour b && !b.enabled) continue;
                         switch (c)
                         {
-                            case Text x: items.Add("text \"" + x.text + "\""); break;
-                            case TMP_Text x: items.Add("text \"" + x.text + "\""); break;
-                            case InputField x: items.Add("input \"" + x.text + "\""); break;
+                            case Text x: items.Add("text " + Quote(x.text)); break;
+                            case TMP_Text x: items.Add("text " + Quote(x.text)); break;
+                            case InputField x: items.Add("input " + Quote(x.text)); break;
                             case Toggle x: items.Add("toggle " + (x.isOn ? "on" : "off") + (x.interactable ? "" : " (disabled)")); break;
                             case Button x: items.Add("button" + (x.interactable ? "" : " (disabled)")); break;
                             case TMP_Dropdown x: items.Add("dropdown " + x.value + (x.options.Count > x.value && x.value >= 0 ? " \"" + x.options[x.value].text + "\"" : "")); break;
