@@ -7,14 +7,13 @@ namespace Tests
     /// FCAC), each chosen by GeneralData.MinigameSetup for the course whose mnemonic ends its panel's name.</summary>
     public class MinigameTests
     {
-        /// <summary>A player of that course signed in, with the course's question data saved on the device from an
-        /// earlier session, every quiz topic behind them (a call: the next topic is the minigame's, id 100), past the
+        /// <summary>A player of that course signed in (the course's question data fetched as it signs in), every quiz
+        /// topic behind them (a call: the next topic is the minigame's, id 100), past the
         /// minigame's intro: the minigame's first screen.</summary>
         static Player AtMinigame(Server server, string mnemonic, string email, out string screen, float wait = 1)
         {
             string pin = server.Register(email, mnemonic);
             string data = Player.NewDataDir();
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "questions.json"), Path.Combine(data, "GameDataJSON_Data.json"));
             Player player = new Player("course", server.Url, data, "--set", "CourseDataLoader.courseData.CourseMnemonic = " + mnemonic);
             screen = player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2\ntype EnterPin/pin {pin}\nclick EnterPin/Next\nwait 3");
             if (screen.Contains("ChooseAvatar/Done")) player.Do("click ChooseAvatar/Done\nwait 3");
