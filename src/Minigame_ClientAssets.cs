@@ -126,10 +126,6 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
     {
     }
 
-    /// <summary>
-    /// questionCount is decremented here and also in NextQuestion, which calls this method, so each
-    /// move to the next question lowers it by 2.
-    /// </summary>
     public void FinishedMoveOutMinigame()
     {
         questionCount--;
@@ -250,8 +246,6 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
 
     public void NextQuestion()
     {
-        questionCount--;
-
         FinishedMoveOutMinigame();
     }
 

@@ -251,7 +251,6 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
 
     public void NextQuestion()
     {
-        questionCount--;
         FinishedMoveOutMinigame();
     }
 

@@ -249,7 +249,6 @@ public class Minigame_MarketAbuse : MonoBehaviour, IPointerDownHandler
 
     public void NextQuestion()
     {
-        questionCount--;
         FinishedMoveOutMinigame();
     }
 

@@ -66,9 +66,9 @@ namespace Tests
             Assert.Contains($"Explanation/text: text \"{explanation}\"", screen);
             screen = player.Do($"click Explanation/GotIt\nclick {panel}/Next");
             Assert.DoesNotContain("Mark(Clone)", screen);   // the marks have gone with the question
-            for (int question = 3; question <= 5; question++)
+            for (int question = 3; question <= 10; question++)
                 screen = player.Do($"click {panel}/Reply\nclick {panel}/Next");
-            Assert.Contains("SummaryBox/text: text \"You got 4 right out of 5\"", screen);
+            Assert.Contains("SummaryBox/text: text \"You got 9 right out of 10\"", screen);
             Assert.Contains("GameOver/Continue", player.Do("click SummaryBox/Continue\nwait 2"));
         }
 
