@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent / UnityEvent<T0>.
-// Persistent calls (the ones a scene sets up) run before runtime listeners, as in Unity;
-// RemoveAllListeners drops only the runtime ones.
+// Persistent calls (the ones a scene sets up) run before runtime listeners, as in Unity.
 using System;
 using System.Collections.Generic;
 
@@ -15,9 +14,6 @@ namespace UnityEngine.Events
         protected List<Delegate> m_PersistentCalls = new List<Delegate>();
         protected List<Delegate> m_Calls = new List<Delegate>();
 
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-
         protected Delegate[] Snapshot()
         {
             var all = new Delegate[m_PersistentCalls.Count + m_Calls.Count];
@@ -31,7 +27,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
         // What a scene's Inspector entry would add (used by the Player's scene set-up).
         public void AddPersistentListener(UnityAction call) { m_PersistentCalls.Add(call); }
 
@@ -45,7 +40,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
         public void AddPersistentListener(UnityAction<T0> call) { m_PersistentCalls.Add(call); }
         // A scene entry that ignores the argument (a method with no parameter or a fixed one).
         public void AddPersistentListener(UnityAction call) { m_PersistentCalls.Add(call); }

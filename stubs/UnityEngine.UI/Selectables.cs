@@ -49,8 +49,6 @@ namespace UnityEngine.UI
         // Explicit navigation gives its target; the automatic layout search is not simulated.
         public virtual Selectable FindSelectableOnUp() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnUp : null; }
         public virtual Selectable FindSelectableOnDown() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnDown : null; }
-        public virtual Selectable FindSelectableOnLeft() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnLeft : null; }
-        public virtual Selectable FindSelectableOnRight() { return navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnRight : null; }
 
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
@@ -142,16 +140,15 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        float m_MinValue, m_MaxValue = 1f, m_Value;
+        float m_MaxValue = 1f, m_Value;
 
-        public float minValue { get { return m_MinValue; } set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value); } } }
         public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value); } } }
         public float value { get { return m_Value; } set { Set(value); } }
 
-        // Clamped to min..max; the event fires only on a change.
+        // Clamped to 0..max (the minimum stays 0); the event fires only on a change.
         void Set(float input)
         {
-            float v = Mathf.Clamp(input, System.Math.Min(m_MinValue, m_MaxValue), System.Math.Max(m_MinValue, m_MaxValue));
+            float v = Mathf.Clamp(input, System.Math.Min(0f, m_MaxValue), System.Math.Max(0f, m_MaxValue));
             if (m_Value == v) return;
             m_Value = v;
             onValueChanged.Invoke(v);

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -93,7 +92,6 @@ namespace UnityEngine
             selfActive = value;
             EngineHost.ActiveChanged(this, was);
         }
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
@@ -104,9 +102,6 @@ namespace UnityEngine
         }
         internal Component AddRaw(Type type)
         {
-            foreach (RequireComponent r in type.GetCustomAttributes<RequireComponent>(true))
-                foreach (Type need in new[] { r.m_Type0, r.m_Type1 })
-                    if (need != null && GetComponent(need) == null && need != typeof(Transform)) AddRaw(need);
             if (type == typeof(RectTransform) || EngineHost.IsUiType(type))
             {
                 if (!(transform is RectTransform)) transform.ReplaceWithRect();
@@ -145,11 +140,6 @@ namespace UnityEngine
                 foreach (GameObject g in c.gameObject.Tree(includeInactive)) yield return g;
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            if (!Messages.SendTo(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool any = false;
@@ -181,7 +171,6 @@ namespace UnityEngine
         public Transform transform => go?.transform;
         public override string name { get => go?.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
 
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
@@ -191,9 +180,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>() => go.GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive) => go.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.BroadcastMessage(methodName, parameter, options);
     }
 
@@ -220,16 +207,9 @@ namespace UnityEngine
         internal bool started;
         internal bool isActiveOwner => !destroyed && go != null && go.activeInHierarchy;
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine, null);
-        public Coroutine StartCoroutine(string methodName, object value = null)
-        {
-            MethodInfo m = Messages.Find(GetType(), methodName, value != null);
-            return m == null ? null : Coroutine.Start(this, (IEnumerator)m.Invoke(this, value != null ? new[] { value } : null), methodName);
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine);
         public void StopCoroutine(IEnumerator routine) => Coroutine.Stop(this, c => c.root == routine);
         public void StopCoroutine(Coroutine routine) => Coroutine.Stop(this, c => c == routine);
-        public void StopCoroutine(string methodName) => Coroutine.Stop(this, c => c.methodName == methodName);
-        public void StopAllCoroutines() => Coroutine.Stop(this, c => true);
     }
 
     public class Transform : Component, IEnumerable
@@ -286,8 +266,6 @@ namespace UnityEngine
             EngineHost.ActiveChanged(gameObject, was);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             if (parentT == null) return;
@@ -304,11 +282,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentT) if (t == p) return true;
-            return false;
-        }
 
         internal void ReplaceWithRect()
         {
@@ -324,8 +297,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         Vector2 size = new Vector2(100, 100);
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Vector2 sizeDelta
@@ -348,29 +319,9 @@ namespace UnityEngine
                 anchoredPosition += Vector2.Scale(d, Vector2.one - pivot);
             }
         }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-            set
-            {
-                Vector2 d = value - offsetMax;
-                sizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, pivot);
-            }
-        }
         public Rect rect => new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float s) =>
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(s, size.y) : new Vector2(size.x, s);
-        public enum Axis { Horizontal, Vertical }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
-    {
-        public Type m_Type0, m_Type1;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-    }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }

@@ -19,8 +19,6 @@ namespace UnityEngine
         public static string DataPath = AppContext.BaseDirectory;
         public static string StreamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static bool QuitRequested { get; internal set; }
-        public static Action<string> OpenedUrl;
-        public static event Action<string, LogType> LogMessage;
 
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -80,16 +78,14 @@ namespace UnityEngine
         {
             if (quitSent) return;
             quitSent = true;
-            SendToAll("OnApplicationQuit", null);
+            SendToAll("OnApplicationQuit");
             // As in Unity, quitting then unloads the scene: every object is disabled and destroyed (OnDestroy).
             foreach (GameObject g in objects.ToList()) if (g && g.transform.parent == null) DestroyNow(g);
         }
-        public static void SendApplicationPause(bool paused) => SendToAll("OnApplicationPause", paused);
-        public static void SendApplicationFocus(bool focused) => SendToAll("OnApplicationFocus", focused);
-        static void SendToAll(string message, object arg)
+        static void SendToAll(string message)
         {
             foreach (MonoBehaviour mb in behaviours.ToList())
-                if (!mb.destroyed && mb.gameObject.activeInHierarchy) Messages.Call(mb, message, arg);
+                if (!mb.destroyed && mb.gameObject.activeInHierarchy) Messages.Call(mb, message);
         }
 
         /// <summary>Runs the static [RuntimeInitializeOnLoadMethod] methods of an assembly for the given load type.</summary>
@@ -101,26 +97,10 @@ namespace UnityEngine
                         Messages.Invoke(null, m, null);
         }
 
-        /// <summary>Destroys every object and clears the stand-in's state, so a new app can start in-process.</summary>
-        public static void Reset()
-        {
-            foreach (GameObject g in objects.ToList()) if (g && g.transform.parent == null) DestroyNow(g);
-            objects.Clear(); behaviours.Clear(); coroutines.Clear(); toDestroy.Clear();
-            lock (posted) posted.Clear();
-            lock (pendingKeys) pendingKeys.Clear();
-            keysDown.Clear();
-            FrameCount = 0; time = realtime = 0;
-            QuitRequested = quitSent = false;
-            Application.ResetState();
-            PlayerPrefs.cache = null;
-            Random.InitState(Environment.TickCount);
-        }
-
         internal static void Write(LogType type, string message)
         {
             string tag = type == LogType.Log ? "Log" : type == LogType.Warning ? "Warning" : "Error";
             Console.Error.WriteLine("[" + tag + "] " + message);
-            LogMessage?.Invoke(message, type);
         }
 
         internal static bool IsUiType(Type t)
@@ -291,32 +271,23 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public class AsyncOperation : YieldInstruction
     {
         internal int doneFrame = EngineHost.FrameCount + 1;
         public bool isDone => EngineHost.FrameCount >= doneFrame;
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
-        internal string methodName;
         internal bool done;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object wait;
         float resumeAt;
         int lastFrame;
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("StartCoroutine: routine is null"); return null; }
             if (!owner.isActiveOwner)
@@ -324,7 +295,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, root = routine, methodName = methodName };
+            var c = new Coroutine { owner = owner, root = routine };
             c.stack.Push(routine);
             EngineHost.coroutines.Add(c);
             c.Advance();
@@ -484,10 +455,8 @@ namespace UnityEngine
     {
         public static float time => (float)EngineHost.time;
         public static float deltaTime => EngineHost.FrameCount == 0 ? 0f : EngineHost.FrameStep * timeScale;
-        public static float unscaledDeltaTime => EngineHost.FrameCount == 0 ? 0f : EngineHost.FrameStep;
         public static float realtimeSinceStartup => (float)EngineHost.realtime;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount => EngineHost.FrameCount;
     }
 
     public static class Input
@@ -504,7 +473,6 @@ namespace UnityEngine
         public static bool isDebugBuild => false;
         public static void Log(object message) => EngineHost.Write(LogType.Log, message?.ToString() ?? "Null");
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => EngineHost.Write(LogType.Warning, message?.ToString() ?? "Null");
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => EngineHost.Write(LogType.Error, message?.ToString() ?? "Null");
@@ -512,7 +480,6 @@ namespace UnityEngine
         public static void LogException(Exception exception) => EngineHost.Write(LogType.Exception, exception.ToString());
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition) { if (!condition) EngineHost.Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) EngineHost.Write(LogType.Assert, "Assertion failed: " + message); }
         public static void Assert(bool condition, string message) { if (!condition) EngineHost.Write(LogType.Assert, "Assertion failed: " + message); }
     }
 }

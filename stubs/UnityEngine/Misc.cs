@@ -24,7 +24,6 @@ namespace UnityEngine
         public static string version => "1.0";
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static bool isFocused => true;
-        public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
 
@@ -39,23 +38,13 @@ namespace UnityEngine
                 }
             EngineHost.QuitRequested = true;
         }
-        public static void OpenURL(string url)
-        {
-            Debug.Log("Application.OpenURL: " + url);
-            EngineHost.OpenedUrl?.Invoke(url);
-        }
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
         /// <summary>Loads a level: every object not kept by DontDestroyOnLoad goes (no scene files exist here).</summary>
         public static void LoadLevel(string name)
         {
             Debug.Log("Application.LoadLevel: " + name);
             foreach (GameObject g in EngineHost.objects.ToList())
                 if (g && g.transform.parent == null && !g.dontDestroyOnLoad) Object.Destroy(g);
-        }
-        internal static void ResetState()
-        {
-            wantsToQuit = null;
-            targetFrameRate = -1;
-            runInBackground = false;
         }
     }
 
@@ -108,7 +97,6 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
         public override string ToString() => text;
     }
 
@@ -192,12 +180,6 @@ namespace UnityEngine
 
     public class AssetBundle : Object { }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
-    }
-
     public class AnimationClip : Object
     {
         public float length { get; set; }
@@ -206,13 +188,9 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
-    public class Camera : Behaviour
-    {
-        public static Camera main => Object.FindObjectOfType<Camera>();
-    }
+    public class Camera : Behaviour { }
 
     public class Canvas : Behaviour
     {
@@ -224,14 +202,12 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class AudioSource : Behaviour
     {
         float playingUntil = -1;
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
         /// <summary>Plays for the clip's length on the simulated clock.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
@@ -242,28 +218,25 @@ namespace UnityEngine
         public bool isPlaying => isActiveAndEnabled && Time.time < playingUntil;
     }
 
-    /// <summary>Records the triggers and the state asked for; there are no animation graphs here. hidingTriggers
+    /// <summary>Records the state asked for; there are no animation graphs here. hidingTriggers
     /// stands for the controller's states whose clip ends with the object switched off (it animates the active
     /// flag): such a trigger switches it off at once.</summary>
     public class Animator : Behaviour
     {
-        readonly List<string> triggers = new List<string>();
         public List<string> hidingTriggers = new List<string>();
         public string currentState { get; private set; } = "Default";
         public float normalizedTime { get; private set; }
         public void SetTrigger(string name)
         {
-            triggers.Add(name);
             if (hidingTriggers.Contains(name)) gameObject.SetActive(false);
         }
-        public void ResetTrigger(string name) => triggers.Remove(name);
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
             currentState = stateName;
             this.normalizedTime = normalizedTime;
         }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) =>
-            new[] { new AnimatorClipInfo { clip = new AnimationClip { name = currentState, length = 0f }, weight = 1f } };
+            new[] { new AnimatorClipInfo { clip = new AnimationClip { name = currentState, length = 0f } } };
     }
 
     /// <summary>Plays a named clip for a short while on the simulated clock.</summary>
