@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -42,18 +43,13 @@ public class Minigame_data_base
     public void CreateQuestionsList(int shuffleFrom)
     {
         int count = (int)NumberOfQuestions();
+        int keep = Mathf.Clamp(shuffleFrom, 0, count);
         QuestionIndexes = new int[count];
         for (int n = 0; n < count; n++)
         {
             QuestionIndexes[n] = n;
         }
-        for (int n = Mathf.Max(shuffleFrom, 0); n < count; n++)
-        {
-            int swap = Random.Range(n, count);
-            int temp = QuestionIndexes[n];
-            QuestionIndexes[n] = QuestionIndexes[swap];
-            QuestionIndexes[swap] = temp;
-        }
+        QuizQuestionsData.ShuffleArray2(QuestionIndexes.Skip(keep).ToArray()).CopyTo(QuestionIndexes, keep);
         QuestionIndex = 0;
     }
 

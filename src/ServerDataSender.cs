@@ -684,13 +684,13 @@ public class ServerDataSender : MonoBehaviour
     }
 
 
+    void Update() { SendData(); }
+
     /// <summary>
     /// Called repeatedly. It sends at most the head item and only when the queue is not empty, the
     /// delay has passed, nothing is in flight and the network checks pass. It returns true only
     /// when a request went out.
     /// </summary>
-    void Update() { SendData(); }
-
     public bool SendData()
     {
 

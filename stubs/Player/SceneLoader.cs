@@ -299,8 +299,11 @@ namespace Player
                 if (type.Assembly == game)
                 {
                     Component existing = holder.GetComponentInChildren(type, true);
-                    Component[] all = root.GetComponentsInChildren<Component>(true).Where(type.IsInstanceOfType).ToArray();
-                    if (!existing && all.Length == 1) existing = all[0];
+                    if (!existing)
+                    {
+                        Component[] all = root.GetComponentsInChildren<Component>(true).Where(type.IsInstanceOfType).ToArray();
+                        if (all.Length == 1) existing = all[0];
+                    }
                     if (existing) return existing;
                     GameObject go = Child(holder, name, !(Hidden(name) || typeof(IntroPanel).IsAssignableFrom(type) || typeof(PlaceholderPanel).IsAssignableFrom(type) || typeof(SimplePanel).IsAssignableFrom(type)));
                     Component made = go.AddComponent(type);
