@@ -684,7 +684,10 @@ public class ServerDataSender : MonoBehaviour
     }
 
 
-    void Update() { SendData(); }
+    void Update()
+    {
+        SendData();
+    }
 
     /// <summary>
     /// Called repeatedly. It sends at most the head item and only when the queue is not empty, the

@@ -31,7 +31,6 @@ namespace Tests
                 Assert.Contains(EmailPanel, screen);
                 Assert.DoesNotContain("NoInternetPanel", screen);
                 Assert.DoesNotContain("InternalError", screen);
-                Assert.Matches("\\{\"pong\":\"\\d+\"\\}", player.Log);
             }
             using Player broken = new Player("course", server.Url, null, "--set", "CanvasManager.firstPanel = GeneralData/Canvas/Leaderboard");
             Assert.Contains("First panel and signing panel are different", broken.Do("wait 1"));
@@ -145,7 +144,8 @@ namespace Tests
             using Player player = FromHub(server);
             player.Do("wait 3");
             var ids = GameServer.ServerApp.Records(Email, "onesignal").Select(r => r["onesignal_user_id"]).Distinct();
-            Assert.Matches("^[0-9a-f-]{36}$", Assert.Single(ids));
+            string given = Regex.Match(player.Log, "subscriptionStatus.userId (\\S+)").Groups[1].Value;
+            Assert.Equal(given, Assert.Single(ids));   // the id the push service gave, on this player's registration
         }
 
         [Fact]

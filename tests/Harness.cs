@@ -30,6 +30,19 @@ namespace Tests
             return GameServer.ServerApp.LastPin(email);
         }
 
+        /// <summary>A copy of the app's data directory (less the files named) for a server's --data-dir.</summary>
+        public static string DataCopy(params string[] leftOut)
+        {
+            string from = Path.Combine(AppContext.BaseDirectory, "Data"), dir = Player.NewDataDir();
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(dir, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                if (!leftOut.Contains(Path.GetFileName(file))) File.Copy(file, to);
+            }
+            return dir;
+        }
+
         public string Get(string path)
         {
             using HttpClient http = new HttpClient();

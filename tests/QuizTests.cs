@@ -31,13 +31,7 @@ namespace Tests
         /// <summary>A server whose course "solo" has the first topic only (and, being no minigame course, no minigame).</summary>
         static Server SoloServer()
         {
-            string dir = Player.NewDataDir();
-            foreach (string file in Directory.GetFiles(Data, "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(dir, Path.GetRelativePath(Data, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(file, to);
-            }
+            string dir = Server.DataCopy();
             JsonNode questions = JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "questions.json")));
             JsonArray topics = questions["quiz"]["topic"].AsArray();
             while (topics.Count > 1) topics.RemoveAt(1);

@@ -79,13 +79,7 @@ namespace Tests
         [Fact]
         public void QuestionTool_CancelSendsNothing_FetchIsUpToDateUntilTheServerHasNewerData_EditorWrapsBackwards()
         {
-            string data = Path.Combine(Path.GetTempPath(), "staff-" + Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data"), "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "Data"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(file, to);
-            }
+            string data = Server.DataCopy();
             using Server server = new Server("--data-dir", data);
             using Player player = SignedInAsStaff(server, "staff.fetch@example.com");
             string screen = player.Do("click Header/Debug\nclick Panel2/QuestionData\nwait 1\nclick Infobox/Upload\nclick Popup/Cancel\nwait 1\nclick Infobox/Version");

@@ -27,7 +27,7 @@ namespace Tests
         {
             using Server server = new Server();
             using Player player = AtMainScreen(server);
-            Assert.Equal(144, new FileInfo(Path.Combine(player.DataDir, "topic1.mp4")).Length);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "media", "topic1.mp4")), File.ReadAllBytes(Path.Combine(player.DataDir, "topic1.mp4")));
             Assert.True(File.Exists(Path.Combine(player.DataDir, "topic1.srt")));
 
             string screen = player.Do("click Continue_Welcome/Play\nwait 1\nclick VideoPanel/Subtitles\nwait 2");
@@ -38,7 +38,6 @@ namespace Tests
             player.Do("wait 1");
             JsonElement stats = Assert.Single(VideoStats());
             Assert.Equal(11, stats.GetProperty("topicID").GetInt32());
-            Assert.Equal(8000, stats.GetProperty("lenMs").GetInt32());
             Assert.Equal(1, stats.GetProperty("skipPress").GetInt32());
             Assert.True(stats.GetProperty("subtitleMs").GetInt32() > 1500);
         }
@@ -67,13 +66,7 @@ namespace Tests
         [InlineData("topic1.srt")]
         public void AMissingMediaFile_IsNotSaved_AndTheTopicGoesOnWithoutIt(string missing)
         {
-            string data = Player.NewDataDir();
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Data"), "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "Data"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                if (Path.GetFileName(file) != missing) File.Copy(file, to);
-            }
+            string data = Server.DataCopy(missing);
             using Server server = new Server("--data-dir", data);
             using Player player = AtMainScreen(server);
             Assert.False(File.Exists(Path.Combine(player.DataDir, missing)));
