@@ -54,7 +54,9 @@ public class Continue_Welcome : IntroPanel
 
     public override void PanelButtonPressed()
     {
-        PlayPressedOnce = true;
+        // Only Play counts: the other buttons set the panel to return to first.
+        if (returnPanel == null)
+            PlayPressedOnce = true;
         nextObject = GetContinuePanel();
         base.PanelButtonPressed();
     }

@@ -1140,6 +1140,11 @@ public class GeneralData : MonoBehaviour
         {
             savedData = new GeneralData_SavedData("Load_SavedData");
         }
+        // The completed topic's name is kept only for the run that completed it.
+        if (gameStateMode == GameStateMode.Continue && nameofTopicCompleted == null)
+        {
+            SetGameStateModeTo_WelcomeBack();
+        }
         Debug.Log("Loaded save data");
         if (AvatarParameter != null && AvatarParameter != string.Empty)
         {

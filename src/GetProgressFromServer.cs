@@ -113,6 +113,7 @@ public class GetProgressFromServer : SimplePanel
 		// the panel leaves with consistent totals.
 		GeneralData.RecalculateEverythingFromScoreValues();
 
+		GeneralData.Instance.serverPanel.Hide();
 		HandleCloseAnimations();
 	}
 

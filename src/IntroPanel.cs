@@ -17,7 +17,7 @@ public class IntroPanel : MonoBehaviour
 
     bool bClosing = false;
 
-    private GameObject returnPanel;
+    protected GameObject returnPanel;
 
     public virtual void Awake()
     {

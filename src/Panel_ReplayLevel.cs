@@ -21,12 +21,13 @@ public class Panel_ReplayLevel : IntroPanel
   }
 
   /// <summary>
-  /// The continue button is turned back on here because the button handlers below disable all
-  /// buttons.
+  /// The buttons are turned back on here because the button handlers below disable all buttons
+  /// (each row then sets its own).
   /// </summary>
   new void OnEnable()
   {
     base.OnEnable();
+    EnableAllButtons(true);
 
     // Each row shows its topic's progress (score list order) and replays it through this panel.
     ProgressItem[] items = GetComponentsInChildren<ProgressItem>(true);

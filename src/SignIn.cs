@@ -23,6 +23,7 @@ public class SignIn : MonoBehaviour
     public OpenClose contact;
 
     public OpenClose panelCountdownToStart;
+    public TextMeshProUGUI countdownText;
     public OpenClose serverErrorScreen;
     public OpenClose panelConnecting;
 
@@ -251,6 +252,8 @@ public class SignIn : MonoBehaviour
     public  void ShowCountdownScreen()
     {
         panelConnecting.Close();
+        System.TimeSpan toStart = GeneralData.TimeSpanToCourseStart();
+        countdownText.text = string.Format(translate.instance.ConvertString("The course starts in {0} days {1:00}:{2:00}"), toStart.Days, toStart.Hours, toStart.Minutes);
         panelCountdownToStart.Open();
     }
 

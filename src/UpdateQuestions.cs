@@ -127,6 +127,7 @@ public class UpdateQuestions : PlaceholderPanel
 			{
 				return;
 			}
+			GeneralData.Instance.serverPanel.Hide();
 			HandleCloseAnimations(null);
 		}
 	}

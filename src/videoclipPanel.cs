@@ -649,6 +649,7 @@ public class videoclipPanel : MonoBehaviour {
 		{
 			string localFile = video.LocalFullPathSubtitles(0);
 
+			subtitles = null;
 			if (video.subtitleDownloadState == TopicVideoManagerMP4.DownloadState.Downloaded)
 			{
 				subtitles = LoadSubtitlesFromFile(localFile);

@@ -60,7 +60,9 @@ namespace Tests
         {
             using Server server = new Server();
             using Player player = FromHub(server);
-            Assert.Contains(Main, player.Do("wait 3"));
+            string screen = player.Do("wait 3");
+            Assert.Contains(Main, screen);
+            Assert.DoesNotContain("ServerPanel/panel", screen);   // the loading box is gone once loading ends
             Assert.Contains("/session/" + PublicId(player), player.Log);
             string saved = File.ReadAllText(Path.Combine(player.DataDir, "GameDataJSON_Data.json"));
             Assert.Contains("\"topicID\"", saved);
@@ -104,7 +106,9 @@ namespace Tests
             using Server server = new Server();
             using Player player = FromHub(server);
             player.Do("wait 3\nclick Continue_Welcome/Avatar\nwait 1");
-            Assert.Contains(Main, player.Do("click ChooseAvatar/Avatars/avatar2\nclick ChooseAvatar/Done\nwait 2"));
+            string screen = player.Do("click ChooseAvatar/Avatars/avatar2\nclick ChooseAvatar/Done\nwait 2");
+            Assert.Contains(Main, screen);
+            Assert.Contains("playButtonText: text \"Play\"", screen);   // only Play counts as playing
             using HttpClient http = new HttpClient();
             http.PutAsync(server.Url + "/scores", new FormUrlEncodedContent(new Dictionary<string, string> { { "public_id", PublicId(player) }, { "score", "10" }, { "app_duration", "1000" } })).Result.EnsureSuccessStatusCode();
             Assert.Contains("\"avatarName\":\"avatar2\"", server.Get("/scores/" + PublicId(player)));
@@ -175,7 +179,7 @@ namespace Tests
             using Server server = new Server("--course-start", "amll=+90");
             using Player player = new Player("course", server.Url);
             string screen = TypeEmail(player);
-            Assert.Contains("SignIn/Countdown/TryAgain", screen);
+            Assert.Contains("SignIn/Countdown/time: text \"The course starts in 0 days 01:29\"", screen);
             Assert.DoesNotContain("EnterPin", screen);
             Assert.Contains(EmailPanel, player.Do("click SignIn/Countdown/TryAgain\nwait 1"));
         }

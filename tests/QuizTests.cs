@@ -56,7 +56,7 @@ namespace Tests
 
         /// <summary>Plays the topic from the main screen (video skipped), each round all right or all wrong ('R'/'W'), to
         /// its results once revealed.</summary>
-        static string PlayTopic(Player player, string rounds, string start = "click Continue_Welcome/Play")
+        internal static string PlayTopic(Player player, string rounds, string start = "click Continue_Welcome/Play")
         {
             string screen = player.Do(start + "\nwait 1\nclick VideoPanel/Skip\nwait 1");
             int round = 0;
@@ -252,7 +252,12 @@ namespace Tests
 
             Assert.Contains("welcomeText: text \"You have completed Know your customer\"", player.Do("click TopicResults/Continue\nwait 1"));
             Assert.Contains($"ReplayLevel/Topic1/UI_Score: text \"{best:00000}\"", player.Do("click Continue_Welcome/Replay\nwait 1"));
-            Assert.Contains("videoTitle: text \"Spotting suspicious activity\"", player.Do("click ReplayLevel/Continue\nwait 1"));   // the replay is over
+            Assert.Contains("Continue_Welcome/Play", player.Do("click ReplayLevel/Back\nwait 1"));   // Back works on a later visit too
+            Assert.Contains("videoTitle: text \"Spotting suspicious activity\"", player.Do("click Continue_Welcome/Replay\nwait 1\nclick ReplayLevel/Continue\nwait 1"));   // the replay is over
+
+            player.Do("key Escape\nclick QuitDialog/Quit");
+            using Player again = new Player("course", server.Url, player.DataDir);
+            Assert.Contains("welcomeText: text \"Welcome back\"", again.Do("wait 3"));   // the topic's name is not kept across a restart
         }
     }
 }

@@ -63,20 +63,25 @@ namespace Tests
 
         [Theory]
         [InlineData("topic1.mp4")]
-        [InlineData("topic1.srt")]
+        [InlineData("topic2.srt")]
         public void AMissingMediaFile_IsNotSaved_AndTheTopicGoesOnWithoutIt(string missing)
         {
             string data = Server.DataCopy(missing);
             using Server server = new Server("--data-dir", data);
             using Player player = AtMainScreen(server);
             Assert.False(File.Exists(Path.Combine(player.DataDir, missing)));
-            Assert.True(File.Exists(Path.Combine(player.DataDir, "topic2.mp4")));
+            Assert.True(File.Exists(Path.Combine(player.DataDir, "topic3.mp4")));
 
             string screen = player.Do("click Continue_Welcome/Play\nwait 1\nclick VideoPanel/Subtitles\nwait 2");
             if (missing.EndsWith(".mp4"))
                 Assert.Contains("Round1Intro/Start", screen);   // no video to play: straight on to the round
             else
-                Assert.Contains("VideoPanel/subtitleTextBoxPanel: text \"\"", screen);   // plays, without subtitles
+            {
+                QuizTests.PlayTopic(player, "RRR", "wait 0");   // topic 1 with its subtitles on
+                screen = player.Do("click TopicResults/Continue\nwait 1\nclick Continue_Welcome/Play\nwait 2");
+                Assert.Contains("videoTitle: text \"Spotting suspicious activity\"", screen);
+                Assert.Contains("VideoPanel/subtitleTextBoxPanel: text \"\"", screen);   // plays without subtitles, not topic 1's
+            }
         }
     }
 }
