@@ -47,6 +47,7 @@ public class GetProgressFromServer : SimplePanel
             ResetRequestHandler.CheckForReset();
             if (!GeneralData.LoggedIn && GeneralData.Instance.signInPanel != null)
             {
+                GeneralData.Instance.serverPanel.Hide();
                 CanvasManager.Instance.Reset();
                 return;
             }

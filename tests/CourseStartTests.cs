@@ -95,6 +95,7 @@ namespace Tests
             string screen = again.Do("wait 3");
             Assert.Contains("SignIn/Email/email: input \"\"", screen);
             Assert.DoesNotContain(Main, screen);
+            Assert.DoesNotContain("ServerPanel/panel", screen);
             string uid = Regex.Match(again.Log, @"GeneralData.UniqueID (\w+)").Groups[1].Value;
             using HttpClient http = new HttpClient();
             Assert.Equal(System.Net.HttpStatusCode.NoContent, http.GetAsync($"{server.Url}/device_reset/{id}/{uid}").Result.StatusCode);
