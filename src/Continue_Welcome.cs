@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The main screen of the play loop: greets the player by game state and continues with the
@@ -15,6 +16,7 @@ public class Continue_Welcome : IntroPanel
 
     public TextMeshProUGUI welcomeText;
     public TextMeshProUGUI playButtonText;
+    public Button playButton;
 
     public bool PlayPressedOnce;
 
@@ -50,6 +52,7 @@ public class Continue_Welcome : IntroPanel
                 break;
         }
         playButtonText.text = translate.instance.ConvertString(PlayPressedOnce ? "Continue" : "Play");
+        playButton.interactable = !NudgeData.IsNudgeMode() || NudgeData.currentRounds.Count > 0;
     }
 
     public override void PanelButtonPressed()

@@ -257,12 +257,11 @@ public static class NudgeData
     }
 
     /// <summary>
-    /// After the day count moved by the given number of days: the next use builds that day's rounds.
+    /// After the day count moved by the given number of days: builds that day's rounds.
     /// </summary>
     public static void IncrementDay(int days)
     {
-        rounds = null;
-        repeatQuestionIndex = 0;
+        GetTodaysQuestions(Save.day);
     }
 
     /// <summary>

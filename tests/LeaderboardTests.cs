@@ -97,6 +97,8 @@ namespace Tests
             Assert.Contains("Places23/Podium2/UI_Name: text \"Nia\"", screen);
             Assert.Contains("Places23/Podium3/UI_Name: text \"Ola\"", screen);
             Assert.Contains("\"name\":\"Nia\"", server.Get("/nudges/scores/3/" + ned));
+            OtherPlayer(server, "pat@example.com", 90, 0, "nudges", "/nudges/scores", ("table", "3"));   // a new top score, the table chosen again
+            Assert.Contains("Leaderboard/Podium1/UI_Name: text \"Pat\"", player.Do("click Leaderboard/Tables/Streak\nwait 1"));
         }
     }
 }

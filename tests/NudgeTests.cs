@@ -66,6 +66,11 @@ namespace Tests
             Assert.Contains("NudgeWeeklyResults/incorrectTotal: text \"1\"", screen);
             Assert.Contains("\"score\":0", server.Get("/nudges/scores/4/" + id));   // shown, the week starts again
             Assert.Contains("Continue_Welcome/Play: button", player.Do("click NudgeWeeklyResults/Continue\nwait 1"));
+
+            // Reopened the same day, nothing is due: Play starts no empty day
+            player.Do("quit");
+            using Player reopened = new Player("course", server.Url, player.DataDir, "--set", "CourseDataLoader.courseData.CourseMnemonic = nudges");
+            Assert.Contains("Continue_Welcome/Play: button (disabled)", reopened.Do("wait 5"));
         }
 
         static string Output(string file) => Path.Combine(Directory.GetCurrentDirectory(), "Output", "nudges", file);
@@ -86,6 +91,14 @@ namespace Tests
             // Back a week (never before day 0), a day on (day 0's questions answered), then the export: one row a day
             player.Do("click Header/NudgeDebug\nclick NudgeDebug/WeekMinus\nclick NudgeDebug/DayPlus\nclick NudgeDebug/Export\nclick NudgeDebug/Exit");
             Assert.Equal("0\t0\n", File.ReadAllText(Output("nudge.txt")));
+
+            // Play in the same run: today's rounds are day 1's, the seven the simulator answered on day 0 (one answered right shows its progress picture)
+            screen = player.Do("click Continue_Welcome/Play\nwait 1\nclick Round1Intro/Start\nwait 2");
+            Assert.Contains("Quiz/Number: text \"Question 1 of 5\"", screen);
+            for (int i = 0; i < 5; i++) screen = Answer(player, screen, true);
+            Answer(player, Answer(player, player.Do("click Round1Intro/Start\nwait 2"), true), true);
+            Assert.Contains("NudgeResults/correctTotal: text \"7\"", player.Do("wait 3"));
+            player.Do("click NudgeResults/Continue\nwait 2");
 
             player.Do("click Header/NudgeDebug\nclick NudgeDebug/Year\nclick NudgeDebug/Exit");
             string[] rows = File.ReadAllLines(Output("10 5 50.txt"));
