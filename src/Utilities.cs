@@ -468,7 +468,11 @@ public class HUB_Feedback
 				// here.
 				card.feedbackDisplay.status.text = translate.instance.ConvertString(statusData[(int)data.status].text);
 				card.feedbackDisplay.status.color = statusData[(int)data.status].color;
-				card.SetButtonText(statusData[(int)data.status].buttonText);
+				// A card whose course file is missing keeps the label of its HEAD check (Download or Unavailable).
+				if (System.IO.File.Exists(HUB_Main.ConvertBuildInfoIntoExePath(card.GetBuildInfo())))
+				{
+					card.SetButtonText(statusData[(int)data.status].buttonText);
+				}
 
 				// if its a core course show a days to go timer
 				switch (data.status)

@@ -46,7 +46,8 @@ namespace Tests
             using Player hub = new Player("hub", server.Url);
             string screen = SignIn(hub);
             Assert.Equal(new[] { "amll", "nudges", "pulse" }, Regex.Matches(screen, @"Grid/(\w+)/Launch:").Select(m => m.Groups[1].Value));
-            Assert.Contains("Hub/HUB_Main/Avatar: button", screen);
+            hub.Do("click HUB_Main/Avatar");
+            Assert.Contains("Hub/HUB_Main/Avatar: button, image avatar2", hub.Do("click AvatarPanel/Avatars/avatar2\nclick AvatarPanel/Done"));
         }
 
         [Fact] // job 21
@@ -70,12 +71,13 @@ namespace Tests
         public void LaunchStartsTheCourseWithTheSignInShowsRunningAndReenablesTheCardOnExit()
         {
             using Server server = new Server("--courses", "amll");
-            string data = Player.NewDataDir(), exe = Path.Combine(data, "amll", "amll.exe");
+            string data = Path.Combine(Player.NewDataDir(), "hub"), exe = Path.Combine(data, "amll", "amll.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(exe));
             File.WriteAllText(exe, "#!/bin/sh\necho \"$@\" > \"$0.args\"\nsleep 1\n");
             File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             using Player hub = new Player("hub", server.Url, data);
             SignIn(hub);
+            hub.Do("click HUB_Main/Avatar\nclick AvatarPanel/Avatars/avatar3\nclick AvatarPanel/Done");
             string screen = hub.Do("click Grid/amll/Launch");
             Assert.Contains("amll/Launch: button (disabled)", screen);
             Assert.Contains("amll/Launch/Text: text \"RUNNING\"", screen);
@@ -84,6 +86,7 @@ namespace Tests
             Assert.Contains("amll/Launch: button\n", screen.Replace("\r", ""));
             Assert.Contains("amll/Launch/Text: text \"Start\"", screen); // progress fetched again (PostRun shows "Continue" until then)
             Assert.Equal($"--LaunchedFromHub --UserName {Email} --PinNumber {GameServer.ServerApp.LastPin(Email)}", File.ReadAllText(exe + ".args").Trim());
+            Assert.Contains($"\"{Email}\": \"avatar3\"", File.ReadAllText(Path.Combine(data, "..", "StudentPreferences.json"))); // the avatar, stored for the course
         }
 
         [Fact]
@@ -143,10 +146,12 @@ namespace Tests
             string files = Player.NewDataDir();
             Directory.CreateDirectory(Path.Combine(files, "files", "amll"));
             File.WriteAllText(Path.Combine(files, "files", "amll", "amll.exe.gz"), "x");
-            using Server server = new Server("--data-dir", files, "--courses", "amll,pulse");
+            using Server server = new Server("--data-dir", files, "--courses", "amll,pulse,nudges,abc");
             using Player hub = new Player("hub", server.Url);
             string screen = SignIn(hub);
             Assert.Contains("pulse/Launch: button (disabled)", screen);
+            Assert.Contains("amll/Launch/Text: text \"Download\"", screen);   // kept, whichever reply comes first: the HEAD or the progress
+            Assert.Equal(3, Regex.Matches(screen, "Launch/Text: text \"Unavailable\"").Count);
             Assert.Contains("Hub/HUB_Main/downloadCoursePanel", hub.Do("click Grid/amll/Launch"));
             Assert.Contains("course file missing, code:404 url:" + server.Url + "/files/pulse/pulse.exe.gz", LogAfter(hub));
         }

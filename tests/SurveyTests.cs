@@ -9,13 +9,13 @@ namespace Tests
     /// <summary>Job 13: the pulse survey (GET /questions/{id}, its pages, PUT /session/{id}, POST /progress/{id}).</summary>
     public class SurveyTests
     {
-        /// <summary>A player of the pulse course, launched from the hub, with the survey open on its first page.</summary>
+        /// <summary>A player of the pulse app (its start in the README), launched from the hub: the survey opens on its first page.</summary>
         static Player AtSurvey(Server server, string email, string url = null)
         {
             string pin = server.Register(email, "pulse");
-            Player player = new Player("course", url ?? server.Url, null, "--LaunchedFromHub", "--UserName", email, "--PinNumber", pin, "--CourseMnemonic", "pulse");
-            player.Do("wait 5");
-            Assert.Contains("Survey/title: text \"Pulse Survey\"", player.Do("click Continue_Welcome/Survey\nwait 2"));
+            Player player = new Player("course", url ?? server.Url, null, "--set", "CourseDataLoader.courseData.CourseMnemonic = pulse",
+                "--set", "GetProgressFromServer.nextPanel = GeneralData/Canvas/Survey", "--LaunchedFromHub", "--UserName", email, "--PinNumber", pin);
+            Assert.Contains("Survey/title: text \"Pulse Survey\"", player.Do("wait 5"));
             return player;
         }
 
