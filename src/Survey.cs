@@ -1365,7 +1365,6 @@ public class Survey : MonoBehaviour
                 }
                 break;
 
-            case HTTPRequestStates.Error:
             case HTTPRequestStates.ConnectionTimedOut:
             case HTTPRequestStates.TimedOut:
                 if (GeneralData.IsMobileBuild)

@@ -72,30 +72,31 @@ namespace Tests
         }
 
         [Fact]
-        public void AFailedSend_OffersRetry_AndTheRetrySendsTheAnswers()
+        public void ASendThatTimesOut_OffersRetry_AndTheRetrySendsTheAnswers()
         {
             using Server server = new Server();
             using Relay relay = new Relay(server.Url);
             using Player player = AtSurvey(server, "pulse.offline@example.com", relay.Url);
             player.Do(ToEnding);
 
-            relay.Stop();
-            string screen = player.Do("click Survey/Buttons/Next\nwait 2");
+            relay.Hold();
+            string screen = player.Do("click Survey/Buttons/Next\nwait 2");   // the send's 60 s time-out passes (real time)
             Assert.Contains("ErrorScreen/messageText: text \"Oops... The server timed out.", screen);
             Assert.Contains("ErrorScreen/retryButton: button", screen);
             Assert.DoesNotContain("Thanks/thanksText", screen);
 
-            relay.Start();
+            relay.Pass();
             Assert.Contains("Thanks/thanksText", player.Do("click ErrorScreen/retryButton\nwait 2"));
             Assert.Contains("\"selectors\":[\"Corporate\",\"Payments\"]", server.Get("/session/" + PublicId(player)));
         }
 
-        /// <summary>A port that passes connections on to the server: Stop makes the server unreachable, Start reopens it.</summary>
+        /// <summary>A port that passes connections on to the server: Hold closes them and keeps new ones unanswered, Pass passes them on again.</summary>
         sealed class Relay : IDisposable
         {
             readonly int target;
             readonly List<TcpClient> open = new List<TcpClient>();
-            TcpListener listener;
+            readonly TcpListener listener;
+            bool holding;
             public int Port { get; }
             public string Url => "http://127.0.0.1:" + Port;
 
@@ -105,18 +106,21 @@ namespace Tests
                 listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                Accept(listener);
+                Accept();
             }
 
-            async void Accept(TcpListener l)
+            async void Accept()
             {
                 try
                 {
                     while (true)
                     {
-                        TcpClient client = await l.AcceptTcpClientAsync(), server = new TcpClient();
+                        TcpClient client = await listener.AcceptTcpClientAsync();
+                        lock (open) open.Add(client);
+                        if (holding) continue;
+                        TcpClient server = new TcpClient();
                         await server.ConnectAsync(IPAddress.Loopback, target);
-                        lock (open) open.AddRange(new[] { client, server });
+                        lock (open) open.Add(server);
                         _ = client.GetStream().CopyToAsync(server.GetStream()).ContinueWith(_ => server.Dispose());
                         _ = server.GetStream().CopyToAsync(client.GetStream()).ContinueWith(_ => client.Dispose());
                     }
@@ -124,20 +128,19 @@ namespace Tests
                 catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
             }
 
-            public void Stop()
+            public void Hold()
             {
-                listener.Stop();
+                holding = true;
                 lock (open) { open.ForEach(c => c.Dispose()); open.Clear(); }
             }
 
-            public void Start()
-            {
-                listener = new TcpListener(IPAddress.Loopback, Port);
-                listener.Start();
-                Accept(listener);
-            }
+            public void Pass() => holding = false;
 
-            public void Dispose() => Stop();
+            public void Dispose()
+            {
+                listener.Stop();
+                Hold();
+            }
         }
     }
 }
