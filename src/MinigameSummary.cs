@@ -341,6 +341,15 @@ public class MinigameSummary : MonoBehaviour
     GeneralData.UpdateLeaderboardsAndScore();
   }
 
+  /// <summary>
+  /// Hands on the result of a minigame without this summary, each answer scored as GetScore scores it.
+  /// </summary>
+  public static void SendResult(int correctAnswers, int wrongAnswers)
+  {
+    GeneralData.ScoreEntry_SetStats_Minigame(GameDataJSON_Data.data.minigame.topicID, correctAnswers * ScoreSystem.scoreValues.round[3].correct + wrongAnswers * ScoreSystem.scoreValues.round[3].incorrect, correctAnswers, wrongAnswers, 0, 0, 0);
+    GeneralData.UpdateLeaderboardsAndScore();
+  }
+
   public void SetCountDownTime(int question, float fillAmount)
   {
     GeneralData.ScoreEntry score = GeneralData.GetLatestScoreEntryFromTopicID(GameDataJSON_Data.data.minigame.topicID);

@@ -31,6 +31,7 @@ public class Minigame_ABC : MonoBehaviour
     private MinigameQuestionABCConversation part;
     private int partIndex = 0;
     private int questionsAsked = 0;
+    private int correctAnswers = 0;
 
     [System.Serializable]
     public class MinigameABCSpeechBubble
@@ -85,6 +86,7 @@ public class Minigame_ABC : MonoBehaviour
     void OnEnable()
     {
         questionsAsked = 0;
+        correctAnswers = 0;
         sceneObject.SetActive(true);
     }
     void OnDisable()
@@ -232,6 +234,7 @@ public class Minigame_ABC : MonoBehaviour
                 speechBubble[1].bubble.OpenClose(false);
                 rightPanelText.text = part.correct.explain;
                 rightPanel.OpenClose(true);
+                correctAnswers++;
             }
         } else
         {
@@ -274,6 +277,7 @@ public class Minigame_ABC : MonoBehaviour
             sceneOverlay.OpenClose(true);
         } else
         {
+            MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
             parentPanel.PanelButtonPressed();
         }
     }

@@ -190,6 +190,7 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
         // Example: 7 right out of 10 gives "You got 7 right out of 10". Zero asked counts as
         // equal, so it also adds "Well done."
         summaryText.text = "You got " + correctAnswers.ToString() + " right out of " + questionsAsked.ToString();
+        MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
         if (correctAnswers == questionsAsked)
         {
             summaryText.text += "\nWell done.";

@@ -192,6 +192,7 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
         summaryBox.SetActive(true);
         summaryBox.GetComponent<EMOpenCloseMotion>().Open(false);
         summaryText.text = "You got " + correctAnswers.ToString() + " right out of " + questionsAsked.ToString();
+        MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
         // Equal counts earn the extra line, e.g. "You got 3 right out of 3". Zero out of zero
         // qualifies too.
         if (correctAnswers == questionsAsked)

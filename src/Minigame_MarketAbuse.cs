@@ -190,6 +190,7 @@ public class Minigame_MarketAbuse : MonoBehaviour, IPointerDownHandler
         summaryBox.SetActive(true);
         summaryBox.GetComponent<EMOpenCloseMotion>().Open(false);
         summaryText.text = "You got " + correctAnswers.ToString() + " right out of " + questionsAsked.ToString();
+        MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
         // Matching counts add the extra line, e.g. 4 right out of 4. Zero out of zero also
         // matches.
         if (correctAnswers == questionsAsked)

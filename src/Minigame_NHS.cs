@@ -279,6 +279,7 @@ public class Minigame_NHS : MonoBehaviour
             // Example: 2 correct from 3 asked gives "You got 2 right out of 3" followed by the
             // retry prompt.
             summaryText.text = "You got " + correctAnswers.ToString() + " right out of " + questionsAsked.ToString();
+            MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
 
             if (correctAnswers == questionsAsked)
                 summaryText.text += "\nWell done.";

@@ -172,6 +172,7 @@ public class Minigame_PCI : MonoBehaviour
 
          
             summaryText.text = "You got " + correctAnswers.ToString() + " right out of " + questionsAsked.ToString();
+            MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
 
             if (correctAnswers == questionsAsked)
                 summaryText.text += "\nWell done.";

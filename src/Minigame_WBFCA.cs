@@ -112,6 +112,7 @@ public class Minigame_WBFCA : MonoBehaviour
             // With 7 correct of 10 asked, this reads "You got 7 right out of 10". The extra line
             // appears only when the two counts are equal.
             summaryText.text = "You got " + correctAnswers.ToString() + " right out of " + questionsAsked.ToString();
+            MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
             if (correctAnswers == questionsAsked)
             {
                 summaryText.text += "\nWell done.";

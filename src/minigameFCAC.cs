@@ -29,6 +29,7 @@ public class minigameFCAC : Minigame
     MinigameQuestionFCACConversation part;
     int partIndex;
     int questionsAsked = 0;
+    int correctAnswers = 0;
 
     [Serializable]
     public class MinigameFCACSpeechBubble
@@ -84,6 +85,7 @@ public class minigameFCAC : Minigame
     {
         base.OnEnable();
         questionsAsked = 0;
+        correctAnswers = 0;
         sceneObject.SetActive(true);
     }
 
@@ -236,6 +238,7 @@ public class minigameFCAC : Minigame
                 speechBubble[1].bubble.OpenClose(false);
                 rightPanelText.text = part.correct.explain;
                 rightPanel.OpenClose(true);
+                correctAnswers++;
             }
         }
         else
@@ -281,6 +284,7 @@ public class minigameFCAC : Minigame
         }
         else
         {
+            MinigameSummary.SendResult(correctAnswers, questionsAsked - correctAnswers);
             PanelButtonPressed();
         }
     }
