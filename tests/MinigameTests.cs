@@ -30,7 +30,7 @@ namespace Tests
         /// <summary>The summary: one smiley an answer (in the order answered), stars, a comment, Continue.</summary>
         static void AssertSummary(string screen, string panel, params string[] smileys)
         {
-            Assert.Equal(smileys, Regex.Matches(screen, $@"{panel}/Summary/Smileys/s\d: image (\w+)").Select(m => m.Groups[1].Value));
+            Assert.Equal(smileys, Regex.Matches(screen, $@"{panel}/Summary/Smileys/s\d+: image (\w+)").Select(m => m.Groups[1].Value));
             Assert.Contains($"{panel}/Summary/Stars/Star1: text \"+100\"", screen);
             Assert.Matches($@"{panel}/Summary/Comment/commentText: text ""\w", screen);
             Assert.Contains($"{panel}/Summary/Continue: button", screen);
@@ -84,12 +84,12 @@ namespace Tests
             for (int post = 3; post <= 10; post += 2)
                 screen = player.Do("click Accept\nwait 1\nclick Ignore\nwait 1");
             screen = player.Do("wait 6");
-            AssertSummary(screen, "Minigame_equality", "sad", "happy", "happy");
+            AssertSummary(screen, "Minigame_equality", new[] { "sad" }.Concat(Enumerable.Repeat("happy", 8)).ToArray());
             Assert.Contains("GameOver/Continue", player.Do("click Summary/Continue\nwait 1"));
         }
 
         [Fact]
-        public void CyberSecurity_EveryPageIsAsked_ALatePageIsOutOfTime()
+        public void CyberSecurity_EveryPageIsAsked_ALatePageIsOutOfTime_AWrongOneIsJudgedOnce()
         {
             using Server server = new Server();
             using Player player = AtMinigame(server, "cyber_security", "cyber@example.com", out string screen);
@@ -99,8 +99,10 @@ namespace Tests
             Assert.Contains("Explanation/text: text \"Check the sender and the link before clicking.\"", screen);
             screen = player.Do("click Explanation/GotIt\nwait 1");
             Assert.Contains("Page2/Email Subject: text \"Team lunch on Friday\"", screen);
-            screen = player.Do("click Page2/Reply\nwait 6");
-            AssertSummary(screen, "Minigame_cyber_security", "sad", "happy");
+            screen = player.Do("click Page2/Spam\nwait 10");   // its explanation left open past the page's time
+            Assert.Contains("Explanation/title: text \"Wrong\"", screen);
+            screen = player.Do("click Explanation/GotIt\nwait 6");   // two wrong answers: no star
+            Assert.Equal(new[] { "sad", "sad" }, Regex.Matches(screen, @"Smileys/s\d+: image (\w+)").Select(m => m.Groups[1].Value));
         }
 
         [Fact]
@@ -168,6 +170,8 @@ namespace Tests
             screen = player.Do("click Wrong/OK\nwait 1");
             Assert.Contains("GameOver/Continue", screen);
             Assert.DoesNotContain("Summary", screen);
+            Dictionary<string, string> score = GameServer.ServerApp.Records("fcac@example.com", "topic_stats").Single(r => r["topic_id"] == "100");
+            Assert.Equal(("True", "2"), (score["passed"], score["star_count"]));
         }
     }
 }

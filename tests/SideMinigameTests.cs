@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -24,6 +25,13 @@ namespace Tests
 
         static string Slot(string screen, string pattern) => Regex.Match(screen, pattern).Groups[1].Value;
 
+        /// <summary>The minigame's topic score the course sent (PUT /topic_scores, topic 100): passed and its stars.</summary>
+        static (string, string) Result(string mnemonic)
+        {
+            Dictionary<string, string> score = GameServer.ServerApp.Records(mnemonic.Replace("_", "") + "@example.com", "topic_stats").Single(r => r["topic_id"] == "100");
+            return (score["passed"], score["star_count"]);
+        }
+
         [Theory]
         [InlineData("pci", "card_checked|terminal_secure", "Only the sealed terminal is safe.", 5)]
         [InlineData("wbfca", "report_hotline|report_officer", "Report to the nominated officer.", 10)]
@@ -48,6 +56,7 @@ namespace Tests
             }
             Assert.Contains($"SummaryBox/text: text \"You got {asked - 1} right out of {asked}\"", screen);
             Assert.Contains("GameOver/Continue", player.Do("click SummaryBox/Continue\nwait 2"));
+            Assert.Equal(("True", "2"), Result(mnemonic));
         }
 
         [Theory]
@@ -61,8 +70,8 @@ namespace Tests
             string panel = "Minigame_" + mnemonic;
             // No answer of this data set is "Spam": replying is right, reporting one as spam is the mistake.
             Assert.Contains($"{panel}/CorrectMark(Clone)/text: text \"{right}\"", player.Do($"click {panel}/Reply"));
-            screen = player.Do($"click {panel}/Next\nclick {panel}/Spam");
-            Assert.Contains($"{panel}/WrongMark(Clone)/text: text \"{wrong}\"", screen);
+            screen = player.Do($"click {panel}/Next\nclick {panel}/Spam\nclick {panel}/Spam");   // a second click does nothing
+            Assert.Single(Regex.Matches(screen, $"{panel}/WrongMark\\(Clone\\)/text: text \"{Regex.Escape(wrong)}\""));
             Assert.Contains($"Explanation/text: text \"{explanation}\"", screen);
             screen = player.Do($"click Explanation/GotIt\nclick {panel}/Next");
             Assert.DoesNotContain("Mark(Clone)", screen);   // the marks have gone with the question
@@ -70,15 +79,21 @@ namespace Tests
                 screen = player.Do($"click {panel}/Reply\nclick {panel}/Next");
             Assert.Contains("SummaryBox/text: text \"You got 9 right out of 10\"", screen);
             Assert.Contains("GameOver/Continue", player.Do("click SummaryBox/Continue\nwait 2"));
+            Assert.Equal(("True", "2"), Result(mnemonic));
         }
 
         [Fact]
         public void NhsRound_JudgesEachPatientAndDoseFromTheData_ThenTheNextPatient_AndTheSummary()
         {
-            using Server server = new Server();
+            string dir = Server.DataCopy();   // Mary Jones (patients 1 and 3) has a second drug
+            JsonNode questions = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "questions.json")));
+            questions["minigame_NHS"]["questions"][0]["drugs"].AsArray().Add(JsonNode.Parse("{\"route\": \"Oral\", \"name\": \"Ibuprofen\", \"dose\": \"400mg\", \"doseAmount\": 1, \"accept\": \"CORRECT\", \"reject\": \"Wrong.\"}"));
+            File.WriteAllText(Path.Combine(dir, "questions_nhs.json"), questions.ToJsonString());
+            using Server server = new Server("--data-dir", dir);
             using Player player = AtMinigame(server, "nhs", out string screen);
             Assert.Contains("Minigame_nhs/wristbandName: text \"Mary Jones\"", screen);
-            screen = player.Do("click RejectAccept/Accept\nclick Routes/Oral\nclick Routes/Oral\nclick DrugMenu/Administer");
+            // Both doses right, Administer pressed (twice) while drug 2 shows.
+            screen = player.Do("click RejectAccept/Accept\nclick Routes/Oral\nclick Routes/Oral\nclick DrugMenu/Next\nclick Routes/Oral\nclick DrugMenu/Administer\nclick DrugMenu/Administer");
             Assert.Contains("You administered all the medication correctly.", screen);
 
             screen = player.Do("click CorrectBox/Next");
@@ -88,8 +103,10 @@ namespace Tests
 
             screen = player.Do("click CorrectBox/Next\nclick RejectAccept/Accept\nclick Routes/Oral\nclick DrugMenu/Administer");
             Assert.Contains("Explanation/text: text \"You gave an incorrect dosage.", screen);
+            Assert.Contains("Explanation/text: text \"You did not administer any Ibuprofen", player.Do("click Explanation/OK"));
             Assert.Contains("SummaryBox/text: text \"You got 2 right out of 3", player.Do("click Explanation/OK"));
             Assert.Contains("GameOver/Continue", player.Do("click SummaryBox/Continue\nwait 2"));
+            Assert.Equal(("True", "2"), Result("nhs"));
         }
 
         [Fact]
@@ -107,6 +124,7 @@ namespace Tests
             Assert.Contains("Question/text: text \"A customer wants to complain about a late payment.\"", screen);
             Assert.Contains("Wrong/text: text \"You can take the complaint yourself.\"", Reply("Please write to head office instead."));
             Assert.Contains("GameOver/Continue", player.Do("click Wrong/Next\nwait 2"));
+            Assert.Equal(("True", "2"), Result("abc"));
         }
     }
 }
