@@ -97,9 +97,7 @@ public static class NudgeData
                     int today = (DateTime.Today - DayZero).Days;
                     if (today > Save.day)
                     {
-                        int days = today - Save.day;
                         Save.day = today;
-                        IncrementDay(days);
                     }
                 }
                 GetTodaysQuestions(Save.day);

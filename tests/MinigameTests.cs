@@ -170,8 +170,7 @@ namespace Tests
             screen = player.Do("click Wrong/OK\nwait 1");
             Assert.Contains("GameOver/Continue", screen);
             Assert.DoesNotContain("Summary", screen);
-            Dictionary<string, string> score = GameServer.ServerApp.Records("fcac@example.com", "topic_stats").Single(r => r["topic_id"] == "100");
-            Assert.Equal(("True", "2"), (score["passed"], score["star_count"]));
+            Assert.Equal(("True", "2"), SideMinigameTests.Result("fcac"));
         }
     }
 }

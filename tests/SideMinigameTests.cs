@@ -26,7 +26,7 @@ namespace Tests
         static string Slot(string screen, string pattern) => Regex.Match(screen, pattern).Groups[1].Value;
 
         /// <summary>The minigame's topic score the course sent (PUT /topic_scores, topic 100): passed and its stars.</summary>
-        static (string, string) Result(string mnemonic)
+        internal static (string, string) Result(string mnemonic)
         {
             Dictionary<string, string> score = GameServer.ServerApp.Records(mnemonic.Replace("_", "") + "@example.com", "topic_stats").Single(r => r["topic_id"] == "100");
             return (score["passed"], score["star_count"]);
