@@ -405,7 +405,7 @@ public class Minigame_Complaints : Minigame
         // The debug setting forces every answer down the correct path.
         if (answer == answerIndex[0] || GeneralData.debugInfo.Correct())
         {
-            summary.SetCountDownTime(questionsAsked, countDown.GetCountDownRatio());
+            summary.SetCountDownTime(questionsAsked - 1, countDown.GetCountDownRatio());
             summary.AddScore(MinigameSummary.MinigameScore.ScoreType.correct, countDown);
             DisableAnswers();
             // Created under this object, then moved under correctParent without keeping world

@@ -133,8 +133,8 @@ public class Minigame_CyberSecurity : Minigame
 
             AllowUserInput();
 
-            // Incremented after the page opens, so SetCountDownTime in ShowCorrect receives a
-            // 1-based question number.
+            // Incremented after the page opens, so ShowCorrect records the page's time in slot
+            // questionsAsked - 1.
             questionsAsked++;
         }
     }
@@ -409,7 +409,7 @@ public class Minigame_CyberSecurity : Minigame
         // Tutorial pages still count in correctAnswers but add nothing to the summary score.
         if (currentQuestion.tutorial == false )
         {
-            summary.SetCountDownTime(questionsAsked, countDown.GetCountDownRatio());
+            summary.SetCountDownTime(questionsAsked - 1, countDown.GetCountDownRatio());
             summary.AddScore(MinigameSummary.MinigameScore.ScoreType.correct, countDown);
         }
 

@@ -410,7 +410,7 @@ public class Minigame_DAPR : Minigame
                 correctAnswers++;
 
                 // Score is added only when the final part of a question is answered correctly.
-                summary.SetCountDownTime(questionsAsked, countDown.GetCountDownRatio());
+                summary.SetCountDownTime(questionsAsked - 1, countDown.GetCountDownRatio());
                 summary.AddScore(MinigameSummary.MinigameScore.ScoreType.correct, countDown);
 
                 StartCoroutine(WaitCorrect());

@@ -1416,6 +1416,8 @@ public class QuizQuestionsGame:MonoBehaviour
 		else
 		{
 			GeneralData.Round = 0;
+			// The answered questions are due on later days: today's rounds are built again from what is still due.
+			NudgeData.currentRounds = null;
 			panel.SetNextPanel(GeneralData.Instance.endOfNudgeScore);
 		}
 		panel.PanelButtonPressed();

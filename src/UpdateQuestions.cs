@@ -127,7 +127,6 @@ public class UpdateQuestions : PlaceholderPanel
 			{
 				return;
 			}
-			GeneralData.Instance.serverPanel.Hide();
 			HandleCloseAnimations(null);
 		}
 	}

@@ -121,18 +121,22 @@ namespace Tests
         }
 
         [Fact]
-        public void Complaints_TheRightReplyMovesOn_AWrongOneAngersTheCustomer()
+        public void Complaints_AWrongFirstReplyIsExplained_TheRightOneMovesOn_TheSummaryScoreReachesTheServer()
         {
             using Server server = new Server();
             using Player player = AtMinigame(server, "complaints", "complaints@example.com", out string screen);
             screen = player.Do("click Tutorial/Next\nclick Tutorial/Next\nwait 3");
             Assert.Contains("Bubble/text: text \"A customer asks why you need their passport.\"", screen);
-            screen = player.Do("click " + Button(screen, "The law requires us to confirm who you are.") + "\nwait 4");
+            screen = player.Do("click " + Button(screen, "No reason, we just like paperwork.") + "\nwait 1");
+            Assert.Contains("Customer: image customerResponseNeutral", screen);
+            Assert.Contains("Neutral/text: text \"Give the customer the real reason.\"", screen);
+            screen = player.Do("click Neutral/OK\nwait 3");
             Assert.Contains("Bubble/text: text \"A customer wants to complain about a late payment.\"", screen);
-            screen = player.Do("click " + Button(screen, "Late payments are not our problem.") + "\nwait 1");
-            Assert.Contains("Customer: image customerResponseAngry", screen);
-            Assert.Contains("Wrong/text: text \"Complaints must be taken seriously.\"", screen);
-            AssertSummary(player.Do("click Wrong/OK\nwait 6"), "Minigame_complaints", "happy", "sad");
+            screen = player.Do("click " + Button(screen, "I will log your complaint and explain what happens next.") + "\nwait 8");
+            AssertSummary(screen, "Minigame_complaints", "neutral", "happy");
+            // The answer's time bonus counts in the score sent as it does in the summary's.
+            player.Do("click Summary/Continue\nwait 2");
+            Assert.Contains($"localScore: text \"{GameServer.ServerApp.Records("complaints@example.com", "topic_stats").Single(r => r["topic_id"] == "100")["score"]}\"", screen);
         }
 
         [Fact]

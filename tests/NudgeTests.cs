@@ -65,7 +65,8 @@ namespace Tests
             Assert.Contains("NudgeWeeklyResults/totalScore: text \"" + total + "\"", screen);
             Assert.Contains("NudgeWeeklyResults/incorrectTotal: text \"1\"", screen);
             Assert.Contains("\"score\":0", server.Get("/nudges/scores/4/" + id));   // shown, the week starts again
-            Assert.Contains("Continue_Welcome/Play: button", player.Do("click NudgeWeeklyResults/Continue\nwait 1"));
+            // The day's questions answered, nothing is still due today: Play does not replay them
+            Assert.Contains("Continue_Welcome/Play: button (disabled)", player.Do("click NudgeWeeklyResults/Continue\nwait 1"));
 
             // Reopened the same day, nothing is due: Play starts no empty day
             player.Do("quit");
