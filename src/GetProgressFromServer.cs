@@ -23,6 +23,7 @@ public class GetProgressFromServer : SimplePanel
     /// means loading is done.
     /// </summary>
     int loadingStage;
+    static string pushRegisteredFor;
 
     // Use this for initialization
     void OnEnable()
@@ -393,9 +394,14 @@ public class GetProgressFromServer : SimplePanel
                 ServerDataSender.ClearListRetryCounters();
                 GeneralData.UpdateHandler_WipeRetriedFlag();
                 GeneralData.UpdateHandler_SendUnsentData();
-                // The push service's id for this device, registered for the signed-in player.
-                OSSubscriptionState push = OneSignal.GetPermissionSubscriptionState().subscriptionStatus;
-                ServerDataSender.AddOneSignalInfo(push.userId, push.pushToken);
+                // The push service's id for this device, registered once a run for the signed-in player
+                // (not again when loading runs a second time after a question download).
+                if (pushRegisteredFor != GeneralData.Public_id)
+                {
+                    pushRegisteredFor = GeneralData.Public_id;
+                    OSSubscriptionState push = OneSignal.GetPermissionSubscriptionState().subscriptionStatus;
+                    ServerDataSender.AddOneSignalInfo(push.userId, push.pushToken);
+                }
                 loadingStage++;
                 break;
             case 7:

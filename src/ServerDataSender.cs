@@ -271,8 +271,10 @@ public class ServerDataSender : MonoBehaviour
 
 
         // Cleared on every path so the next SendData can go ahead, whether the send succeeded or
-        // failed.
+        // failed. The stored queue follows the reply, so a later Load (loading again after a
+        // question download) does not send an item again.
         sendingData = false;
+        Save();
     }
     #region helper
 

@@ -148,9 +148,9 @@ namespace Tests
             using Server server = new Server();
             using Player player = FromHub(server);
             player.Do("wait 3");
-            var ids = GameServer.ServerApp.Records(Email, "onesignal").Select(r => r["onesignal_user_id"]).Distinct();
+            var ids = GameServer.ServerApp.Records(Email, "onesignal").Select(r => r["onesignal_user_id"]);
             string given = Regex.Match(player.Log, "subscriptionStatus.userId (\\S+)").Groups[1].Value;
-            Assert.Equal(given, Assert.Single(ids));   // the id the push service gave, on this player's registration
+            Assert.Equal(given, Assert.Single(ids));   // the id the push service gave, on this player's registration, sent once
         }
 
         [Fact]

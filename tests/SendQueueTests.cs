@@ -28,15 +28,18 @@ namespace Tests
         }
 
         [Fact]
-        public void QueueQueuedWhileTheServerIsDown_IsKeptAcrossARestart_AndSentWhenItIsBack()
+        public void QueueQueuedWhileTheServerIsDown_IsKeptAcrossARestart_AndSentOnceWhenItIsBack()
         {
-            using Server server = new Server();
+            string data = Server.DataCopy();
+            using Server server = new Server("--data-dir", data);
             string dataDir;
             using (Player player = LeaderboardTests.SignedIn(server, Email)) dataDir = player.DataDir;
             using (Player offline = new Player("course", "http://127.0.0.1:9", dataDir))
                 offline.Do("wait 3\n" + Queue + "\nwait 2");
             Assert.Empty(GameServer.ServerApp.Records(Email, "/minigame_stats"));
 
+            // Back with newer questions: their download runs the loading a second time
+            File.WriteAllText(Path.Combine(data, "questions.json"), File.ReadAllText(Path.Combine(data, "questions.json")).Replace("\"version\": 1,", "\"version\": 2,"));
             using Player back = new Player("course", server.Url, dataDir);
             back.Do("wait 4");
             Assert.Equal(Kinds, Sent(back));
