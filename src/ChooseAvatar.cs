@@ -22,11 +22,6 @@ public class ChooseAvatar : IntroPanel, ISelectHandler
 
         GeneralData.AvatarSprite_global = image.sprite;
         GeneralData.SaveAvatarData();
-        if (GeneralData.Instance != null)
-        {
-            foreach (Image avatarImage in GeneralData.Instance.avatarImages)
-                avatarImage.sprite = image.sprite;
-        }
         ServerDataSender.AddAvatarData();
     }
 }

@@ -53,6 +53,12 @@ public class Continue_Welcome : IntroPanel
         }
         playButtonText.text = translate.instance.ConvertString(PlayPressedOnce ? "Continue" : "Play");
         playButton.interactable = !NudgeData.IsNudgeMode() || NudgeData.currentRounds.Count > 0;
+        // The header shows the player's avatar, chosen here, saved or handed on by the hub.
+        if (GeneralData.AvatarSprite_global != null)
+        {
+            foreach (Image avatarImage in GeneralData.Instance.avatarImages)
+                avatarImage.sprite = GeneralData.AvatarSprite_global;
+        }
     }
 
     public override void PanelButtonPressed()

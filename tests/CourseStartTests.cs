@@ -105,14 +105,21 @@ namespace Tests
         public void MainScreen_AvatarChoice_IsShownAndSentToTheServer()
         {
             using Server server = new Server();
-            using Player player = FromHub(server);
-            player.Do("wait 3\nclick Continue_Welcome/Avatar\nwait 1");
-            string screen = player.Do("click ChooseAvatar/Avatars/avatar2\nclick ChooseAvatar/Done\nwait 2");
-            Assert.Contains(Main, screen);
-            Assert.Contains("playButtonText: text \"Play\"", screen);   // only Play counts as playing
-            using HttpClient http = new HttpClient();
-            http.PutAsync(server.Url + "/scores", new FormUrlEncodedContent(new Dictionary<string, string> { { "public_id", PublicId(player) }, { "score", "10" }, { "app_duration", "1000" } })).Result.EnsureSuccessStatusCode();
-            Assert.Contains("\"avatarName\":\"avatar2\"", server.Get("/scores/" + PublicId(player)));
+            string dataDir;
+            using (Player player = FromHub(server))
+            {
+                player.Do("wait 3\nclick Continue_Welcome/Avatar\nwait 1");
+                string screen = player.Do("click ChooseAvatar/Avatars/avatar2\nclick ChooseAvatar/Done\nwait 2");
+                Assert.Contains(Main, screen);
+                Assert.Contains("playButtonText: text \"Play\"", screen);   // only Play counts as playing
+                Assert.Contains("Header/Avatars/avatar: image avatar2", screen);
+                using HttpClient http = new HttpClient();
+                http.PutAsync(server.Url + "/scores", new FormUrlEncodedContent(new Dictionary<string, string> { { "public_id", PublicId(player) }, { "score", "10" }, { "app_duration", "1000" } })).Result.EnsureSuccessStatusCode();
+                Assert.Contains("\"avatarName\":\"avatar2\"", server.Get("/scores/" + PublicId(player)));
+                dataDir = player.DataDir;
+            }
+            using Player again = new Player("course", server.Url, dataDir);
+            Assert.Contains("Header/Avatars/avatar: image avatar2", again.Do("wait 4"));   // the saved avatar, after a restart
         }
 
         [Fact] // job 15
