@@ -281,6 +281,7 @@ public class HUB_Feedback
 
 		private Data data;
 		private Data saveData;
+		private bool installed;
 
 		public HUB_CoreItemCard card;
 		public string public_id;
@@ -379,7 +380,10 @@ public class HUB_Feedback
 						card.feedbackDisplay.status.text = translate.instance.ConvertString("UP TO DATE");
 						card.feedbackDisplay.daysRemaining.color = colorYellow;
 						card.feedbackDisplay.daysRemaining.text += GeneralData.LongDate(nudgeDate);
-						card.SetButtonText("View");
+						if (installed)
+						{
+							card.SetButtonText("View");
+						}
 					}
 					else if (System.DateTime.Now.Date == nudgeDate.Date)
 					{
@@ -387,14 +391,20 @@ public class HUB_Feedback
 						card.feedbackDisplay.daysRemaining.color = colorCyan;
 						card.feedbackDisplay.daysRemaining.text = translate.instance.ConvertString("Today, ");
 						card.feedbackDisplay.daysRemaining.text += GeneralData.LongDate(nudgeDate);
-						card.SetButtonText("Continue");
+						if (installed)
+						{
+							card.SetButtonText("Continue");
+						}
 					}
 					else
 					{
 						card.feedbackDisplay.status.text = translate.instance.ConvertString("IN PROGRESS");
 						card.feedbackDisplay.daysRemaining.color = colorRed;
 						card.feedbackDisplay.daysRemaining.text += GeneralData.LongDate(nudgeDate);
-						card.SetButtonText("Continue");
+						if (installed)
+						{
+							card.SetButtonText("Continue");
+						}
 					}
 
 				}
@@ -469,7 +479,8 @@ public class HUB_Feedback
 				card.feedbackDisplay.status.text = translate.instance.ConvertString(statusData[(int)data.status].text);
 				card.feedbackDisplay.status.color = statusData[(int)data.status].color;
 				// A card whose course file is missing keeps the label of its HEAD check (Download or Unavailable).
-				if (System.IO.File.Exists(HUB_Main.ConvertBuildInfoIntoExePath(card.GetBuildInfo())))
+				installed = System.IO.File.Exists(HUB_Main.ConvertBuildInfoIntoExePath(card.GetBuildInfo()));
+				if (installed)
 				{
 					card.SetButtonText(statusData[(int)data.status].buttonText);
 				}

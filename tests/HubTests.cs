@@ -23,10 +23,12 @@ namespace Tests
             return hub.Log;
         }
 
-        static void Put(Server server, string path, params (string, string)[] fields)
+        /// <summary>Sends the form as the game would; gives back the reply.</summary>
+        static string Send(Server server, HttpMethod method, string path, params (string, string)[] fields)
         {
             using HttpClient http = new HttpClient();
-            http.PutAsync(server.Url + path, new FormUrlEncodedContent(fields.ToDictionary(f => f.Item1, f => f.Item2))).Result.EnsureSuccessStatusCode();
+            HttpRequestMessage request = new HttpRequestMessage(method, server.Url + path) { Content = new FormUrlEncodedContent(fields.ToDictionary(f => f.Item1, f => f.Item2)) };
+            return http.Send(request).EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
         }
 
         [Fact] // job 19
@@ -57,8 +59,8 @@ namespace Tests
             using Player hub = new Player("hub", server.Url);
             SignIn(hub);
             string id = Regex.Match(hub.Log, @"GetProgress (\w+) Anti").Groups[1].Value;
-            Put(server, "/topic_scores", ("public_id", id), ("score", "1500"), ("topic_id", "11"), ("app_duration", "60000"));
-            Put(server, "/scores", ("public_id", id), ("score", "1500"), ("app_duration", "60000"));
+            Send(server, HttpMethod.Put, "/topic_scores", ("public_id", id), ("score", "1500"), ("topic_id", "11"), ("app_duration", "60000"));
+            Send(server, HttpMethod.Put, "/scores", ("public_id", id), ("score", "1500"), ("app_duration", "60000"));
             string screen = hub.Do("click Filters/Core\nwait 1");
             Assert.Contains("amll/status: text \"IN PROGRESS\"", screen);
             Assert.Contains("amll/progress: text \"33%\"", screen);
@@ -143,7 +145,7 @@ namespace Tests
         [Fact]
         public void MissingCourseFileOffersTheDownloadOnlyWhenTheServerHasIt()
         {
-            string files = Player.NewDataDir();
+            string files = Server.DataCopy();   // with the courses' data, the progress replies take their time, as in a hub start
             Directory.CreateDirectory(Path.Combine(files, "files", "amll"));
             File.WriteAllText(Path.Combine(files, "files", "amll", "amll.exe.gz"), "x");
             using Server server = new Server("--data-dir", files, "--courses", "amll,pulse,nudges,abc");
@@ -154,6 +156,11 @@ namespace Tests
             Assert.Equal(3, Regex.Matches(screen, "Launch/Text: text \"Unavailable\"").Count);
             Assert.Contains("Hub/HUB_Main/downloadCoursePanel", hub.Do("click Grid/amll/Launch"));
             Assert.Contains("course file missing, code:404 url:" + server.Url + "/files/pulse/pulse.exe.gz", LogAfter(hub));
+            string nudges = Regex.Match(hub.Log, @"GetProgress (\w+) Nudges").Groups[1].Value;
+            Send(server, HttpMethod.Put, "/player_registrations/" + nudges, ("confirmation_code_response", GameServer.ServerApp.LastPin(Email)));   // as the course signs in
+            Send(server, HttpMethod.Post, "/nudges/session/" + nudges, ("notify", "true"), ("date_of_next_nudge", DateTime.Today.ToString("yyyy-MM-dd")));
+            foreach (string filter in new[] { "Nudges", "All", "Nudges", "All", "Nudges", "All", "Nudges", "All" })   // each rebuild's progress, with its date, may come after its HEAD
+                Assert.Contains("nudges/Launch/Text: text \"Unavailable\"", hub.Do($"click Filters/{filter}\nwait 1"));
         }
     }
 }
