@@ -55,18 +55,24 @@ namespace Tests
         [Fact] // job 21
         public void CardShowsTheProgressFromTheServer()
         {
-            using Server server = new Server("--courses", "amll");
+            using Server server = new Server("--courses", "amll,pulse");
             using Player hub = new Player("hub", server.Url);
             SignIn(hub);
-            string id = Regex.Match(hub.Log, @"GetProgress (\w+) Anti").Groups[1].Value;
-            Send(server, HttpMethod.Put, "/topic_scores", ("public_id", id), ("score", "1500"), ("topic_id", "11"), ("app_duration", "60000"));
-            Send(server, HttpMethod.Put, "/scores", ("public_id", id), ("score", "1500"), ("app_duration", "60000"));
+            string id = Regex.Match(hub.Log, @"GetProgress (\w+) Anti").Groups[1].Value, pulse = Regex.Match(hub.Log, @"GetProgress (\w+) Pulse").Groups[1].Value;
+            string other = Regex.Match(Send(server, HttpMethod.Post, "/player_registrations", ("email", "al@x.com")), "\"public_id\":\"(\\w+)\"").Groups[1].Value;   // amll's
+            Send(server, HttpMethod.Put, "/player_registrations/" + other, ("confirmation_code_response", GameServer.ServerApp.LastPin("al@x.com")));
+            Send(server, HttpMethod.Put, "/player_registrations/" + pulse, ("confirmation_code_response", GameServer.ServerApp.LastPin(Email)));   // as the survey signs in
+            Send(server, HttpMethod.Put, "/topic_scores", ("public_id", other), ("score", "1600"), ("topic_id", "11"), ("app_duration", "60000"));
+            Send(server, HttpMethod.Put, "/topic_scores", ("public_id", id), ("score", "600"), ("topic_id", "11"), ("app_duration", "60000"));
+            Send(server, HttpMethod.Put, "/topic_scores", ("public_id", id), ("score", "900"), ("topic_id", "12"), ("app_duration", "60000"));
+            Send(server, HttpMethod.Post, "/progress/" + pulse, ("progress", "{\"mnemonic\":\"pulse\",\"appType\":3,\"progress\":-1,\"score\":0,\"ranking\":0,\"status\":1,\"day\":0}"));   // as the survey sends it
             string screen = hub.Do("click Filters/Core\nwait 1");
             Assert.Contains("amll/status: text \"IN PROGRESS\"", screen);
-            Assert.Contains("amll/progress: text \"33%\"", screen);
-            Assert.Contains("amll/score: text \"1500\"", screen);
-            Assert.Contains("amll/ranking: text \"1st\"", screen);
+            Assert.Contains("amll/progress: text \"66%\"", screen);
+            Assert.Contains("amll/score: text \"1500\"", screen);    // the topic scores so far: the total comes at the course's end
+            Assert.Contains("amll/ranking: text \"2nd\"", screen);
             Assert.Matches("amll/daysRemaining: text \"Days Remaining 2[89]\"", screen);
+            Assert.Matches("pulse/daysRemaining: text \"Days Remaining 2[89]\"", hub.Do("click Filters/Pulse\nwait 1"));
         }
 
         [Fact] // job 22

@@ -7,6 +7,7 @@
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Net.Http.Headers;
@@ -112,7 +113,8 @@ namespace GameServer
             app.MapGet("/nudges/scores/{table?}/{id?}", (HttpContext c, string table, string id) => Board(c, "n" + (table ?? c.Request.Query["table"]), id));
 
             app.MapGet("/progress/{id}", (string id) => { lock (gate) return regs.TryGetValue(id, out var r) ? Results.Text(r.Progress ?? ComputedProgress(r), "application/json") : Err(404, "Unknown player"); });
-            app.MapPost("/progress/{id}", async (HttpContext c, string id) => { var f = await Fields(c.Request); return WithReg(id, r => { r.Progress = f.GetValueOrDefault("progress"); return Ok(); }); });
+            // The survey posts its progress with day 0: what is handed back carries the registration's due day, as ComputedProgress does.
+            app.MapPost("/progress/{id}", async (HttpContext c, string id) => { var f = await Fields(c.Request); return WithReg(id, r => { var p = JsonNode.Parse(f.GetValueOrDefault("progress")); p["day"] = r.Due.ToLocalTime().Ticks; r.Progress = p.ToJsonString(); return Ok(); }); });
 
             // Records the game sends for reporting: kept with the registration, answered 201.
             foreach (var path in new[] { "/stats", "/video_stats", "/minigame_stats", "/contact", "/user_messages" })
@@ -345,7 +347,9 @@ namespace GameServer
             if (root.HasValue && root.Value.TryGetProperty("quiz", out var q) && q.ValueKind == JsonValueKind.Object && q.TryGetProperty("topic", out var t) && t.ValueKind == JsonValueKind.Array)
                 topics = t.GetArrayLength();
             int done = boards.Count(b => b.Key.StartsWith(m + "|t") && b.Value.ContainsKey(r.PublicId));
-            var total = Ranked(BoardOf(r.Course, "0"));
+            // A finished course ranks by its total (posted at the course's end); one in progress by the sum of its topic scores so far.
+            var total = Ranked(r.Complete ? BoardOf(r.Course, "0") : boards.Where(b => b.Key.StartsWith(m + "|t")).SelectMany(b => b.Value).GroupBy(e => e.Key)
+                .ToDictionary(g => g.Key, g => new Score { Value = g.Sum(e => e.Value.Value), Ms = g.Sum(e => e.Value.Ms) }));
             int rank = total.FindIndex(e => e.Key == r.PublicId) + 1;
             string status = r.Complete ? (r.Passed ? "passed" : "failed") : (done > 0 || rank > 0 || r.Session != null) ? "inProgress" : "notStarted";
             long day = r.Due.ToLocalTime().Ticks;
