@@ -281,7 +281,6 @@ public class HUB_Feedback
 
 		private Data data;
 		private Data saveData;
-		private bool installed;
 
 		public HUB_CoreItemCard card;
 		public string public_id;
@@ -360,7 +359,7 @@ public class HUB_Feedback
 
 			card.SetButtonText("Continue");
 		}
-		private void ShowNudgeDate()
+		private void ShowNudgeDate(bool installed)
 		{
 			if (card.feedbackDisplay.daysRemaining != null)
 			{
@@ -479,7 +478,7 @@ public class HUB_Feedback
 				card.feedbackDisplay.status.text = translate.instance.ConvertString(statusData[(int)data.status].text);
 				card.feedbackDisplay.status.color = statusData[(int)data.status].color;
 				// A card whose course file is missing keeps the label of its HEAD check (Download or Unavailable).
-				installed = System.IO.File.Exists(HUB_Main.ConvertBuildInfoIntoExePath(card.GetBuildInfo()));
+				bool installed = System.IO.File.Exists(HUB_Main.ConvertBuildInfoIntoExePath(card.GetBuildInfo()));
 				if (installed)
 				{
 					card.SetButtonText(statusData[(int)data.status].buttonText);
@@ -492,7 +491,7 @@ public class HUB_Feedback
 
 						if (data.appType == APPTYPE.NUDGE)
 						{
-							ShowNudgeDate();
+							ShowNudgeDate(installed);
 						}
 						break;
 					case Status.inProgress:
@@ -519,7 +518,7 @@ public class HUB_Feedback
 									ShowDaysRemaining();
 									break;
 								case APPTYPE.NUDGE:
-									ShowNudgeDate();
+									ShowNudgeDate(installed);
 									break;
 								default:
 									break;
