@@ -52,13 +52,21 @@ public class Continue_Welcome : IntroPanel
                 break;
         }
         playButtonText.text = translate.instance.ConvertString(PlayPressedOnce ? "Continue" : "Play");
-        playButton.interactable = !NudgeData.IsNudgeMode() || NudgeData.currentRounds.Count > 0;
+        SetPlayButton();
         // The header shows the player's avatar, chosen here, saved or handed on by the hub.
         if (GeneralData.AvatarSprite_global != null)
         {
             foreach (Image avatarImage in GeneralData.Instance.avatarImages)
                 avatarImage.sprite = GeneralData.AvatarSprite_global;
         }
+    }
+
+    /// <summary>
+    /// In nudge mode Play is held back while today has no round due.
+    /// </summary>
+    public void SetPlayButton()
+    {
+        playButton.interactable = !NudgeData.IsNudgeMode() || NudgeData.currentRounds.Count > 0;
     }
 
     public override void PanelButtonPressed()

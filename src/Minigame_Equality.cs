@@ -19,7 +19,7 @@ public class Minigame_Equality : Minigame {
     public EMOpenCloseMotion tutorial;
     GameObject lastPanel;
 
-	int correctAnswers, wrongAnswers;
+	int correctAnswers, wrongAnswers, reportedPosts;
     float roundTime;
     bool gameover;
     int questionsToAsk;
@@ -80,6 +80,7 @@ public class Minigame_Equality : Minigame {
 
         correctAnswers = 0;
 		wrongAnswers = 0;
+		reportedPosts = 0;
         roundTime = 0.0f;
 
         countDown.SetCountDownAmount(countdownTime);
@@ -287,12 +288,12 @@ public class Minigame_Equality : Minigame {
     }
 
     /// <summary>
-    /// Called by each panel as it finishes sliding out; the summary opens once the answer count
-    /// reaches questionsToAsk.
+    /// Called by each panel as it finishes sliding out; the summary opens once the answers and
+    /// reports reach questionsToAsk.
     /// </summary>
     public void PanelRemoved()
     {
-        if((wrongAnswers + correctAnswers) >= questionsToAsk)
+        if((wrongAnswers + correctAnswers + reportedPosts) >= questionsToAsk)
         {
             Trigger_AllAnswered_Dialog();
         }
@@ -353,9 +354,9 @@ public class Minigame_Equality : Minigame {
 
     public void Equality_ReportButton(Minigame_MediaPanel panel)
     {
-        // Reporting slides the panel right; it is scored neither way, but counts as answered so
-        // PanelRemoved reaches the summary.
-        ++wrongAnswers;
+        // Reporting slides the panel right without adding to either answer count; PanelRemoved
+        // counts it with them, so the summary still opens after the last post.
+        ++reportedPosts;
         MoveToNextPanel(panel, false);
         countDown.StopCountDown();
     }

@@ -67,6 +67,9 @@ public class NudgeDebug : MonoBehaviour {
 
   public void ExitButtonPressed() {
     ShowDebug();
+    // The main screen under this tool stays open, so its Play follows the simulated day here.
+    if (Continue_Welcome.instance != null)
+      Continue_Welcome.instance.SetPlayButton();
     gameObject.SetActive(false);
   }
 

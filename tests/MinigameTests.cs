@@ -72,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Equality_AReportCountsAsAnAnswer_SoTheFeedEndsInTheSummary()
+        public void Equality_AReportEndsItsPost_TheFeedEndsInTheSummary_WhoseScoreReachesTheServer()
         {
             using Server server = new Server();
             using Player player = AtMinigame(server, "equality", "equality@example.com", out string screen);
@@ -86,6 +86,9 @@ namespace Tests
             screen = player.Do("wait 6");
             AssertSummary(screen, "Minigame_equality", new[] { "sad" }.Concat(Enumerable.Repeat("happy", 8)).ToArray());
             Assert.Contains("GameOver/Continue", player.Do("click Summary/Continue\nwait 1"));
+            // The report is no answer: each answer's time bonus counts in the score sent as in the summary's
+            Assert.Equal(Regex.Match(screen, "localScore: text \"([\\d,]+)\"").Groups[1].Value.Replace(",", ""),
+                GameServer.ServerApp.Records("equality@example.com", "topic_stats").Single(r => r["topic_id"] == "100")["score"]);
         }
 
         [Fact]

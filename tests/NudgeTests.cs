@@ -99,7 +99,13 @@ namespace Tests
             for (int i = 0; i < 5; i++) screen = Answer(player, screen, true);
             Answer(player, Answer(player, player.Do("click Round1Intro/Start\nwait 2"), true), true);
             Assert.Contains("NudgeResults/correctTotal: text \"7\"", player.Do("wait 3"));
-            player.Do("click NudgeResults/Continue\nwait 2");
+            Assert.Contains("Continue_Welcome/Play: button (disabled)", player.Do("click NudgeResults/Continue\nwait 2"));
+            // The simulator a day back (the day's answers taken back, nothing due on day 0), then on again (the seven due again):
+            // its Exit holds Play back, then gives it back
+            player.Do("click Header/NudgeDebug\nclick NudgeDebug/DayMinus");
+            Assert.Contains("Continue_Welcome/Play: button (disabled)", player.Do("click NudgeDebug/Exit"));
+            player.Do("click Header/NudgeDebug\nclick NudgeDebug/DayPlus");
+            Assert.Contains("Continue_Welcome/Play: button\n", player.Do("click NudgeDebug/Exit"));
 
             player.Do("click Header/NudgeDebug\nclick NudgeDebug/Year\nclick NudgeDebug/Exit");
             string[] rows = File.ReadAllLines(Output("10 5 50.txt"));
