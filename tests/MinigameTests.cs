@@ -36,6 +36,11 @@ namespace Tests
             Assert.Contains($"{panel}/Summary/Continue: button", screen);
         }
 
+        /// <summary>The summary's score (its thousands separator aside) is the minigame topic's score the server got.</summary>
+        static void AssertSummaryScoreSent(string screen, string email) =>
+            Assert.Equal(Regex.Match(screen, "localScore: text \"([\\d,]+)\"").Groups[1].Value.Replace(",", ""),
+                GameServer.ServerApp.Records(email, "topic_stats").Single(r => r["topic_id"] == "100")["score"]);
+
         [Fact]
         public void Aml_TutorialWalksTheFirstCustomer_ThenEachCustomerIsJudged_SummaryStatsAndGameOver()
         {
@@ -87,8 +92,7 @@ namespace Tests
             AssertSummary(screen, "Minigame_equality", new[] { "sad" }.Concat(Enumerable.Repeat("happy", 8)).ToArray());
             Assert.Contains("GameOver/Continue", player.Do("click Summary/Continue\nwait 1"));
             // The report is no answer: each answer's time bonus counts in the score sent as in the summary's
-            Assert.Equal(Regex.Match(screen, "localScore: text \"([\\d,]+)\"").Groups[1].Value.Replace(",", ""),
-                GameServer.ServerApp.Records("equality@example.com", "topic_stats").Single(r => r["topic_id"] == "100")["score"]);
+            AssertSummaryScoreSent(screen, "equality@example.com");
         }
 
         [Fact]
@@ -139,7 +143,7 @@ namespace Tests
             AssertSummary(screen, "Minigame_complaints", "neutral", "happy");
             // The answer's time bonus counts in the score sent as it does in the summary's.
             player.Do("click Summary/Continue\nwait 2");
-            Assert.Contains($"localScore: text \"{GameServer.ServerApp.Records("complaints@example.com", "topic_stats").Single(r => r["topic_id"] == "100")["score"]}\"", screen);
+            AssertSummaryScoreSent(screen, "complaints@example.com");
         }
 
         [Fact]
