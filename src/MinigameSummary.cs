@@ -278,7 +278,7 @@ public class MinigameSummary : MonoBehaviour
   }
 
   /// <summary>
-  /// Only the noScore default looks up round[3] values; an explicit score yields 0, not that score.
+  /// Only the noScore default looks up round[3] values; an explicit score is returned as it is.
   /// </summary>
   public int GetScore(MinigameScore.ScoreType scoreType, int score = noScore)
   {
@@ -297,6 +297,10 @@ public class MinigameSummary : MonoBehaviour
           scoreReturn = ScoreSystem.scoreValues.round[3].timeout;
           break;
       }
+    }
+    else
+    {
+      scoreReturn = score;
     }
     return scoreReturn;
   }

@@ -23,11 +23,10 @@ public class Minigame_ABC : MonoBehaviour
     private MinigameQuestionABC currentQuestion;
     public EMOpenCloseMotion[] answers;
     /// <summary>
-    /// Slot 0 always holds the correct answer and slot i+1 holds wrong answer i. With two entries
-    /// only one wrong answer can be shown, and AnswerButton reading answerIndex[2] goes out of
-    /// range.
+    /// Slot 0 always holds the correct answer and slot i+1 holds wrong answer i. Three entries show
+    /// up to the two wrong answers that AnswerButton explains.
     /// </summary>
-    private int[] answerIndex = new[] { 0, 1 };
+    private int[] answerIndex = new[] { 0, 1, 2 };
     private MinigameQuestionABCConversation part;
     private int partIndex = 0;
     private int questionsAsked = 0;

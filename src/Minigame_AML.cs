@@ -710,8 +710,8 @@ public class Minigame_AML : Minigame
 			totalScore += instance.countDown.GetCountDownScore();
 		}
 		instance.summary.DoScore(scoreType, totalScore);
-		GeneralData.SendToServer_MinigameStats(questionStats, OnSendStatsFinished);
 		questionStats.questionScore = totalScore;
+		GeneralData.SendToServer_MinigameStats(questionStats, OnSendStatsFinished);
 		yield return null;
 	}
 
@@ -729,6 +729,10 @@ public class Minigame_AML : Minigame
 				{
 					localScore = totalScore;
 				}
+			}
+			else
+			{
+				localScore = totalScore;
 			}
 			yield return new WaitForSeconds(0.033333335f);
 		}

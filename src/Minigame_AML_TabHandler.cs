@@ -181,7 +181,7 @@ public class Minigame_AML_TabHandler : MonoBehaviour
     {
 		if (accept || reject)
 		{
-			var scoreText = points.GetComponentInChildren<TextMeshProUGUI>();
+			var scoreText = points.GetComponentInChildren<TextMeshProUGUI>(true);
 			scoreText.text = numberOfPoints.ToString();
 			if (numberOfPoints <= 0)
 			{

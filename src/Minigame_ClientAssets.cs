@@ -239,9 +239,9 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
         correctAnswers++;
         PreventUserInput();
 
-        // The score is set to zero right before it is reported, so correct answers add no points
-        // here.
-        totalScoreThisQuestion = 0;
+        // A correct answer scores the minigame's correct value, as MinigameSummary.SendResult
+        // counts it.
+        totalScoreThisQuestion = ScoreSystem.scoreValues.round[3].correct;
         ScoreSystem.Score(totalScoreThisQuestion, null, 1.5f, false);
     }
 

@@ -185,6 +185,8 @@ public class Minigame_Complaints : Minigame
             scene = scenes[sceneIndex];
         }
         scene.Begin();
+        sceneIndex++;
+        sceneIndex %= scenes.Length;
 
         sceneOverlay.SetActive(true);
         tutorialPanel.gameObject.SetActive(true);

@@ -210,6 +210,7 @@ public class Minigame_CyberSecurity : Minigame
             wrongAnswers = 0;
             introLine = 0;
             questionsAsked = 0;
+            roundTime = 0;
             GameDataJSON_Data.data.minigame.QuestionIndex = 0;
 
             countDown.StopCountDown();

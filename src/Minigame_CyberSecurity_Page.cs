@@ -441,11 +441,12 @@ public class Minigame_CyberSecurity_Page : MonoBehaviour
                     linkText.text = question.body.link;
                     if (linkIcon != null)
                     {
-                        // An empty icon name hides the icon but nothing turns it back on, so a
-                        // later question with an icon needs it enabled elsewhere.
+                        // An empty icon name hides the icon; a later question with an icon
+                        // shows it again.
                         if (question.body.linkIcon != string.Empty)
                         {
                             linkIcon.sprite = spriteNameMapping.FindSpriteFromName(question.body.linkIcon);
+                            linkIcon.enabled = true;
                         }
                         else
                         { 

@@ -42,7 +42,7 @@ public class Minigame_DAPR : Minigame
     /// Shuffled order of answer buttons; slot 0 holds the correct reply and slot 1 onward hold the
     /// wrong ones, so a part needs no more wrong replies than this array has slots after the first.
     /// </summary>
-    int[] answerIndex = new int[] { 0, 1 };
+    int[] answerIndex = new int[] { 0, 1, 2 };
     MinigameQuestionDAPRConversation part;
     int partIndex = 0;
 

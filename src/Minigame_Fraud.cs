@@ -246,7 +246,7 @@ public class Minigame_Fraud : MonoBehaviour, IPointerDownHandler
         ButtonAudio.instance.Correct();
         correctAnswers++;
         PreventUserInput();
-        totalScoreThisQuestion = 0;
+        totalScoreThisQuestion = ScoreSystem.scoreValues.round[3].correct;
         ScoreSystem.Score(totalScoreThisQuestion, null, 1.5f, false);
     }
 

@@ -177,6 +177,7 @@ public class Minigame_NHS : MonoBehaviour
                 animationObjects.Add(child);
             }
         }
+        mgTabHandler.AddRange(GetComponentsInChildren<Minigame_AML_TabHandler>());
 
 
         // The accept/reject panel has to be visible before a question starts, because the drug

@@ -15,12 +15,12 @@ public class RejectReferAccept : MonoBehaviour
     public GameObject inCorrect;
     void OnEnable()
     {
-        // includeInactive also finds a text inside a disabled child; it is the first match, so it
-        // can be scoreText itself.
-        text = GetComponentInChildren<TextMeshProUGUI>(includeInactive:true);
+        // scoreText is hidden before the search, which skips inactive children, so the first
+        // match is the label and not scoreText.
+        scoreText.gameObject.SetActive(false);
+        text = GetComponentInChildren<TextMeshProUGUI>();
         correct.SetActive(false);
         inCorrect.SetActive(false);
-        scoreText.gameObject.SetActive(false);
     }
 
     public void HideText()
@@ -40,10 +40,11 @@ public class RejectReferAccept : MonoBehaviour
     }
 
     /// <summary>
-    /// Only hides the points object and never activates handAnimation.
+    /// Shows handAnimation and hides the points object.
     /// </summary>
     public void ShowHandAnimation()
     {
+        if (handAnimation) { handAnimation.SetActive(true); }
         if (points)
         {
             points.SetActive(false);

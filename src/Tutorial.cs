@@ -56,6 +56,11 @@ public class Tutorial : MonoBehaviour
         {
             answerHighlight.SetActive(false);
         }
+
+        if (decisionHighlight)
+        {
+            decisionHighlight.SetActive(false);
+        }
         // Starts hidden, and Update only runs once something activates it.
         gameObject.SetActive(false);
     }
@@ -124,6 +129,11 @@ public class Tutorial : MonoBehaviour
                         // `time`.
                         return;
                     }
+                }
+                else if (overlays[(int)state-1] != null)
+                {
+                    // No answer flashes, so the question step's overlay is hidden here.
+                    overlays[(int)state-1].SetActive(false);
                 }
                 // With no answer this is reached at once. DoFlash ignores null, but texts[2] must
                 // still exist.

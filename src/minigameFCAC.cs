@@ -25,7 +25,7 @@ public class minigameFCAC : Minigame
     /// Slot 0 holds the correct answer and the rest hold the wrong ones; the order is shuffled on
     /// each part.
     /// </summary>
-    int[] answerIndex = new int[] {0,1};
+    int[] answerIndex = new int[] {0,1,2};
     MinigameQuestionFCACConversation part;
     int partIndex;
     int questionsAsked = 0;

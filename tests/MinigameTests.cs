@@ -10,11 +10,11 @@ namespace Tests
         /// <summary>A player of that course signed in (the course's question data fetched as it signs in), every quiz
         /// topic behind them (a call: the next topic is the minigame's, id 100), past the
         /// minigame's intro: the minigame's first screen.</summary>
-        static Player AtMinigame(Server server, string mnemonic, string email, out string screen, float wait = 1)
+        static Player AtMinigame(Server server, string mnemonic, string email, out string screen, float wait = 1, params string[] sets)
         {
             string pin = server.Register(email, mnemonic);
             string data = Player.NewDataDir();
-            Player player = new Player("course", server.Url, data, "--set", "CourseDataLoader.courseData.CourseMnemonic = " + mnemonic);
+            Player player = new Player("course", server.Url, data, new[] { "--set", "CourseDataLoader.courseData.CourseMnemonic = " + mnemonic }.Concat(sets).ToArray());
             screen = player.Do($"type SignIn/Email/email {email}\nclick SignIn/Email/SignIn\nwait 2\ntype EnterPin/pin {pin}\nclick EnterPin/Next\nwait 3");
             if (screen.Contains("ChooseAvatar/Done")) player.Do("click ChooseAvatar/Done\nwait 3");
             screen = player.Do("call ComplianceGame SetTopicByID 100\nclick Continue_Welcome/Play\nwait 1");
@@ -63,6 +63,7 @@ namespace Tests
                     Assert.Contains("\"Jo Bloggs\"", screen);
                     screen = player.Do("click Minigame_amll/Accept\nwait 3");
                     Assert.Contains("You should <b><i><nobr>REJECT</i></b>.</nobr>\"", screen);
+                    Assert.Contains("Minigame_amll/scoreText: text \"-25\"", screen);   // the score shown goes down to this one's
                 }
                 screen = player.Do("click WrongPopup/OK\nwait 1");
             }
@@ -74,6 +75,32 @@ namespace Tests
             Assert.Contains(stats, s => s.Contains("\"id\": \"aml2\"") && s.Contains("\"answerButtonPressed\": 2"));
             Assert.Contains(stats, s => s.Contains("\"id\": \"aml3\"") && s.Contains("\"answerButtonPressed\": 0"));
             Assert.Contains("GameOver/Continue", player.Do("click Summary/Continue\nwait 1"));
+        }
+
+        [Fact]
+        public void Aml_ARetriedRound_ShowsTheButtonsHandsAgain()
+        {
+            using Server server = new Server();
+            using Player player = AtMinigame(server, "amll", "amlretry@example.com", out string screen, 6);
+            for (int customer = 0; customer < 2; customer++)   // accepting is wrong for both customers
+                player.Do("click Minigame_amll/Accept\nwait 3\nclick WrongPopup/OK\nwait 1");
+            Assert.DoesNotContain("/hand: image hand", player.Do("wait 6"));   // the summary, which offers a retry
+            screen = player.Do("click Summary/Retry\nwait 1\nclick MinigameIntro_amll/Start\nwait 1");
+            Assert.Contains("Minigame_amll/Accept/hand: image hand", screen);
+        }
+
+        [Fact]
+        public void Aml_ATutorialStepWithoutAnAnswer_HidesItsQuestionOverlayBeforeTheDecision()
+        {
+            string step = "GeneralData/Canvas/Minigame_amll/Tutorial/Step1";
+            using Server server = new Server();
+            using Player player = AtMinigame(server, "amll", "amltutorial@example.com", out string screen, 1,
+                "--set", $"!{step}/QuestionOverlay: TextMeshProUGUI", "--set", $"{step}/QuestionOverlay.TextMeshProUGUI.text = Look here",
+                "--set", $"{step}.Tutorial.overlays.1 = {step}/QuestionOverlay", "--set", $"{step}.Tutorial.answer = null");
+            Assert.Contains("Step1/QuestionOverlay: text \"Look here\"", player.Do("wait 1"));
+            screen = player.Do("wait 1");
+            Assert.Contains("Step1/t4: text \"It checks out: tick it.\"", screen);
+            Assert.DoesNotContain("QuestionOverlay", screen);
         }
 
         [Fact]
@@ -110,6 +137,11 @@ namespace Tests
             Assert.Contains("Explanation/title: text \"Wrong\"", screen);
             screen = player.Do("click Explanation/GotIt\nwait 6");   // two wrong answers: no star
             Assert.Equal(new[] { "sad", "sad" }, Regex.Matches(screen, @"Smileys/s\d+: image (\w+)").Select(m => m.Groups[1].Value));
+            // Retried, both pages answered at once: the round's time sent is the retry's alone, without the first 10 s page.
+            player.Do("click Summary/Retry\nwait 1\nclick MinigameIntro_cyber_security/Start\nwait 1\nclick Tutorial/Next\nclick Tutorial/Next\nwait 1");
+            Assert.Contains("Summary/Continue", player.Do("click Page1/Spam\nwait 1\nclick Page2/Reply\nwait 6"));
+            player.Do("click Summary/Continue\nwait 2");
+            Assert.InRange(int.Parse(GameServer.ServerApp.Records("cyber@example.com", "topic_stats").Last(r => r["topic_id"] == "100")["app_duration"]), 1, 9999);
         }
 
         [Fact]
@@ -156,6 +188,7 @@ namespace Tests
             Assert.Contains("Bubble/text: text \"A customer wants to complain about a late payment.\"", screen);
             screen = player.Do("click " + Button(screen, "I will log your complaint and explain what happens next.") + "\nwait 5");
             Assert.Contains("Bubble/text: text \"A customer asks why you need their passport.\"", screen);
+            Assert.Contains("/text: text \"You don't need to show it.\"", screen);   // a part's second wrong reply
             screen = player.Do("click " + Button(screen, "The law requires us to confirm who you are.") + "\nwait 5");
             Assert.Contains("Bubble/text: text \"The customer says they left it at home.\"", screen);
             screen = player.Do("click " + Button(screen, "Open the account anyway.") + "\nwait 1");
@@ -170,6 +203,7 @@ namespace Tests
             using Server server = new Server();
             using Player player = AtMinigame(server, "fcac", "fcac@example.com", out string screen, 3);
             Assert.Contains("Bubble1/text: text \"A customer asks why you need their passport.\"", screen);
+            Assert.Contains("/text: text \"You don't need to show it.\"", screen);   // a part's second wrong reply
             screen = player.Do("click " + Button(screen, "The law requires us to confirm who you are.") + "\nwait 7");
             Assert.Contains("Bubble1/text: text \"The customer says they left it at home.\"", screen);
             screen = player.Do("click " + Button(screen, "You can bring it in later; we will wait.") + "\nwait 1");

@@ -73,6 +73,7 @@ namespace Tests
             screen = player.Do($"click {panel}/Next\nclick {panel}/Spam\nclick {panel}/Spam");   // a second click does nothing
             Assert.Single(Regex.Matches(screen, $"{panel}/WrongMark\\(Clone\\)/text: text \"{Regex.Escape(wrong)}\""));
             Assert.Contains($"Explanation/text: text \"{explanation}\"", screen);
+            Assert.Contains("Explanation/title: text \"Wrong\"", screen);
             screen = player.Do($"click Explanation/GotIt\nclick {panel}/Next");
             Assert.DoesNotContain("Mark(Clone)", screen);   // the marks have gone with the question
             for (int question = 3; question <= 10; question++)
@@ -116,6 +117,7 @@ namespace Tests
             using Player player = AtMinigame(server, "abc", out string screen, 3);
             string Reply(string text) => player.Do($"click Answers/{Slot(screen, $@"Answers/(Answer\d)/text: text ""{Regex.Escape(text)}")}\nwait 7");
             Assert.Contains("Question/text: text \"A customer asks why you need their passport.\"", screen);
+            Assert.Matches(@"Answers/Answer\d/text: text ""You don't need to show it.""", screen);   // a part's second wrong reply
             screen = Reply("The law requires us to confirm who you are.");
             Assert.Contains("Question/text: text \"The customer says they left it at home.\"", screen);
             Assert.Contains("Right/text: text \"The account waits for the check.\"", Reply("You can bring it in later; we will wait."));

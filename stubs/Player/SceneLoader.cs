@@ -18,7 +18,7 @@
 //                        Instantiate makes of the control passes its own copy of an argument inside it
 //   Type.field -> Type.Method a UnityEvent field (field.field: one inside a plain class; path.Type.field) calls it
 //                        (with a fixed argument too: Type.field -> Type.Method(arg))
-//   Type.field = null    leaves the field empty (Fill skips it); a property (Toggle.isOn) is set like a field
+//   Type.field = null    leaves the field empty (also after a line that set it; Fill skips it); a property (Toggle.isOn) is set like a field
 // Then every serialized field the scene leaves null is filled as Unity would hold it: a new child object
 // named after the field (a GameObject, an engine component, or a project component that the scene does
 // not hold already), empty arrays and lists, new plain serializable objects and "" for strings.
@@ -128,7 +128,7 @@ namespace Player
                 PropertyInfo p = f == null && i == names.Length - 1 ? owner.GetType().GetProperty(names[i]) : null;
                 if (f == null && p == null) throw new ArgumentException("scene: no field " + target);
                 if (p != null) p.SetValue(owner, Value(root, objects, p.PropertyType, value));
-                else if (i == names.Length - 1 && value == "null") empty.Add((owner, f));
+                else if (i == names.Length - 1 && value == "null") { f.SetValue(owner, null); empty.Add((owner, f)); }
                 else if (i == names.Length - 1) f.SetValue(owner, Value(root, objects, f.FieldType, value));
                 else if (f.GetValue(owner) is object inner) owner = inner;
                 else { inner = Activator.CreateInstance(f.FieldType, true); f.SetValue(owner, inner); owner = inner; }
