@@ -345,7 +345,8 @@ public class Survey : MonoBehaviour
 
     void EndingTry()
     {
-        // Only an empty ending string skips the ending page. A null ending still shows it.
+        // Only an empty ending string skips the ending page, and sends the answers as its
+        // Finished would; thanks follows once they are sent. A null ending still shows it.
         if (survey.ending != string.Empty)
         {
             endingData.ending.SetActive(true);
@@ -353,7 +354,7 @@ public class Survey : MonoBehaviour
         }
         else
         {
-            ThanksTry();
+            SendSurveyData();
         }
     }
 
@@ -498,7 +499,8 @@ public class Survey : MonoBehaviour
                 // This builds the cascade. When an option in an earlier dropdown has the same text
                 // as the first option of a later dropdown, that later dropdown becomes the
                 // option's child. Its first option was only a label and is removed. Each dropdown
-                // can be claimed only once, via firstRemoved, and then starts hidden.
+                // can be claimed only once, via firstRemoved, and then starts hidden. An option
+                // without a child keeps a null in its place.
                 for (int i = 0; i < selectData.questions.Count; ++i)
                 {
                     SurveyDropDown outer = selectData.questions[i];
@@ -507,6 +509,7 @@ public class Survey : MonoBehaviour
                     {
                         // Child order follows the order of the parent's options. SelectOnChanged
                         // depends on this, because it uses the option index as the child index.
+                        outer.child.Add(null);
                         for (int j = i + 1; j < selectData.questions.Count; ++j)
                         {
                             SurveyDropDown inner = (selectData.questions[j]);
@@ -515,7 +518,7 @@ public class Survey : MonoBehaviour
                             {
                                 inner.firstRemoved = true;
                                 inner.dropdown.options.RemoveAt(0);
-                                outer.child.Add(inner);
+                                outer.child[outer.child.Count - 1] = inner;
                                 inner.gameObject.SetActive(false);
                                 break;
                             }
@@ -523,9 +526,9 @@ public class Survey : MonoBehaviour
                     }
                 }
 
-                // The send list gets one empty slot for each level along the first child chain.
-                // selectorDepth counts those levels and assumes every branch is as deep as the
-                // first. This throws if there are no selectors at all.
+                // The send list gets one empty slot for each level along the first options' chain,
+                // and selectorDepth counts those levels. SelectOnButtonNext fits the list to the
+                // branch chosen. This throws if there are no selectors at all.
                 SurveyDropDown surveyDropDown = selectData.questions[0];
 
                 while (surveyDropDown != null)
@@ -575,6 +578,8 @@ public class Survey : MonoBehaviour
                 }
                 else
                 {
+                    if (j == surveySendData.selectors.Count)
+                        surveySendData.selectors.Add(string.Empty);
                     surveySendData.selectors[j++] = selectData.questions[i].selection;
                 }
             }
@@ -582,10 +587,9 @@ public class Survey : MonoBehaviour
 
         if (unanswered)
             return;
-        // Next is refused until as many answers as levels are filled. A shallower branch therefore
-        // can never pass this check.
-        if (j < selectData.selectorDepth)
-            return;
+        // The chosen branch may be deeper or shallower than the first: the list keeps one answer
+        // for each of its levels.
+        surveySendData.selectors.RemoveRange(j, surveySendData.selectors.Count - j);
 
         IncrementProgress();
         selectData.select.SetActive(false);
@@ -600,6 +604,8 @@ public class Survey : MonoBehaviour
     {
         for (int i = 0; i < surveyDropDown.child.Count; ++i)
         {
+            if (surveyDropDown.child[i] == null)
+                continue;
             surveyDropDown.child[i].gameObject.SetActive(false);
             SelectHideChildren(surveyDropDown.child[i]);
         }
@@ -620,9 +626,9 @@ public class Survey : MonoBehaviour
 
         SelectHideChildren(selectData.questions[index]);
 
-        // The child at the chosen option index is revealed. Options beyond the child count reveal
+        // The child at the chosen option index is revealed. An option without a child reveals
         // nothing.
-        if (dd.dropdown.value < selectData.questions[index].child.Count) // Should always happen but just in case
+        if (dd.dropdown.value < selectData.questions[index].child.Count && selectData.questions[index].child[dd.dropdown.value] != null)
         {
             selectData.questions[index].child[dd.dropdown.value].gameObject.SetActive(true);
         }
@@ -983,16 +989,17 @@ public class Survey : MonoBehaviour
                 scaleData.questions.Add(q);
 
                 // Every scale question shares the same SurveyRadio toggles found under the scale
-                // page. A choice made on one question is therefore seen by all of them.
+                // page. ScaleQuestion sets them to the shown question's own answer, which Next keeps
+                // in its send slot (-1 until answered).
                 q.questions = scaleData.scale.GetComponentsInChildren<SurveyRadio>(true).ToList();
-                surveySendData.scale.Add (new SurveySendData.Scale ());
+                surveySendData.scale.Add (new SurveySendData.Scale { value = -1 });
 
                 int i = 0;
                 foreach (SurveyRadio surveyRadio in q.questions)
                 {
                     i++;
-                    // The labels are numbered from 1, but the value sent is the zero-based index
-                    // j. A label of 1 is sent as 0.
+                    // The labels are numbered from 1, but the value sent is the zero-based index.
+                    // A label of 1 is sent as 0.
                     surveyRadio.text.text = i.ToString ();
                     surveyRadio.toggle.group = scaleData.questionParent;
                     surveyRadio.questions = q.questions;
@@ -1024,6 +1031,12 @@ public class Survey : MonoBehaviour
         scaleData.uncommented.text = scale.explanation;
         scaleData.uncommented.color = unansweredInputField;
         scaleData.unansweredImage.enabled = false;
+
+        scaleData.questionParent.SetAllTogglesOff();
+        if (surveySendData.scale [scaleData.questionIndex].value >= 0)
+        {
+            scaleData.questions [scaleData.questionIndex].questions [surveySendData.scale [scaleData.questionIndex].value].toggle.isOn = true;
+        }
     }
 
     public void ScaleOnButtonBack()
@@ -1063,6 +1076,7 @@ public class Survey : MonoBehaviour
         {
             if (surveyRadio.toggle.isOn)
             {
+                surveySendData.scale [scaleData.questionIndex].value = q.questions.IndexOf(surveyRadio);
                 ++scaleData.questionIndex;
 
                 if (scaleData.questionIndex < survey.scales.Count)
@@ -1073,15 +1087,7 @@ public class Survey : MonoBehaviour
                 {
                     for (int i = 0; i < scaleData.questions.Count; ++i)
                     {
-                        for (int j = 0; j < scaleData.questions[i].questions.Count; ++j)
-                        {
-                            if (scaleData.questions[i].questions[j].toggle.isOn)
-                            {
-                                surveySendData.scale[i].value = j;
-                                surveySendData.scale[i].comment = scaleData.questions [i].comment;
-                                break;
-                            }
-                        }
+                        surveySendData.scale[i].comment = scaleData.questions [i].comment;
                     }
 
                     scaleData.scale.SetActive(false);
@@ -1243,6 +1249,8 @@ public class Survey : MonoBehaviour
                 }
                 break;
 
+            case HTTPRequestStates.Error:
+            case HTTPRequestStates.Aborted:
             case HTTPRequestStates.ConnectionTimedOut:
             case HTTPRequestStates.TimedOut:
                 if (GeneralData.IsMobileBuild)
@@ -1255,8 +1263,7 @@ public class Survey : MonoBehaviour
                 }
                 break;
 
-            // Other request states, such as aborted or errored, are ignored without notice to the
-            // user.
+            // Other request states do not end a request.
             default:
                 break;
         }
@@ -1365,6 +1372,7 @@ public class Survey : MonoBehaviour
                 }
                 break;
 
+            case HTTPRequestStates.Error:
             case HTTPRequestStates.ConnectionTimedOut:
             case HTTPRequestStates.TimedOut:
                 if (GeneralData.IsMobileBuild)

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// One dropdown of the survey's selector page. Survey builds the cascade: child holds the
-/// dropdowns revealed by this one's options, in option order; selection is the chosen text.
+/// dropdown revealed by each of this one's options, in option order (null for none); selection
+/// is the chosen text.
 /// </summary>
 public class SurveyDropDown : MonoBehaviour
 {

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -9,14 +10,23 @@ namespace Tests
     /// <summary>Job 13: the pulse survey (GET /questions/{id}, its pages, PUT /session/{id}, POST /progress/{id}).</summary>
     public class SurveyTests
     {
-        /// <summary>A player of the pulse app (its start in the README), launched from the hub: the survey opens on its first page.</summary>
-        static Player AtSurvey(Server server, string email, string url = null)
+        /// <summary>A player of the pulse app (its start in the README), launched from the hub: the survey opens on its first page (or shows what is given).</summary>
+        static Player AtSurvey(Server server, string email, string url = null, string shown = "Survey/title: text \"Pulse Survey\"")
         {
             string pin = server.Register(email, "pulse");
             Player player = new Player("course", url ?? server.Url, null, "--set", "CourseDataLoader.courseData.CourseMnemonic = pulse",
                 "--set", "GetProgressFromServer.nextPanel = GeneralData/Canvas/Survey", "--LaunchedFromHub", "--UserName", email, "--PinNumber", pin);
-            Assert.Contains("Survey/title: text \"Pulse Survey\"", player.Do("wait 5"));
+            Assert.Contains(shown, player.Do("wait 5"));
             return player;
+        }
+
+        /// <summary>A server whose pulse survey has these texts replaced (from, to, from, to...).</summary>
+        static Server SurveyServer(params string[] fromTo)
+        {
+            string dir = Server.DataCopy(), file = Path.Combine(dir, "questions_pulse.json"), json = File.ReadAllText(file);
+            for (int i = 0; i < fromTo.Length; i += 2) json = json.Replace(fromTo[i], fromTo[i + 1]);
+            File.WriteAllText(file, json);
+            return new Server("--data-dir", dir);
         }
 
         static string PublicId(Player player) => Regex.Match(player.Log, @"/questions/(\w+)\?public_id=").Groups[1].Value;
@@ -72,6 +82,52 @@ namespace Tests
         }
 
         [Fact]
+        public void EachOptionRevealsItsOwnChild_AndABranchOfAnyDepthIsSentWhole()
+        {
+            using Server server = SurveyServer("\"Corporate\" ] },", "\"Corporate\", \"Head office\" ] },", "\"Payments\" ] }",
+                "\"Payments\" ] }, { \"selector\": \"Desk\", \"unanswered\": \"your desk\", \"options\": [ \"Payments\", \"Cards\", \"Transfers\" ] }");
+            using Player player = AtSurvey(server, "pulse.brancher@example.com");
+            Assert.Contains("Star/question:", player.Do("type Selectors/Division Head office\nclick Survey/Buttons/Next"));   // one level
+
+            Assert.Contains("Selectors/Desk: dropdown", player.Do("click Survey/Buttons/Back\ntype Selectors/Division Corporate\ntype Selectors/Team Payments"));
+            Assert.DoesNotContain("Selectors/Desk", player.Do("type Selectors/Team Lending"));
+            player.Do("type Selectors/Team Payments\ntype Selectors/Desk Transfers\n" + ToEnding + "\nclick Survey/Buttons/Next\nwait 2");   // three levels
+            Assert.Contains("\"selectors\":[\"Corporate\",\"Payments\",\"Transfers\"]", server.Get("/session/" + PublicId(player)));
+        }
+
+        [Fact]
+        public void EachScaleTakesItsOwnAnswer_AndWithoutAnEndingPageTheAnswersAreStillSent()
+        {
+            using Server server = SurveyServer("That is the end of the survey. Press Finished to send your answers.", "",
+                "\"Please tell us why.\" }", "\"Please tell us why.\" }, { \"question\": \"How useful was the course?\", \"explanation\": \"Please tell us why.\" }");
+            using Player player = AtSurvey(server, "pulse.scaler@example.com");
+            string screen = player.Do(ToEnding + "\nclick Survey/Buttons/Next");   // the second scale waits for its own score
+            Assert.Contains("Scale/question: text \"How useful was the course?\"", screen);
+            Assert.DoesNotContain("toggle on", screen);
+
+            Assert.Contains("Thanks/thanksText", player.Do("click Scores/2/toggle\nclick Survey/Buttons/Next\nwait 2"));
+            Assert.Contains("\"scale\":[{\"value\":3,\"comment\":\"Good videos\"},{\"value\":1,", server.Get("/session/" + PublicId(player)));
+        }
+
+        [Fact]
+        public void ALoadOrSendThatFails_OffersRetry_AndTheRetryGoesThrough()
+        {
+            using Server server = new Server();
+            using Relay relay = new Relay(server.Url) { Refuse = "?public_id=" };   // the survey's GET
+            using Player player = AtSurvey(server, "pulse.retrier@example.com", relay.Url, "ErrorScreen/retryButton: button");
+
+            relay.Refuse = "PUT /session/";
+            Assert.Contains("Survey/title: text \"Pulse Survey\"", player.Do("click ErrorScreen/retryButton\nwait 2"));
+            string screen = player.Do(ToEnding + "\nclick Survey/Buttons/Next\nwait 2");
+            Assert.Contains("ErrorScreen/retryButton: button", screen);
+            Assert.DoesNotContain("Thanks/thanksText", screen);
+
+            relay.Refuse = null;
+            Assert.Contains("Thanks/thanksText", player.Do("click ErrorScreen/retryButton\nwait 2"));
+            Assert.Contains("\"selectors\":[\"Corporate\",\"Payments\"]", server.Get("/session/" + PublicId(player)));
+        }
+
+        [Fact]
         public void ASendThatTimesOut_OffersRetry_AndTheRetrySendsTheAnswers()
         {
             using Server server = new Server();
@@ -90,13 +146,15 @@ namespace Tests
             Assert.Contains("\"selectors\":[\"Corporate\",\"Payments\"]", server.Get("/session/" + PublicId(player)));
         }
 
-        /// <summary>A port that passes connections on to the server: Hold closes them and keeps new ones unanswered, Pass passes them on again.</summary>
+        /// <summary>A port that passes connections on to the server: Hold closes them and keeps new ones unanswered, Pass passes them on again;
+        /// a connection that sends the Refuse text is closed.</summary>
         sealed class Relay : IDisposable
         {
             readonly int target;
             readonly List<TcpClient> open = new List<TcpClient>();
             readonly TcpListener listener;
             bool holding;
+            public string Refuse;
             public int Port { get; }
             public string Url => "http://127.0.0.1:" + Port;
 
@@ -121,11 +179,25 @@ namespace Tests
                         TcpClient server = new TcpClient();
                         await server.ConnectAsync(IPAddress.Loopback, target);
                         lock (open) open.Add(server);
-                        _ = client.GetStream().CopyToAsync(server.GetStream()).ContinueWith(_ => server.Dispose());
                         _ = server.GetStream().CopyToAsync(client.GetStream()).ContinueWith(_ => client.Dispose());
+                        _ = Pump(client, server);
                     }
                 }
                 catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
+            }
+
+            async Task Pump(TcpClient from, TcpClient to)
+            {
+                byte[] buffer = new byte[65536];
+                int n;
+                try
+                {
+                    while ((n = await from.GetStream().ReadAsync(buffer)) > 0 && (Refuse == null || !Encoding.ASCII.GetString(buffer, 0, n).Contains(Refuse)))
+                        await to.GetStream().WriteAsync(buffer.AsMemory(0, n));
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
+                to.Dispose();
+                from.Dispose();
             }
 
             public void Hold()

@@ -133,6 +133,16 @@ namespace UnityEngine.UI
         }
 
         public bool AnyTogglesOn() { return m_Toggles.Exists(t => t != null && t.isOn); }
+
+        // Turns every toggle off, whether or not the group allows switching off.
+        public void SetAllTogglesOff()
+        {
+            bool old = allowSwitchOff;
+            allowSwitchOff = true;
+            foreach (var t in m_Toggles.ToArray())
+                if (t != null) t.isOn = false;
+            allowSwitchOff = old;
+        }
     }
 
     public class Slider : Selectable
