@@ -710,8 +710,9 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                 {
                     FilesToDownload++;
                 }
-                else
+                else if (topicAnimationsData.topicAnimations[count].HasLocalMedia() && topicAnimationsData.topicAnimations[count].subtitleDownloadState == DownloadState.Downloaded)
                 {
+                    // Only saved subtitles of a topic with media have a file to check.
                     string md5 = topicAnimationsData.topicAnimations[count].localMedia[0].subtitles_url_md5;
                     if (md5 != null && md5 != String.Empty)
                     {
@@ -831,9 +832,9 @@ public class TopicVideoManagerMP4 : MonoBehaviour
 
             HTTPRequest request = new HTTPRequest(new Uri(topicAnimationsData.topicAnimations[topicAnimationIndex].localMedia[countName].video_url), VideoPartDownloaded);
 
-            // Every file of the topic is deleted, not just this part. That clears any partial
-            // file, because VideoPartDownloaded appends.
-            DeleteLocalVideoFilesForTopic(topicAnimationsData.topicAnimations[topicAnimationIndex]);
+            // Only this part's file is deleted, which clears any partial file, because
+            // VideoPartDownloaded appends. The files of the topic's other parts stay.
+            DeleteLocalFile(topicAnimationsData.topicAnimations[topicAnimationIndex].localFilenames[countName]);
             topicAnimationsData.topicAnimations[topicAnimationIndex].progress[countName] = 0.0f;
             topicAnimationsData.topicAnimations[topicAnimationIndex].videoDownloadState = DownloadState.Downloading;
             topicAnimationsData.topicAnimations[topicAnimationIndex].downloadedBytes = 0;
@@ -882,8 +883,10 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                 // Part (Subtopic) setup...
                 topicAnimationsData.topicAnimations[topicAnimationIndex].progress = new float[topicAnimationsData.topicAnimations[topicAnimationIndex].localMedia.Length];
 
-                // Only the state left by the last part counts. The topic becomes Downloaded when
-                // that part's video_url already appears earlier, and Downloading otherwise.
+                // The starting state comes from the last part: Downloaded when its video_url
+                // already appears earlier, Downloading otherwise. The part loop below passes over
+                // each repeated part and fetches the others, so only a topic whose parts all repeat
+                // stays Downloaded without a fetch.
                 for (int count = 0; count < topicAnimationsData.topicAnimations[topicAnimationIndex].localMedia.Length; count++)
                 {
                     if (IsDuplicate(topicAnimationIndex, count))
@@ -897,9 +900,9 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                 }
 
                 int countPart = 0;
-                // countPart only moves on after success or FileNotFound. After an Error the same
-                // part is tried again once the state leaves Error, through TryAgain or
-                // ClearErrors.
+                // countPart only moves on after success, FileNotFound or a repeated part. After an
+                // Error the same part is tried again once the state leaves Error, through TryAgain
+                // or ClearErrors.
                 while (countPart < topicAnimationsData.topicAnimations[topicAnimationIndex].localMedia.Length)
                 {
                     partLoaded = false;
@@ -918,6 +921,16 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                         yield return new WaitForSeconds(3.0f);
                         topicAnimationsData.topicAnimations[topicAnimationIndex].videoDownloadState = DownloadState.Downloading;
                     }
+
+                    // A part whose video_url already appears earlier is on disk already. Any other
+                    // part is fetched, also when the part before it left the topic Downloaded.
+                    if (IsDuplicate(topicAnimationIndex, countPart))
+                    {
+                        countPart++;
+                        continue;
+                    }
+                    if (topicAnimationsData.topicAnimations[topicAnimationIndex].videoDownloadState == DownloadState.Downloaded)
+                        topicAnimationsData.topicAnimations[topicAnimationIndex].videoDownloadState = DownloadState.Downloading;
 
                     StartCoroutine(DownloadVideoPartAsync(topicAnimationIndex, countPart));
                     while (partLoaded == false)
@@ -978,7 +991,9 @@ public class TopicVideoManagerMP4 : MonoBehaviour
             topicAnimationIndex = 0;
             while (topicAnimationIndex < GameDataJSON_Data.data.quiz.topic.Count)
             {
-                StartCoroutine(DownloadVideoAsync(topicAnimationIndex));
+                // Waits for the topic's coroutine, so a topic started again after Error or TryAgain
+                // never runs beside its earlier one.
+                yield return StartCoroutine(DownloadVideoAsync(topicAnimationIndex));
 
                 // The subtitle wait comes first, because DownloadVideoAsync only sends the
                 // subtitle requests after the last video part.
@@ -1037,7 +1052,8 @@ public class TopicVideoManagerMP4 : MonoBehaviour
             int numberChecked = 0;
             for (int count = 0; count < GameDataJSON_Data.data.quiz.topic.Count; count++)
             {
-                if (topicAnimationsData.topicAnimations[count].videoDownloadState == DownloadState.FileNotFound)
+                // A topic without local media has no file to check.
+                if (topicAnimationsData.topicAnimations[count].videoDownloadState == DownloadState.FileNotFound || !topicAnimationsData.topicAnimations[count].HasLocalMedia())
                     continue;
 
                 if (topicAnimationsData.topicAnimations[count].videoDownloadState != DownloadState.Downloaded)
@@ -1070,7 +1086,8 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                 {
                     // Subtitle checksums stop being checked after 5 failed passes, so a bad server
                     // hash cannot keep the loop going forever. Video checksums have no such limit.
-                    if (errorLoops < 5)
+                    // Subtitles the server did not have (FileNotFound) have no file to check.
+                    if (errorLoops < 5 && topicAnimationsData.topicAnimations[count].subtitleDownloadState == DownloadState.Downloaded)
                     {
                         if (!CheckSubtitleMD5(topicAnimationsData.topicAnimations[count]))
                         {
@@ -1118,9 +1135,9 @@ public class TopicVideoManagerMP4 : MonoBehaviour
     }
 
     /// <summary>
-    /// Subtitle callback. A 404 marks the topic FileNotFound. Any other finished response is
-    /// written as text after each byte equal to 146 is replaced by 39. The topic becomes Downloaded
-    /// as soon as any one of its parts finishes.
+    /// Subtitle callback. A 404 or any other error status marks the topic FileNotFound. A
+    /// successful response is written as text after each byte equal to 146 is replaced by 39. The
+    /// topic becomes Downloaded as soon as any one of its parts finishes.
     /// </summary>
     public void VideoSubtitlesDownloaded(HTTPRequest request, HTTPResponse response)
     {
@@ -1157,7 +1174,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
             case HTTPRequestStates.Finished:
 
                 int statusCode = response.StatusCode;
-                if (statusCode == 404)
+                if (statusCode == 404 || !response.IsSuccess)
                 {
                     topicAnimationsData.topicAnimations[tag.topicAnimationIndex].subtitleDownloadState = DownloadState.FileNotFound;
                     return;
@@ -1348,11 +1365,12 @@ public class TopicVideoManagerMP4 : MonoBehaviour
             case HTTPRequestStates.Processing:
             case HTTPRequestStates.Finished:
 
-                // A 404 marks the whole topic FileNotFound. The waiting loops then skip the part,
-                // and the topic no longer counts towards the total length.
-                if (resp!=null && resp.StatusCode == 404 )
+                // A 404, or any other error status, marks the whole topic FileNotFound and nothing
+                // is written. The waiting loops then skip the part, and the topic no longer counts
+                // towards the total length.
+                if (resp!=null && !resp.IsSuccess )
                 {
-                    // File not found ?
+                    // File not found or refused
                     topicAnimationsData.topicAnimations[tag.topicAnimationIndex].videoDownloadState = DownloadState.FileNotFound;
                     return;
                 }
@@ -1363,7 +1381,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                     try
                     {
                         // FileMode.Append keeps the fragments of earlier callbacks.
-                        // DownloadVideoPartAsync deletes the topic's files before sending, so a
+                        // DownloadVideoPartAsync deletes the part's file before sending, so a
                         // retried part does not stack on an old partial file.
                         using (FileStream fs = new FileStream(TopicAnimation.GetFullPathFromFilename(topicAnimationsData.topicAnimations[tag.topicAnimationIndex].localFilenames[tag.countName]), FileMode.Append))
                         {
@@ -1385,17 +1403,17 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                 }
 
                 // Only the last callback sets Downloaded. Earlier fragment callbacks leave the
-                // state at Downloading and only raise partLoaded.
+                // state at Downloading.
                 if (resp.IsStreamingFinished)
                 {
                     topicAnimationsData.topicAnimations[tag.topicAnimationIndex].videoDownloadState = DownloadState.Downloaded;
                     videoCallbackCount++;
                 }
 
-                // partLoaded is raised on every fragment callback, not just the last one.
-                // DownloadVideoAsync stops waiting at the first fragment and moves on to the next
-                // part.
-                partLoaded = true;
+                // partLoaded is raised on the last callback only, so DownloadVideoAsync waits for
+                // the whole part before it moves on to the next one.
+                if (resp.IsStreamingFinished)
+                    partLoaded = true;
  
                 break;
         }
