@@ -846,6 +846,10 @@ public class videoclipPanel : MonoBehaviour {
 
 	public void OnSkipPressed()
 	{
+		// A press while the panel is already leaving is neither counted nor sent again.
+		if (finished)
+			return;
+
 		videoStats.skipPress++;
 
 		StartCoroutine(GotoNextPanelCoRoutine());

@@ -49,7 +49,7 @@ namespace Tests
             Assert.Contains("VideoPanel/videoTitle: text \"Know your customer\"", screen);
             Assert.Contains("VideoPanel/subtitleTextBoxPanel: text \"Always check who a new customer is.\"", screen);
 
-            Assert.Contains("Round1Intro/Start", player.Do("click VideoPanel/Skip\nwait 1"));
+            Assert.Contains("Round1Intro/Start", player.Do("click VideoPanel/Skip\nclick VideoPanel/Skip\nwait 1"));   // a double tap
             player.Do("wait 1");
             JsonElement stats = Assert.Single(VideoStats());
             Assert.Equal(11, stats.GetProperty("topicID").GetInt32());
