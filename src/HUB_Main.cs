@@ -449,8 +449,8 @@ public class HUB_Main : IntroPanel
 
     List<Process> activeApps = new List<Process>();
     /// <summary>
-    /// Process.Exited is raised off the main thread, so this only queues the flag change to the
-    /// dispatcher instead of touching Unity objects.
+    /// Process.Exited is raised off the main thread, so this only queues the lookup and the flag
+    /// change to the dispatcher instead of touching the button list or Unity objects.
     /// </summary>
     public void ExitProcessEventHandler(object sender, System.EventArgs e)
     {
@@ -460,17 +460,17 @@ public class HUB_Main : IntroPanel
 
         string id = p.StartInfo.FileName + p.StartInfo.Arguments;
         Debug.Log("Trying to find process " + p.StartInfo.FileName);
-        if (disabledButtonList.TryGetValue(id, out bci))
-        {
-            EMSingleton<UnityMainThreadDispatcher>.instance.Enqueue
-            (
-                () =>
+        EMSingleton<UnityMainThreadDispatcher>.instance.Enqueue
+        (
+            () =>
+            {
+                if (disabledButtonList.TryGetValue(id, out bci))
                 {
                     bci.remove = true;
                     Debug.Log("Set button intractable");
                 }
-            );
-        }
+            }
+        );
         Debug.Log("Done!");
     }
 
@@ -819,7 +819,7 @@ public class HUB_Main : IntroPanel
                         if (updateList)
                         {
                             var oldJSON = GeneralData.HubCourseData;
-                            Debug.Log("Courses changed \n"+response.DataAsText+"\n"+oldJSON.Encode());
+                            Debug.Log("Courses changed \n"+response.DataAsText+"\n"+(oldJSON != null ? oldJSON.Encode() : "none"));
                             GeneralData.HubCourseData = newCourseList;
                             HUB_Main.updateList = true;
                         }

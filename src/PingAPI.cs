@@ -237,6 +237,8 @@ public class PingAPI : MonoBehaviour
 		catch (System.Exception e)
 		{
 			Debug.LogException(e);
+			// A reply that cannot be read, such as a page that is not JSON, counts as failed.
+			state = PingAPIState.ConnectionFailed;
 		}
 
 		// Outside the try so an exception while reading the response still frees the sender.
@@ -244,7 +246,7 @@ public class PingAPI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Stopping the coroutine leaves the static task set, so a new instance will not start the loop
+	/// Stopping the coroutine clears the static task, so the next instance to start runs the loop
 	/// again.
 	/// </summary>
 	void OnDestroy()
@@ -252,6 +254,7 @@ public class PingAPI : MonoBehaviour
 		if(task != null)
 		{
 			StopCoroutine(task);
+			task = null;
 		}
 	}
 

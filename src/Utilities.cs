@@ -16,7 +16,7 @@ public class HUB_CourseWrapper
 
 	override public int GetHashCode()
 	{
-		int hashCode = base.GetHashCode();
+		int hashCode = 17;
 
 		hashCode *= 17;
 		if (this.public_id != null)
@@ -77,7 +77,7 @@ public class HUB_CourseList
 
 	override public int GetHashCode()
 	{
-		int hashCode = base.GetHashCode();
+		int hashCode = 17;
 
 
 		hashCode *= 17;
@@ -458,7 +458,10 @@ public class HUB_Feedback
 			}
 			if (card.feedbackDisplay.status != null)
 			{
-				card.feedbackDisplay.daysRemaining.text = string.Empty;
+				if (card.feedbackDisplay.daysRemaining != null)
+				{
+					card.feedbackDisplay.daysRemaining.text = string.Empty;
+				}
 				// A nudge dated today or earlier is forced to inProgress before the status text is
 				// chosen. This changes the stored Data as well.
 				if (data.appType == APPTYPE.NUDGE)
@@ -663,7 +666,8 @@ public class HUB_Feedback
 
 				// Any other state is treated as an error.
 				default:
-					ErrorMessage(request.Exception.Message);
+					// A time-out or abort may carry no exception.
+					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
 					OnGotData();
 					break;
 			}

@@ -199,7 +199,8 @@ public class contactingServer_Hub : MonoBehaviour
 				{
 					emoc.Close();
 				}
-				ErrorMessage(request.Exception.Message);
+				// These states may carry no exception; the state then names the failure.
+				ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
 				break;
 		}
 	}
@@ -537,7 +538,7 @@ public class contactingServer_Hub : MonoBehaviour
 						emoc.Close();
 					}
 					HelpMessage(translate.instance.ConvertString("The login attempt has failed (Aborted). Please try again. Thank you. (Code:470)"));
-					ErrorMessage(request.Exception.Message);
+					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
 					break;
 
 				// Connecting to the server is timed out.
@@ -549,7 +550,7 @@ public class contactingServer_Hub : MonoBehaviour
 					{
 						emoc.Close();
 					}
-					ErrorMessage(request.Exception.Message);
+					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
 
 					break;
 
@@ -563,7 +564,7 @@ public class contactingServer_Hub : MonoBehaviour
 						emoc.Close();
 					}
 
-					ErrorMessage(request.Exception.Message);
+					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
 					break;
 			}
 		}

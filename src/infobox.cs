@@ -71,7 +71,7 @@ public class infobox : MonoBehaviour
     /// <param name="response"></param>
     private void OnPinVerifyRequestFinished(HTTPRequest request, HTTPResponse response)
     {
-        UnityEngine.Debug.Log("OnPinVerifyRequestFinished Finished " + response.DataAsText);
+        UnityEngine.Debug.Log("OnPinVerifyRequestFinished Finished " + (response != null ? response.DataAsText : request.State.ToString()));
         switch (request.State)
         {
             // The request finished without any problem.
@@ -192,7 +192,7 @@ public class infobox : MonoBehaviour
     /// <param name="response"></param>
     public void OnGetLatestQuestions_Finished(HTTPRequest request, HTTPResponse response)
     {
-        UnityEngine.Debug.Log("DecodeServerJsonToQuestions " + response.StatusCode.ToString());
+        UnityEngine.Debug.Log("DecodeServerJsonToQuestions " + (response != null ? response.StatusCode.ToString() : request.State.ToString()));
         switch (request.State)
         {
             // The request finished without any problem.
@@ -228,6 +228,15 @@ public class infobox : MonoBehaviour
                         popupDialog.SetOK("Failed to get data from the server");
                     }
                 }
+                else
+                {
+                    popupDialog.SetOK("Failed to get data from the server");
+                }
+                break;
+
+            // Any other state means the request did not finish.
+            default:
+                popupDialog.SetOK("Failed to get data from the server");
                 break;
         }
     }
@@ -320,8 +329,9 @@ public class infobox : MonoBehaviour
 
             // Any other state means the request did not finish.
             default:
-                // Error, abort and timeout states are only logged.
+                // Error, abort and timeout states are logged, and the popup gets its OK button.
                 UnityEngine.Debug.LogError("OnSendLatestQuestions_Finished " + request.State.ToString());
+                popupDialog.SetOK("Failed to send data to the server");
                 break;
         }
     }

@@ -84,11 +84,12 @@ public class serverError : MonoBehaviour
 
         if (onClickOption != null)
         {
-            // Both callbacks are cleared after the call, so handlers that the callback assigns
-            // during the call are wiped too.
-            onClickOption();
+            // Both callbacks are cleared before the call, so handlers that the callback assigns
+            // during the call (a reopened panel's) are kept.
+            OnButtonClicked callback = onClickOption;
             onClickOption = null;
             onClickOK = null;
+            callback();
         }
     }
 
@@ -101,9 +102,11 @@ public class serverError : MonoBehaviour
 
         if (onClickOK != null)
         {
-            onClickOK();
+            // Cleared before the call, as in Option, so a panel the callback reopens keeps its handlers.
+            OnButtonClicked callback = onClickOK;
             onClickOK = null;
             onClickOption = null;
+            callback();
         }
         else if (signInScript != null)
         {

@@ -1,5 +1,7 @@
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 namespace Tests
@@ -198,6 +200,18 @@ namespace Tests
             using Player player = new Player("course", "http://127.0.0.1:9");
             Assert.Contains("I can't connect to the internet, so you can't sign in.", TypeEmail(player));
             Assert.Contains("SignIn/Email/email: input \"sam@example.com\"", player.Do("click SignIn/ServerError/TryAgain\nwait 1"));
+        }
+
+        [Fact] // job 1: a server that answers with a page, not the ping's JSON
+        public void PingAnsweredWithAPage_CountsAsNoConnection_AndIsNotRepeatedAtOnce()
+        {
+            int pings = 0;
+            using WebApplication page = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            page.Run(c => { if (c.Request.Path == "/ping") Interlocked.Increment(ref pings); return c.Response.WriteAsync("<html>Sign in to this network</html>"); });
+            page.StartAsync().GetAwaiter().GetResult();
+            using (Player player = new Player("course", page.Urls.First()))
+                Assert.Contains("I can't connect to the internet, so you can't sign in.", TypeEmail(player));
+            Assert.InRange(pings, 1, 10);   // one a second after a failed ping
         }
 
         [Fact]

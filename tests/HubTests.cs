@@ -75,6 +75,14 @@ namespace Tests
             Assert.Matches("pulse/daysRemaining: text \"Days Remaining 2[89]\"", hub.Do("click Filters/Pulse\nwait 1"));
         }
 
+        [Fact] // job 21
+        public void CardWithoutADaysRemainingTextStillShowsItsStatus()
+        {
+            using Server server = new Server("--courses", "amll");
+            using Player hub = new Player("hub", server.Url, null, "--set", "HUB_CoreItemCard.feedbackDisplay.daysRemaining = null");
+            Assert.Contains("amll/status: text \"Not Started\"", SignIn(hub));
+        }
+
         [Fact] // job 22
         public void LaunchStartsTheCourseWithTheSignInShowsRunningAndReenablesTheCardOnExit()
         {

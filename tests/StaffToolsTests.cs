@@ -50,6 +50,21 @@ namespace Tests
         }
 
         [Fact]
+        public void QuestionTool_AFailedFetchOrUpload_ReplacesTheWaitingPopupWithItsFailure()
+        {
+            string data = Server.DataCopy();
+            using Server server = new Server("--data-dir", data);
+            using Player player = SignedInAsStaff(server, "staff.failed@example.com");
+            player.Do("click Header/Debug\nclick Panel2/QuestionData\nwait 1");
+            File.Delete(Path.Combine(data, "questions.json"));
+            Assert.Contains("popupText: text \"Failed to get data from the server\"", player.Do("click Infobox/Fetch\nwait 1"));   // no questions there
+            server.Dispose();
+            Assert.Contains("popupText: text \"Failed to get data from the server\"", player.Do("click Popup/OK\nclick Infobox/Fetch\nwait 1"));   // no server
+            Assert.Contains("popupText: text \"Failed to send data to the server\"", player.Do("click Popup/OK\nclick Infobox/Upload\nclick Popup/OK\nwait 1"));
+            Directory.Delete(data, true);
+        }
+
+        [Fact]
         public void WithoutTheDebugPin_TheDebugButtonStaysHidden()
         {
             using Server server = new Server();
