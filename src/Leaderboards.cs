@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 public class Leaderboards : MonoBehaviour
 {
     public static Dictionary<uint, LeaderboardScores> scores = new Dictionary<uint, LeaderboardScores>();
-    private static BinaryFormatter bf = new BinaryFormatter();
+    private static BinaryFormatter bf = new BinaryFormatter { Binder = new playerPrefsLoadSave.SavedDataBinder() };
     static private string keyName = "Leaderboards";
 
     public static void Delete_Save()

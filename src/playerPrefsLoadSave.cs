@@ -3,6 +3,48 @@ using UnityEngine;
 [System.Serializable]
 public class playerPrefsLoadSave
 {
+    /// <summary>
+    /// Old saves hold BinaryFormatter payloads, which PlayerPrefs leaves open to editing. They are
+    /// read only as the game's own types, plain values, and the lists, dictionaries and arrays of
+    /// these, so a changed save cannot make the formatter build any other type.
+    /// </summary>
+    public class SavedDataBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            System.Type type = System.Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !Allowed(type))
+            {
+                throw new System.Runtime.Serialization.SerializationException("Type not allowed in saved data: " + typeName);
+            }
+            return type;
+        }
+
+        static bool Allowed(System.Type type)
+        {
+            if (type.IsArray)
+            {
+                return Allowed(type.GetElementType());
+            }
+            if (type.IsGenericType)
+            {
+                System.Type definition = type.GetGenericTypeDefinition();
+                System.Type[] arguments = type.GetGenericArguments();
+                // A dictionary's payload also names its keys' default comparer.
+                bool comparer = arguments.Length == 1 && type.Assembly == typeof(object).Assembly &&
+                    typeof(System.Collections.Generic.EqualityComparer<>).MakeGenericType(arguments).IsAssignableFrom(type);
+                if (definition != typeof(System.Collections.Generic.List<>) && definition != typeof(System.Collections.Generic.Dictionary<,>) &&
+                    definition != typeof(System.Collections.Generic.KeyValuePair<,>) && !comparer)
+                {
+                    return false;
+                }
+                return System.Array.TrueForAll(arguments, Allowed);
+            }
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(System.DateTime) ||
+                type == typeof(System.TimeSpan) || type.Assembly == typeof(playerPrefsLoadSave).Assembly;
+        }
+    }
+
     public static string GetKeyNameUsingPublicID(string keyName)
     {
         // Example: keyName "Settings" and public id "42" give "E3CT_MD5_Settings_42".
@@ -146,6 +188,7 @@ public class playerPrefsLoadSave
                 }
                 System.IO.MemoryStream mem = new System.IO.MemoryStream(System.Convert.FromBase64String(data));
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                bf.Binder = new SavedDataBinder();
                 return bf.Deserialize(mem) as T;
             }
 
