@@ -189,7 +189,6 @@ public class SignIn : MonoBehaviour
                 if (k < args.Length)
                 {
                     GeneralData.Instance.courseDataLoader.courseData.CourseMnemonic = args[k];
-                    PinFound = true;
                 }
             }
         }

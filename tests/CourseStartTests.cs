@@ -51,8 +51,10 @@ namespace Tests
             using Server server = new Server();
             using (Player player = FromHub(server))
                 Assert.Contains(Main, player.Do("wait 3"));
-            using Player wrong = FromHub(server, null, "000000");
-            Assert.Contains("The pin you entered was incorrect", wrong.Do("wait 2"));
+            using (Player wrong = FromHub(server, null, "000000"))
+                Assert.Contains("The pin you entered was incorrect", wrong.Do("wait 2"));
+            using Player noPin = new Player("course", server.Url, null, "--LaunchedFromHub", "--UserName", Email, "--CourseMnemonic", "amll");
+            Assert.Contains($"SignIn/Email/email: input \"{Email}\"", noPin.Do("wait 2"));   // a course but no PIN: no sign-in without it
         }
 
         [Fact] // job 4
