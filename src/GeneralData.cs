@@ -2707,7 +2707,10 @@ public class GeneralData : MonoBehaviour
         {
             for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
             {
-                totalScore += ScoresList[tmp].GetTotalScore();
+                // A minigame seeded for ninja mode scores the minigameUnlocked sentinel, which
+                // ProgressItem shows as unlocked; it adds nothing to the course total.
+                int score = ScoresList[tmp].GetTotalScore();
+                totalScore += (score == minigameUnlocked) ? 0 : score;
             }
         }
         return totalScore;
@@ -2779,7 +2782,9 @@ public class GeneralData : MonoBehaviour
         {
             for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
             {
-                totalScore += ScoreEntry_GetTotalScore(tmp);
+                // As in ScoreEntry_CalculateRealTotalScore, a seeded minigame's sentinel is left out.
+                int score = ScoreEntry_GetTotalScore(tmp);
+                totalScore += (score == minigameUnlocked) ? 0 : score;
             }
         }
         return totalScore;
