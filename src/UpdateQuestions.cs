@@ -308,8 +308,9 @@ public class UpdateQuestions : PlaceholderPanel
 			GameDataJSON_Data.data.quiz.branding.logo != null && GameDataJSON_Data.data.quiz.branding.logo != string.Empty)
 			{
 				brandingLoaded = true;
+				// BrandingExit waits for this logo: its callback also counts it loaded, or failed.
 				brandImagesLoaded = 1;
-				BrandingHandler.Instance.customerSmall.LoadTexture(GameDataJSON_Data.data.quiz.branding.logo, GeneralData.Instance.header.BrandingLoaded);
+				BrandingHandler.Instance.customerSmall.LoadTexture(GameDataJSON_Data.data.quiz.branding.logo, (loaded, texture) => { GeneralData.Instance.header.BrandingLoaded(loaded, texture); brandImagesLoaded--; });
 				if (gameObject.activeSelf)
 					StartCoroutine(BrandingExit());
 				return;

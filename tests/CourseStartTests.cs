@@ -86,6 +86,20 @@ namespace Tests
             Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.course.amll", player.Log);
         }
 
+        [Fact] // job 4: the quiz's own logo, the branding having no small logos
+        public void QuizLogo_IsLoadedForTheHeader_AndLoadingStillEnds()
+        {
+            string dir = Player.NewDataDir();
+            string questions = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "questions.json"));
+            File.WriteAllText(Path.Combine(dir, "questions.json"), questions.Replace("\"quiz\": {", "\"quiz\": {\"branding\":{\"logo\":\"http://127.0.0.1:9/logo.png\"},"));
+            using Server server = new Server("--data-dir", dir);
+            using Player player = FromHub(server);
+            string screen = player.Do("wait 3");
+            Assert.Contains("Branding logo not loaded: http://127.0.0.1:9/logo.png", player.Log);
+            Assert.Contains(Main, screen);
+            Assert.DoesNotContain("ServerPanel/panel", screen);
+        }
+
         [Fact] // job 4: device reset asked for by the server
         public void DeviceResetLogout_SignsThePlayerOutOnTheNextStart_AndIsConfirmed()
         {
