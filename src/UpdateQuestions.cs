@@ -193,7 +193,8 @@ public class UpdateQuestions : PlaceholderPanel
 				}
 				break;
 			default:
-				ErrorMessage(request.Exception.Message);
+				// A time-out or an abort sets no exception: its state is shown instead.
+				ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
 				break;
 		}
 	}
@@ -233,7 +234,8 @@ public class UpdateQuestions : PlaceholderPanel
 				}
 				break;
 			default:
-				ErrorMessage(request.Exception.Message);
+				// A time-out or an abort sets no exception: its state is shown instead.
+				ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
 				break;
 		}
 	}
