@@ -120,12 +120,14 @@ public class Panel_TopicResults2 : IntroPanel
                 // Disc count per row is capped at MaxQuestionsPerRound.
                 int nQuestionCount = QuizQuestionsData.MaxQuestionsPerRound;
 
-                // When the topic has fewer rounds than rows, a row uses the previous round's
-                // question count. For example, with 2 rounds, row 2 uses round 1's count.
+                // When the topic has fewer rounds than rows, a row uses the last round's question
+                // count. For example, with 2 rounds, row 2 uses round 1's count; with 1, rows 1 and
+                // 2 use round 0's.
                 if (i >= QuizQuestionsData.GetCurrentTopic().round.Length)  
                 {
-                    if (QuizQuestionsData.GetCurrentTopic().round[i-1].questionGroup.Count < nQuestionCount)
-                        nQuestionCount = QuizQuestionsData.GetCurrentTopic().round[i-1].questionGroup.Count;
+                    int last = QuizQuestionsData.GetCurrentTopic().round.Length - 1;
+                    if (QuizQuestionsData.GetCurrentTopic().round[last].questionGroup.Count < nQuestionCount)
+                        nQuestionCount = QuizQuestionsData.GetCurrentTopic().round[last].questionGroup.Count;
                 }
                 else
                 {
@@ -209,11 +211,12 @@ public class Panel_TopicResults2 : IntroPanel
 
     /// <summary>
     /// Runs every Update until the parent rect has a non-zero size, since layout may not be
-    /// resolved yet. It then clears gridLayout so the layout is computed once.
+    /// resolved yet. It then clears gridLayout so the layout is computed once. With no round 2
+    /// answers stored there is nothing to size it from.
     /// </summary>
     void GridLayoutInit()
     {
-        if (gridLayout)
+        if (gridLayout && answersInfo[1] != null)
         {
             RectTransform rect = gridLayout.transform.parent.GetComponent<RectTransform>();
 

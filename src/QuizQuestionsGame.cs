@@ -1375,7 +1375,7 @@ public class QuizQuestionsGame:MonoBehaviour
 
 		if (GeneralData.Round == 1)
 		{
-			Round round2 = QuizQuestionsData.GetCurrentTopic().round[1];						//Round 1 is actually 2
+			Round round2 = QuizQuestionsData.GetCurrentTopic().round.Length > 1 ? QuizQuestionsData.GetCurrentTopic().round[1] : null;	//Round 1 is actually 2
 			if (round2 == null || round2.questionGroup.Count == 0)
 			{				
 				// When the topic has no second-round questions, it jumps straight to the final

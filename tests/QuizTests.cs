@@ -28,13 +28,15 @@ namespace Tests
             return player;
         }
 
-        /// <summary>A server whose course "solo" has the first topic only (and, being no minigame course, no minigame).</summary>
-        static Server SoloServer()
+        /// <summary>A server whose course "solo" has the first topic only (and, being no minigame course, no minigame),
+        /// with its first round only if asked.</summary>
+        static Server SoloServer(bool oneRound = false)
         {
             string dir = Server.DataCopy();
             JsonNode questions = JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "questions.json")));
             JsonArray topics = questions["quiz"]["topic"].AsArray();
             while (topics.Count > 1) topics.RemoveAt(1);
+            if (oneRound) topics[0]["round"].AsArray().RemoveAt(1);
             File.WriteAllText(Path.Combine(dir, "questions_solo.json"), questions.ToJsonString());
             return new Server("--data-dir", dir);
         }
@@ -59,8 +61,8 @@ namespace Tests
         internal static string PlayTopic(Player player, string rounds, string start = "click Continue_Welcome/Play")
         {
             string screen = player.Do(start + "\nwait 1\nclick VideoPanel/Skip\nwait 1");
-            int round = 0;
-            while (!screen.Contains("TopicResults/Round1"))
+            int round = 0, steps = 0;
+            while (!screen.Contains("TopicResults/Round1") && steps++ < 40)   // a topic that never ends fails, not hangs
             {
                 Match intro = Regex.Match(screen, @"Round(\d)Intro/Start");
                 if (screen.Contains("WrongDialog/OK")) screen = player.Do("click WrongDialog/OK\nwait 1");
@@ -214,6 +216,17 @@ namespace Tests
             screen = player.Do("click Continue_Welcome/Replay\nwait 1");   // every topic's progress is wiped: nothing to replay
             Assert.Contains("ReplayLevel/Topic1/UI_Text: text \"Know your customer\"", screen);
             Assert.DoesNotContain("ReplayLevel/Topic1: button", screen);
+        }
+
+        [Fact]
+        public void ATopicOfOneRound_EndsInItsResults_WhoseDiscsAndCommentAreRevealed()
+        {
+            using Server server = SoloServer(true);
+            using Player player = Start(server, "one@example.com", "solo");
+            string screen = PlayTopic(player, "R");
+            Assert.Equal(Discs(screen, 1).Sum(), Total(screen, 1));
+            Assert.InRange(Total(screen, 1), 301, 450);   // three right answers, each 100 and its time bonus
+            Assert.Matches("Comment/commentText: text \"\\w", screen);
         }
 
         [Fact]
