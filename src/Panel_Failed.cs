@@ -109,7 +109,9 @@ public class Panel_Failed : PlaceholderPanel
 
       ServerSendDataPanel.SetActive(true);
 
-      ServerDataSender.AddPlayerSession();
+      // A failure sends its session once, after its data is reset (SendEndOfGameData).
+      if (ComplianceGame.HasPlayerPassedAllTopics())
+        ServerDataSender.AddPlayerSession();
       sendEndOfGameData = true;
     }
   }

@@ -207,7 +207,9 @@ namespace Tests
             Assert.DoesNotContain("Stars/Star1", screen);
             Assert.Contains("TopicResults/Retry", screen);
 
+            int sessions = Regex.Matches(player.Log, "Sent PlayerSession").Count;
             player.Do("click TopicResults/Continue\nwait 2");
+            Assert.Equal(sessions + 1, Regex.Matches(player.Log, "Sent PlayerSession").Count);   // one session, the course reset
             JsonNode result = JsonNode.Parse(server.Get("/player_registration_results/" + PublicId(server, "fail@example.com", "solo")));
             Assert.Equal((true, false), ((bool)result["course_complete"], (bool)result["course_passed"]));
 
