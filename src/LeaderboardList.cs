@@ -106,7 +106,8 @@ public class leaderboardlist : MonoBehaviour
 
             if (nScrollToIndex < list.Count)
             {
-                scrollToItem = list[nScrollToIndex].gameObject;
+                // With the podium shown, the top three are its panels, not list rows.
+                scrollToItem = (go_1stPlace != null && nScrollToIndex < 3) ? new[] { panel1st, panel2nd, panel3rd }[nScrollToIndex].gameObject : list[nScrollToIndex].gameObject;
 
                 int useScrollIndex = nScrollToIndex;
 
