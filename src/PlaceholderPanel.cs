@@ -36,13 +36,17 @@ public class PlaceholderPanel : MonoBehaviour
 	}
 
 	//-----------------------------------------------------------------
-	protected void GotoNextPanel()
+	protected void GotoNextPanel(GameObject overridePanel = null)
 	{
-        // Order of preference is the sales panel, then the demo panel, then nextObject; nextObject
-        // must be set when neither of the others applies.
+        // Order of preference is the sales panel, then an override panel, then the demo panel, then
+        // nextObject; nextObject must be set when none of the others applies.
         if ((GeneralData.SalesVersion || GeneralData.SalesVersion_Login) && SalesVersionNextPanel != null)
         {
             SalesVersionNextPanel.SetActive(true);
+        }
+        else if (overridePanel != null)
+        {
+            overridePanel.SetActive(true);
         }
         else if (DemoOnlyNextObject != null)
         {
@@ -122,7 +126,7 @@ public class PlaceholderPanel : MonoBehaviour
 		gameObject.SetActive(false);
     }
 
-    private IEnumerator CheckForClosedState()
+    private IEnumerator CheckForClosedState(GameObject overridePanel = null)
     {
         float errorTime = Time.time + 2.0f;
         foreach (EMOpenCloseMotion item in ocmList)
@@ -143,7 +147,7 @@ public class PlaceholderPanel : MonoBehaviour
                 }
             }
         }
-        GotoNextPanel();
+        GotoNextPanel(overridePanel);
     }
 
 
@@ -155,7 +159,7 @@ public class PlaceholderPanel : MonoBehaviour
         {
 			if(overridePanel)
 				nextObject=overridePanel;
-            GotoNextPanel();
+            GotoNextPanel(overridePanel);
             return;
         }
 
@@ -180,7 +184,7 @@ public class PlaceholderPanel : MonoBehaviour
         }
         else
         {
-            StartCoroutine(CheckForClosedState());
+            StartCoroutine(CheckForClosedState(overridePanel));
         }
     }
 
