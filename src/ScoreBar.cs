@@ -94,17 +94,20 @@ public class ScoreBar : MonoBehaviour
 
         return ratio;
     }
+    /// <summary>
+    /// Scale gives an offset along the span, so the start marker's world x is added to it.
+    /// </summary>
     public float Rescale(float score, float scalar, float baseValue)
     {
         float newScore = RangeMax(score, baseValue);
 
-        return Scale(newScore, scalar);
+        return left + Scale(newScore, scalar);
     }
     public float Rescale(float score, float scalar)
     {
         float newScore = RangeMax(score, low);
 
-        return Scale(newScore, scalar);
+        return left + Scale(newScore, scalar);
     }
 	
     // Update is called once per frame
