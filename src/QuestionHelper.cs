@@ -82,9 +82,8 @@ public class QuestionHelper : MonoBehaviour
 	/// <returns></returns>
 	public static bool operator ==(QuestionHelper a, QuestionHelper b)
 	{
-		// Equality compares course strings, not objects. The left operand is dereferenced, so it
-		// must not be null.
-		return a.Equals(b);
+		// Equality compares course strings, not objects. A null left operand equals only null.
+		return (object)a == null ? (object)b == null : a.Equals(b);
 	}
 
 	/// <summary>
@@ -104,7 +103,8 @@ public class QuestionHelper : MonoBehaviour
 	/// <returns></returns>
 	public override int GetHashCode()
 	{
-		return gameObject.GetInstanceID();
+		// From the course string, as Equals compares, so equal helpers hash alike.
+		return course != null ? course.GetHashCode() : 0;
 	}
 
 	/// <summary>
