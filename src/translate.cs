@@ -114,10 +114,10 @@ public class translate : MonoBehaviour
             LoadCourseTranslation(GeneralData.Instance.courseDataLoader);
         ProcessStrings(gameObject);
 
-        // These statics are converted in place. They run once only because of the instance and
-        // processed guards; a second pass would use translated text as the key.
-        errorOops = ConvertString(errorOops);
-        errorPleaseMakeSure = ConvertString(errorPleaseMakeSure);
+        // These statics are converted from their keys, so a later instance (after a scene reload)
+        // converts them again rather than looking up text already translated.
+        errorOops = ConvertString("Error Oops...");
+        errorPleaseMakeSure = ConvertString("Error Please make sure...");
     }
 
     public void LoadCourseTranslation(CourseDataLoader courseDataLoader)
@@ -175,11 +175,11 @@ public class translate : MonoBehaviour
         foreach (Text text in texts)
         {
             string trimmed = text.text;
-            trimmed.Trim();
+            trimmed = trimmed.Trim();
             if (trimmed.StartsWith("[")) // only do text boxes with [] as items that do not need translation using ![]
             {
                 trimmed = trimmed.TrimEnd(']').TrimStart('[');
-                string textString = text.text;
+                string textString = text.text.Trim();
                 TranslateTextEntry(ref textString, text.gameObject, text.name);
                 text.text = textString;
             }
@@ -206,9 +206,9 @@ public class translate : MonoBehaviour
 
             if (trimmed.StartsWith("[")) // only do text boxes with [] as items that do not need translation using ![]
             {
-                trimmed.Trim();
+                trimmed = trimmed.Trim();
                 trimmed = trimmed.TrimEnd(']').TrimStart('[');
-                string textString = text.text;
+                string textString = text.text.Trim();
                 TranslateTextEntry(ref textString, text.gameObject, text.name);
                 text.text = textString;
             }

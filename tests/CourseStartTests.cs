@@ -143,8 +143,13 @@ namespace Tests
         {
             using Server server = new Server();
             using Player player = new Player("course", server.Url, null, "--set", "GeneralData/Canvas/SignIn/Email/title: TextMeshProUGUI",
-                "--set", "GeneralData/Canvas/SignIn/Email/title.TextMeshProUGUI.text = \"[Error Oops...]\"");
-            Assert.Contains("SignIn/Email/title: text \"Oops... \"", player.Do("wait 1"));
+                "--set", "GeneralData/Canvas/SignIn/Email/title.TextMeshProUGUI.text = \"[Error Oops...]\"",
+                "--set", "GeneralData/Canvas/SignIn/Email/hint: TextMeshProUGUI", "--set", "GeneralData/Canvas/SignIn/Email/hint.TextMeshProUGUI.text = \"[Error Oops...] \"",
+                "--set", "GeneralData/Canvas/SignIn/Email/label: Text", "--set", "GeneralData/Canvas/SignIn/Email/label.Text.text = \" [Error Oops...]\"");
+            string screen = player.Do("wait 1");
+            Assert.Contains("SignIn/Email/title: text \"Oops... \"", screen);
+            Assert.Contains("SignIn/Email/hint: text \"Oops... \"", screen);   // a label's spaces around its brackets aside
+            Assert.Contains("SignIn/Email/label: text \"Oops... \"", screen);
             Assert.DoesNotContain("Missing Translation", player.Log);
         }
 
