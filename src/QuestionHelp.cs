@@ -267,8 +267,9 @@ public class QuestionHelp : MonoBehaviour
 
 					if (currentCourse)
 					{
-						int videos = 0;
-						int papers = 0;
+						// Counted over every set merged under this bar so far, not this set alone.
+						int videos = currentCourse.topics.FindAll(x => x.videoImage && x.videoImage.activeSelf).Count;
+						int papers = currentCourse.topics.FindAll(x => x.documentImage && x.documentImage.activeSelf).Count;
 						++count;
 						currentCourse.openImage.SetActive(true);
 						currentCourse.topText.text = set.quiz.extraSettings.courseName;

@@ -639,6 +639,7 @@ public class QuizQuestionsGame:MonoBehaviour
 		// Measured from the previous answer or from OnEnable, not from when this question
 		// appeared.
 		timeToAnswer					= Time.time - dateTime;
+		dateTime						= Time.time;
 		scoreThisRound					+= ScoreSystem.Score(score, timerGraphic, scoreHoldTime);
 		ScoreSystem.AddToTime(timeToAnswer);
 		SendStats(-1, score, timeToAnswer, 2);
@@ -760,6 +761,7 @@ public class QuizQuestionsGame:MonoBehaviour
 				answer_index.Add(-1);
 
 				SendStats(-1, 0, timeToAnswer, 3, answer_index);
+				dateTime					= Time.time;
 				SelectivelyAddQuesitonToRound3();
 
 				return;
