@@ -53,8 +53,10 @@ namespace Tests
             using Server server = new Server();
             using (Player player = FromHub(server))
                 Assert.Contains(Main, player.Do("wait 3"));
-            using Player wrong = FromHub(server, null, "000000");
-            Assert.Contains("The pin you entered was incorrect", wrong.Do("wait 2"));
+            using (Player wrong = FromHub(server, null, "000000"))
+                Assert.Contains("The pin you entered was incorrect", wrong.Do("wait 2"));
+            using Player noPin = new Player("course", server.Url, null, "--LaunchedFromHub", "--UserName", Email, "--CourseMnemonic", "amll");
+            Assert.Contains($"SignIn/Email/email: input \"{Email}\"", noPin.Do("wait 2"));   // a course but no PIN: no sign-in without it
         }
 
         [Fact] // job 4
@@ -84,6 +86,20 @@ namespace Tests
             Assert.DoesNotContain(Main, screen);
             player.Do("click UpdateVersion/Update");
             Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.course.amll", player.Log);
+        }
+
+        [Fact] // job 4: the quiz's own logo, the branding having no small logos
+        public void QuizLogo_IsLoadedForTheHeader_AndLoadingStillEnds()
+        {
+            string dir = Player.NewDataDir();
+            string questions = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "questions.json"));
+            File.WriteAllText(Path.Combine(dir, "questions.json"), questions.Replace("\"quiz\": {", "\"quiz\": {\"branding\":{\"logo\":\"http://127.0.0.1:9/logo.png\"},"));
+            using Server server = new Server("--data-dir", dir);
+            using Player player = FromHub(server);
+            string screen = player.Do("wait 3");
+            Assert.Contains("Branding logo not loaded: http://127.0.0.1:9/logo.png", player.Log);
+            Assert.Contains(Main, screen);
+            Assert.DoesNotContain("ServerPanel/panel", screen);
         }
 
         [Fact] // job 4: device reset asked for by the server
@@ -129,8 +145,13 @@ namespace Tests
         {
             using Server server = new Server();
             using Player player = new Player("course", server.Url, null, "--set", "GeneralData/Canvas/SignIn/Email/title: TextMeshProUGUI",
-                "--set", "GeneralData/Canvas/SignIn/Email/title.TextMeshProUGUI.text = \"[Error Oops...]\"");
-            Assert.Contains("SignIn/Email/title: text \"Oops... \"", player.Do("wait 1"));
+                "--set", "GeneralData/Canvas/SignIn/Email/title.TextMeshProUGUI.text = \"[Error Oops...]\"",
+                "--set", "GeneralData/Canvas/SignIn/Email/hint: TextMeshProUGUI", "--set", "GeneralData/Canvas/SignIn/Email/hint.TextMeshProUGUI.text = \"[Error Oops...] \"",
+                "--set", "GeneralData/Canvas/SignIn/Email/label: Text", "--set", "GeneralData/Canvas/SignIn/Email/label.Text.text = \" [Error Oops...]\"");
+            string screen = player.Do("wait 1");
+            Assert.Contains("SignIn/Email/title: text \"Oops... \"", screen);
+            Assert.Contains("SignIn/Email/hint: text \"Oops... \"", screen);   // a label's spaces around its brackets aside
+            Assert.Contains("SignIn/Email/label: text \"Oops... \"", screen);
             Assert.DoesNotContain("Missing Translation", player.Log);
         }
 
