@@ -85,6 +85,7 @@ namespace Tests
             Assert.Contains("UpdateVersion/Update: button", screen);
             Assert.DoesNotContain(Main, screen);
             player.Do("click UpdateVersion/Update");
+            Thread.Sleep(300);   // the click's log line comes on stderr, read apart from the screen
             Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.course.amll", player.Log);
         }
 
@@ -100,6 +101,17 @@ namespace Tests
             Assert.Contains("Branding logo not loaded: http://127.0.0.1:9/logo.png", player.Log);
             Assert.Contains(Main, screen);
             Assert.DoesNotContain("ServerPanel/panel", screen);
+        }
+
+        [Fact] // job 4: the questions request runs past its time-out, which carries no exception
+        public void AQuestionsRequestThatTimesOut_ShowsTheErrorScreenWithRetry()
+        {
+            using Server server = new Server();
+            using Relay relay = new Relay(server.Url) { Stall = "?version=" };
+            using Player player = new Player("course", relay.Url, null, "--LaunchedFromHub", "--UserName", Email, "--PinNumber", server.Register(Email, "amll"));
+            string screen = player.Do("wait 3");   // BestHTTP's 60 s time-out passes (real time)
+            Assert.Contains("ErrorScreen/messageText: text \"Oops... TimedOut\"", screen);
+            Assert.Contains("ErrorScreen/retryButton: button", screen);
         }
 
         [Fact] // job 4: device reset asked for by the server

@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Net.Http;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
@@ -94,6 +96,76 @@ namespace Tests
             try { process.StandardInput.Write("quit\n"); process.StandardInput.Close(); } catch (IOException) { }
             if (!process.WaitForExit(20000)) process.Kill(true);
             process.Dispose();
+        }
+    }
+
+    /// <summary>A port that passes connections on to the server: Hold closes them and keeps new ones unanswered, Pass passes them on again;
+    /// a connection that sends the Refuse text is closed, and one that sends the Stall text is left unanswered.</summary>
+    public sealed class Relay : IDisposable
+    {
+        readonly int target;
+        readonly List<TcpClient> open = new List<TcpClient>();
+        readonly TcpListener listener;
+        bool holding;
+        public string Refuse, Stall;
+        public int Port { get; }
+        public string Url => "http://127.0.0.1:" + Port;
+
+        public Relay(string serverUrl)
+        {
+            target = new Uri(serverUrl).Port;
+            listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Accept();
+        }
+
+        async void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient client = await listener.AcceptTcpClientAsync();
+                    lock (open) open.Add(client);
+                    if (holding) continue;
+                    TcpClient server = new TcpClient();
+                    await server.ConnectAsync(IPAddress.Loopback, target);
+                    lock (open) open.Add(server);
+                    _ = server.GetStream().CopyToAsync(client.GetStream()).ContinueWith(_ => client.Dispose());
+                    _ = Pump(client, server);
+                }
+            }
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
+        }
+
+        async Task Pump(TcpClient from, TcpClient to)
+        {
+            byte[] buffer = new byte[65536];
+            int n;
+            try
+            {
+                while ((n = await from.GetStream().ReadAsync(buffer)) > 0 && (Refuse == null || !Encoding.ASCII.GetString(buffer, 0, n).Contains(Refuse)))
+                    if (Stall == null || !Encoding.ASCII.GetString(buffer, 0, n).Contains(Stall))
+                        await to.GetStream().WriteAsync(buffer.AsMemory(0, n));
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
+            to.Dispose();
+            from.Dispose();
+        }
+
+        public void Hold()
+        {
+            holding = true;
+            lock (open) { open.ForEach(c => c.Dispose()); open.Clear(); }
+        }
+
+        public void Pass() => holding = false;
+
+        public void Dispose()
+        {
+            listener.Stop();
+            Hold();
         }
     }
 }

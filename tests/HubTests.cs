@@ -117,6 +117,15 @@ namespace Tests
         }
 
         [Fact]
+        public void APinCheckThatTimesOutShowsTheErrorScreen()
+        {
+            using Server server = new Server("--courses", "amll");
+            using Relay relay = new Relay(server.Url) { Stall = "PUT /player_registrations" };
+            using Player hub = new Player("hub", relay.Url);
+            Assert.Contains("errorText: text \"Oops... TimedOut\"", SignIn(hub));   // BestHTTP's 60 s time-out passes (real time), with no exception
+        }
+
+        [Fact]
         public void UnknownEmailShowsTheNotRegisteredErrorAndTheContactForm()
         {
             using Server server = new Server("--courses", "amll", "--email-domains", "x.com");

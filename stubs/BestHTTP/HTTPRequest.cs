@@ -126,7 +126,8 @@ namespace BestHTTP
             }
             catch (Exception ex)
             {
-                if (timeout.IsCancellationRequested) Finish(HTTPRequestStates.TimedOut, null, ex);
+                // As BestHTTP does, a request that runs past its Timeout carries no exception.
+                if (timeout.IsCancellationRequested) Finish(HTTPRequestStates.TimedOut, null, null);
                 else if (FindInner<TimeoutException>(ex) != null) Finish(HTTPRequestStates.ConnectionTimedOut, null, ex);
                 else Finish(HTTPRequestStates.Error, null, ex);
             }
