@@ -111,7 +111,7 @@ public class InputWebGL : MonoBehaviour , ISelectHandler, IDeselectHandler, IPoi
         }
         else
         {
-            (GetComponent<Button>() as Selectable).OnSelect(new PointerEventData(EventSystem.current));
+            GetComponent<Button>().OnSelect(new PointerEventData(EventSystem.current));
         }
     }
 
