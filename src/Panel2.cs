@@ -30,11 +30,11 @@ public class Panel2 : MonoBehaviour
     GeneralData.bVideoSoakTest = VideoSoakTest.isOn;
     GeneralData.debugInfo.gameSoakTest = GameSoakTest.isOn;
 
-    int newVal;
+    int topics;
     // Text that does not parse keeps the existing soak topic count.
     if (SoakTestTopics &&
-      int.TryParse(SoakTestTopics.text, out newVal))
-      GeneralData.numberOfTopicsForSoak = newVal;
+      int.TryParse(SoakTestTopics.text, out topics))
+      GeneralData.numberOfTopicsForSoak = topics;
 
     gameObject.SetActive(false);
   }
