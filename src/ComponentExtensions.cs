@@ -5,9 +5,9 @@ using UnityEngine;
 /// </summary>
 public static class ComponentExtensions
 {
-    public static RectTransform rectTransform(this Component cp)
+    public static RectTransform rectTransform(this Component component)
     {
         // Returns null when the transform is not a RectTransform, because of the as cast.
-        return cp.transform as RectTransform;
+        return component.transform as RectTransform;
     }
 }
