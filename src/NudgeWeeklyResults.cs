@@ -73,7 +73,7 @@ public class NudgeWeeklyResults : IntroPanel {
     correctSmileys.Clear();
 
     GeneralData.singleTopicStats = null;
-    GeneralData.ScoreEntry entry = GeneralData.GetLatestScoreEntryFromTopicID(4);
+    GeneralData.ScoreEntry entry = GeneralData.GetLatestScoreEntryFromTopicID((uint)NudgeData.TableType.week);
 
     totalScore.text = entry.GetTotalScore().ToString();
     // Only the first slot of the answer arrays is displayed.
@@ -127,7 +127,7 @@ public class NudgeWeeklyResults : IntroPanel {
   IEnumerator ShowScore() {
     // This runs once, after the panel has fully opened. The entry for topic 4 is rewritten before
     // the high scores are sent.
-    GeneralData.ScoreEntrySetStatsNudge(4, 0, 0, false, false);
+    GeneralData.ScoreEntrySetStatsNudge((uint)NudgeData.TableType.week, 0, 0, false, false);
 
     GeneralData.Instance.NudgeSendHighScores();
 
