@@ -430,18 +430,18 @@ public class Survey : MonoBehaviour
         if (onButtonBack != null)
         {
             list = onButtonBack.GetInvocationList();
-            foreach(OnButtonBack out_ in list)
+            foreach(OnButtonBack handler in list)
             {
-                onButtonBack -= out_;
+                onButtonBack -= handler;
             }
         }
 
         if (onButtonNext != null)
         {
             list = onButtonNext.GetInvocationList();
-            foreach (OnButtonNext out_ in list)
+            foreach (OnButtonNext handler in list)
             {
-                onButtonNext -= out_;
+                onButtonNext -= handler;
             }
         }
     }
@@ -617,11 +617,11 @@ public class Survey : MonoBehaviour
         SelectOnChanged(dd, dd.dropdown.options[dd.dropdown.value]);
     }
 
-    public void SelectOnChanged(SurveyDropDown dd, TMP_Dropdown.OptionData dropdown)
+    public void SelectOnChanged(SurveyDropDown dd, TMP_Dropdown.OptionData option)
     {
         int index = selectData.questions.IndexOf(dd);
-        dd.dropdown.value = dd.dropdown.options.IndexOf(dropdown);
-        dd.dropdown.captionText.text = dropdown.text;
+        dd.dropdown.value = dd.dropdown.options.IndexOf(option);
+        dd.dropdown.captionText.text = option.text;
         selectData.questions[index].selection = dd.dropdown.options[dd.dropdown.value].text;
 
         SelectHideChildren(selectData.questions[index]);
