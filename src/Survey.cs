@@ -512,7 +512,7 @@ public class Survey : MonoBehaviour
                         outer.child.Add(null);
                         for (int j = i + 1; j < selectData.questions.Count; ++j)
                         {
-                            SurveyDropDown inner = (selectData.questions[j]);
+                            SurveyDropDown inner = selectData.questions[j];
 
                             if (inner.dropdown.options.Count > 0 && option.text == inner.dropdown.options[0].text && inner.firstRemoved == false)
                             {
@@ -1157,7 +1157,7 @@ public class Survey : MonoBehaviour
         GeneralData.Instance.serverPanel.Message (translate.instance.ConvertString("Getting survey questions"));
         // The url is built before the null check, but it is sent only when registration data
         // exists. A false return means no request was made.
-        UV.Url url = (UV.Url)(GeneralData.SurveyURL + "/" + GeneralData.Public_id);
+        UV.Url url = GeneralData.SurveyURL + "/" + GeneralData.Public_id;
         if (GeneralData.serverRegistrationData == null)
         {
         	Debug.LogError("Oops - GeneralData.srd is null, GetServerSurveyData skipped");
@@ -1166,7 +1166,7 @@ public class Survey : MonoBehaviour
 
         url.AddField("public_id", GeneralData.Public_id);
         Debug.Log((string)url);
-		HTTPRequest req = new HTTPRequest(new Uri ((string)url), HTTPMethods.Get, callback);
+		HTTPRequest req = new HTTPRequest(new Uri (url), HTTPMethods.Get, callback);
 
         // For survey quizzes as they are being changed frequently
         if (req != null)
@@ -1230,16 +1230,14 @@ public class Survey : MonoBehaviour
                     case 201:
                     case 204: // No content - no fresh copy
                         {
-                            int statusCode = response.StatusCode;
-                            ShowLoadError(statusCode.ToString(), RetryLoad);
+                            ShowLoadError(response.StatusCode.ToString(), RetryLoad);
                         }
                         break;
 
                     case 401:
                     case 404: // Not authorised or user not found
                         {
-                            int statusCode = response.StatusCode;
-                            ShowLoadError(statusCode.ToString(), RetryLoad);
+                            ShowLoadError(response.StatusCode.ToString(), RetryLoad);
                         }
                         break;
 
@@ -1319,8 +1317,8 @@ public class Survey : MonoBehaviour
         try
         {
             // Send quiz answers to Server
-            UV.Url url = (UV.Url)(GeneralData.SurveyAnswers + "/" + GeneralData.Public_id);
-            HTTPRequest request = new HTTPRequest(new Uri((string)url), HTTPMethods.Put, OnSurveyDataSent);
+            UV.Url url = GeneralData.SurveyAnswers + "/" + GeneralData.Public_id;
+            HTTPRequest request = new HTTPRequest(new Uri(url), HTTPMethods.Put, OnSurveyDataSent);
 
             if (request != null)
             {
@@ -1328,8 +1326,7 @@ public class Survey : MonoBehaviour
                 // serialised by JsonUtility, including nested Serializable classes.
                 request.Tag = surveySendData;
                 GeneralData.Instance.serverPanelLight.Message(translate.instance.ConvertString("Sending Data"));
-                string data = JsonUtility.ToJson(surveySendData);
-                request.AddField("session", data);
+                request.AddField("session", JsonUtility.ToJson(surveySendData));
                 if (request.Send() != null)
                 {
                     return true;
