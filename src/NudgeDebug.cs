@@ -13,7 +13,7 @@ public class NudgeDebug : MonoBehaviour {
   }
   public class Day {
     public int day;
-    public int num;
+    public int count;
   }
 
   [Serializable]
@@ -110,7 +110,7 @@ public class NudgeDebug : MonoBehaviour {
           TextMeshProUGUI text = roundsText[roundsText.Count - 1].GetComponentInChildren<TextMeshProUGUI>();
           int numQuestionsOfDay = 0;
           foreach (Day d in days) {
-            numQuestionsOfDay += d.num;
+            numQuestionsOfDay += d.count;
           }
           // Red marks days whose count exceeds questionsPerRound times maxRounds.
           if (numQuestionsOfDay > NudgeData.questionsPerRound * NudgeData.maxRounds) {
@@ -164,7 +164,7 @@ public class NudgeDebug : MonoBehaviour {
         roundsText[roundsText.Count - 1].name = i.ToString();
         TextMeshProUGUI text = roundsText[roundsText.Count - 1].GetComponentInChildren<TextMeshProUGUI>();
         foreach (Day d in days) {
-          numQuestionsOfDay += d.num;
+          numQuestionsOfDay += d.count;
         }
         if (numQuestionsOfDay > NudgeData.questionsPerRound * NudgeData.maxRounds) {
           text.color = Color.red;
@@ -217,7 +217,7 @@ public class NudgeDebug : MonoBehaviour {
         bool applied = false;
         foreach(Day d in days) {
           if(d.day == q.day) {
-            d.num++;
+            d.count++;
             applied = true;
             break;
           }
@@ -225,13 +225,13 @@ public class NudgeDebug : MonoBehaviour {
         if (!applied) {
           Day d = new Day();
           d.day = q.day;
-          d.num = 1;
+          d.count = 1;
           days.Add(d);
         }
       }
     }
     foreach(Day d in days) {
-      currentRoundText.text+=" "+DayToString(d.day) + " Qs "+d.num+"\n";
+      currentRoundText.text+=" "+DayToString(d.day) + " Qs "+d.count+"\n";
     }
     dayText.text = DayToString(day);
     GeneralData.savedData.nudge.day = currentDay;
@@ -329,11 +329,11 @@ public class NudgeDebug : MonoBehaviour {
       foreach (NudgeData.Question q in rg.questions) {
         numQuestions++;
         if (answer) {
-          int after = 0;
+          int maxScore = 0;
           // Each question counts as correct with probability ratioCorrect, e.g. 0.6 gives about 60
           // percent correct.
           bool correct = UnityEngine.Random.Range(0f, 1f) <= ratioCorrect;
-          NudgeData.Answered(q, out after, correct);
+          NudgeData.Answered(q, out maxScore, correct);
         }
       }
     }

@@ -4,12 +4,12 @@ using TMPro;
 public class NudgeDebugButton : MonoBehaviour {
 
   public void OnClickRound(NudgeDebug nudgeDebug) {
-    int i = 0;
+    int day = 0;
     // The button's object name is its day number; a name that fails to parse gives 0, so it shows
     // day 0.
-    int.TryParse(name, out i);
-    if (i >= 0) {
-      nudgeDebug.OnClickRound(i);
+    int.TryParse(name, out day);
+    if (day >= 0) {
+      nudgeDebug.OnClickRound(day);
     }
   }
 }

@@ -184,15 +184,15 @@ public class QuestionHelp : MonoBehaviour
 	{
 		// Includes inactive children, so collapsed or filtered rows are removed too. Destroy takes
 		// effect at the end of the frame, so the old rows still exist for the rest of this call.
-		QuestionHelper [] getAllElements = scrollRect.gameObject.GetComponentsInChildren<QuestionHelper>(true);
-		for (int item = 0; item < getAllElements.Length; ++item)
+		QuestionHelper [] elements = scrollRect.gameObject.GetComponentsInChildren<QuestionHelper>(true);
+		for (int i = 0; i < elements.Length; ++i)
 		{
-			if (getAllElements[item].gameObject == scrollRect.gameObject)
+			if (elements[i].gameObject == scrollRect.gameObject)
 			{
 				continue;
 			}
 
-			Destroy(getAllElements[item].gameObject);
+			Destroy(elements[i].gameObject);
 		}
 	}
 
