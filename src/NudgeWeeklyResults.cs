@@ -125,7 +125,7 @@ public class NudgeWeeklyResults : IntroPanel {
   }
 
   IEnumerator ShowScore() {
-    // This runs once, after the panel has fully opened. The entry for topic 4 is rewritten before
+    // This runs once, after the panel has fully opened. The week table's entry is rewritten before
     // the high scores are sent.
     GeneralData.ScoreEntrySetStatsNudge((uint)NudgeData.TableType.week, 0, 0, false, false);
 
