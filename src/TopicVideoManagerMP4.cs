@@ -373,8 +373,8 @@ public class TopicVideoManagerMP4 : MonoBehaviour
             {
                 try
                 {
-                    var v = CalculateMD5(fullFilename);
-                    if (v != serverMedia[count].Video_md5)
+                    var localMd5 = CalculateMD5(fullFilename);
+                    if (localMd5 != serverMedia[count].Video_md5)
                     {
                         return false;
                     }
@@ -522,10 +522,10 @@ public class TopicVideoManagerMP4 : MonoBehaviour
         {
             string filename = topicAnimation.LocalFullPathSubtitles(0);
 
-            var v = CalculateMD5(filename);
-            if (v != md5)
+            var localMd5 = CalculateMD5(filename);
+            if (localMd5 != md5)
             {
-                Debug.LogError("MD5 failed for " + filename + " server: " + md5 + " local: " + v);
+                Debug.LogError("MD5 failed for " + filename + " server: " + md5 + " local: " + localMd5);
                 return false;
             }
         }
@@ -717,8 +717,8 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                     if (md5 != null && md5 != String.Empty)
                     {
                         string filename = topicAnimationsData.topicAnimations[count].LocalFullPathSubtitles(0);
-                        var v = CalculateMD5(filename);
-                        if (v != md5)
+                        var localMd5 = CalculateMD5(filename);
+                        if (localMd5 != md5)
                         {
                             FilesToDownload++;
                         }
@@ -801,7 +801,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
     /// Downloads one part of a topic, and only while the topic is in the Downloading state. Other
     /// states return at once and leave partLoaded false.
     /// </summary>
-    public IEnumerator DownloadVideoPartAsync(int topicAnimationIndex, int countName)
+    public IEnumerator DownloadVideoPartAsync(int topicAnimationIndex, int partIndex)
     {
 
         partLoaded = false;
@@ -830,15 +830,15 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                 yield return new WaitForSeconds(2.0f);
             }
 
-            HTTPRequest request = new HTTPRequest(new Uri(topicAnimationsData.topicAnimations[topicAnimationIndex].localMedia[countName].video_url), VideoPartDownloaded);
+            HTTPRequest request = new HTTPRequest(new Uri(topicAnimationsData.topicAnimations[topicAnimationIndex].localMedia[partIndex].video_url), VideoPartDownloaded);
 
             // Only this part's file is deleted, which clears any partial file, because
             // VideoPartDownloaded appends. The files of the topic's other parts stay.
-            DeleteLocalFile(topicAnimationsData.topicAnimations[topicAnimationIndex].localFilenames[countName]);
-            topicAnimationsData.topicAnimations[topicAnimationIndex].progress[countName] = 0.0f;
+            DeleteLocalFile(topicAnimationsData.topicAnimations[topicAnimationIndex].localFilenames[partIndex]);
+            topicAnimationsData.topicAnimations[topicAnimationIndex].progress[partIndex] = 0.0f;
             topicAnimationsData.topicAnimations[topicAnimationIndex].videoDownloadState = DownloadState.Downloading;
             topicAnimationsData.topicAnimations[topicAnimationIndex].downloadedBytes = 0;
-            request.Tag = new DownloadVideoData(topicAnimationIndex, countName);
+            request.Tag = new DownloadVideoData(topicAnimationIndex, partIndex);
             request.OnProgress = VideoPartDownloadedProgress;
             // Setup streaming
             request.UseStreaming = true;
@@ -1073,10 +1073,10 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                 {
                     numberChecked++;
                     string filename = TopicAnimation.GetFullPathFromFilename(topicAnimationsData.topicAnimations[count].localFilenames[0]);
-                    var v = CalculateMD5(filename);
-                    if (v != topicAnimationsData.topicAnimations[count].localMedia[0].Video_md5)
+                    var localMd5 = CalculateMD5(filename);
+                    if (localMd5 != topicAnimationsData.topicAnimations[count].localMedia[0].Video_md5)
                     {
-                        Debug.LogError("MD5 failed for " + filename + " wanted " + topicAnimationsData.topicAnimations[count].localMedia[0].Video_md5 + " got " + v);
+                        Debug.LogError("MD5 failed for " + filename + " wanted " + topicAnimationsData.topicAnimations[count].localMedia[0].Video_md5 + " got " + localMd5);
                         topicAnimationsData.topicAnimations[count].videoDownloadState = DownloadState.Error;
                         lastError = "The video file did not download correctly (MD5 failure)";
                         bAllOK = false;
@@ -1180,7 +1180,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                     return;
                 }
 
-                StreamWriter writer = File.CreateText(topicAnimationsData.topicAnimations[tag.topicAnimationIndex].LocalFullPathSubtitles(tag.countName));
+                StreamWriter writer = File.CreateText(topicAnimationsData.topicAnimations[tag.topicAnimationIndex].LocalFullPathSubtitles(tag.partIndex));
 
                 try
                 {
@@ -1214,9 +1214,9 @@ public class TopicVideoManagerMP4 : MonoBehaviour
     public void VideoPartDownloadedProgress(HTTPRequest originalRequest, long downloaded, long downloadLength)
     {
         DownloadVideoData tag = (DownloadVideoData)originalRequest.Tag;
-        float lAmount = (float)downloaded / (float)downloadLength;
+        float partProgress = (float)downloaded / (float)downloadLength;
 
-        topicAnimationsData.topicAnimations[tag.topicAnimationIndex].progress[tag.countName] = lAmount;
+        topicAnimationsData.topicAnimations[tag.topicAnimationIndex].progress[tag.partIndex] = partProgress;
         topicAnimationsData.topicAnimations[tag.topicAnimationIndex].downloadedBytes = downloaded;
         topicAnimationsData.topicAnimations[tag.topicAnimationIndex].downloadedLength = downloadLength;
 
@@ -1383,7 +1383,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
                         // FileMode.Append keeps the fragments of earlier callbacks.
                         // DownloadVideoPartAsync deletes the part's file before sending, so a
                         // retried part does not stack on an old partial file.
-                        using (FileStream fs = new FileStream(TopicAnimation.GetFullPathFromFilename(topicAnimationsData.topicAnimations[tag.topicAnimationIndex].localFilenames[tag.countName]), FileMode.Append))
+                        using (FileStream fs = new FileStream(TopicAnimation.GetFullPathFromFilename(topicAnimationsData.topicAnimations[tag.topicAnimationIndex].localFilenames[tag.partIndex]), FileMode.Append))
                         {
                             // Write all fragments to the disk
                             foreach (byte[] data in fragments)
@@ -1489,12 +1489,12 @@ public class TopicVideoManagerMP4 : MonoBehaviour
     public class DownloadVideoData
     {
         public int topicAnimationIndex;
-        public int countName;
+        public int partIndex;
 
-        public DownloadVideoData(int topicAnimationIndex, int countName)
+        public DownloadVideoData(int topicAnimationIndex, int partIndex)
         {
             this.topicAnimationIndex = topicAnimationIndex;
-            this.countName = countName;
+            this.partIndex = partIndex;
         }
     }
 
