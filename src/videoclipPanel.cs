@@ -696,10 +696,10 @@ public class videoclipPanel : MonoBehaviour {
                 if (subtitleTextBoxNoPanel.GetComponentInChildren<RectTransform>(true).rect.height > subtitleUnderlayMaxHeight)
                 {
                     subtitleUnderlayMaxHeight = subtitleTextBoxNoPanel.GetComponentInChildren<RectTransform>(true).rect.height;
-                    var b = subtitleUnderlay.GetComponentInChildren<RectTransform>(true);
-                    var v = b.sizeDelta;
-                    v.y = subtitleUnderlayMaxHeight + 40;
-                    b.sizeDelta = v;
+                    var underlayRect = subtitleUnderlay.GetComponentInChildren<RectTransform>(true);
+                    var underlaySize = underlayRect.sizeDelta;
+                    underlaySize.y = subtitleUnderlayMaxHeight + 40;
+                    underlayRect.sizeDelta = underlaySize;
                 }
                 subtitleTextBoxNoPanel.color = Color.clear;
 
@@ -805,11 +805,11 @@ public class videoclipPanel : MonoBehaviour {
 
 
 				//	try encrypted
-				string encHttpFilename = GameDataJSON_Data.ReadJSONStringFromFile(filenameAndPath + ".enc");
-				string tempHttpFilename = CryptoString.Decrypt(encHttpFilename);
+				string encryptedSubtitles = GameDataJSON_Data.ReadJSONStringFromFile(filenameAndPath + ".enc");
+				string decryptedSubtitles = CryptoString.Decrypt(encryptedSubtitles);
 
 				// A null decrypt result parses as an empty stream instead of throwing.
-				using (var subFile = new MemoryStream(Encoding.UTF8.GetBytes(tempHttpFilename ?? string.Empty)))
+				using (var subFile = new MemoryStream(Encoding.UTF8.GetBytes(decryptedSubtitles ?? string.Empty)))
 				{
 					subtitles = parser.ParseStream(subFile);
 				}
@@ -1297,15 +1297,15 @@ public class videoclipPanel : MonoBehaviour {
 
 		// First subtitle whose start is before the time and whose end is at or after it. A cue
 		// starting exactly at the time is not shown until the next millisecond.
-		var l = subtitles.Find(x => x.StartTime < timeInMS && !(x.EndTime < timeInMS));
+		var cue = subtitles.Find(x => x.StartTime < timeInMS && !(x.EndTime < timeInMS));
 
 
 
-		if (l != null)
+		if (cue != null)
 		{
 			string str = null;
 			bool firstTime = true;
-			foreach (var line in l.Lines)
+			foreach (var line in cue.Lines)
 			{
 				if (!firstTime)
 				{
