@@ -763,7 +763,7 @@ public class videoclipPanel : MonoBehaviour {
 							// decoded, so that quote is not lost as an invalid UTF-8 byte.
 							if (response.Data[i] == 0x92)
 							{
-								response.Data[i] = (byte)39;
+								response.Data[i] = 39;
 							}
 						}
 						subtitleText = response.DataAsText;
@@ -891,7 +891,7 @@ public class videoclipPanel : MonoBehaviour {
 			_mediaPlayer.CloseVideo();
 		}
 
-		Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
 		CharacterPanel.Close(false);
 
@@ -929,7 +929,7 @@ public class videoclipPanel : MonoBehaviour {
 			_mediaPlayer.Stop();
 		}
 
-		Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		UpdateHeatMapFromCurrentTime();
 	}
 
@@ -1086,7 +1086,7 @@ public class videoclipPanel : MonoBehaviour {
 					_mediaPlayer.Play();
 
 
-					Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+					Screen.sleepTimeout = SleepTimeout.NeverSleep;
 					timeSlider.value = 0.0f;
 					timeSlider.maxValue = _mediaPlayer.Info.GetDurationMs();
 					videoStats.videoDurationMilliseconds = (int) timeSlider.maxValue;
@@ -1121,13 +1121,13 @@ public class videoclipPanel : MonoBehaviour {
 				}
 				else if (bPaused || bPauseButtonPressed)
 				{
-					Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
+					Screen.sleepTimeout = SleepTimeout.SystemSetting;
 				}
 				else
 				{
 					if (!bPaused && !bPauseButtonPressed)
 					{
-						Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+						Screen.sleepTimeout = SleepTimeout.NeverSleep;
 					}
 
 				}
