@@ -311,7 +311,6 @@ public class TopicVideoManagerMP4 : MonoBehaviour
         if (GeneralData.DontAccessInternet())
             return;
 
-        string jtopicData = JsonUtility.ToJson(topicAnimationsData);
         playerPrefsLoadSave.Save("TopicAnimationsData_bin", topicAnimationsData, true);
     }
     /// <summary>
@@ -1131,7 +1130,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
 
     public void SubtitlesDownload(int topicIndex)
     {
-        SubtitleDownload d = new SubtitleDownload(topicIndex, topicAnimationsData);
+        new SubtitleDownload(topicIndex, topicAnimationsData);
     }
 
     /// <summary>
@@ -1204,7 +1203,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
     }
     public void VideosDownload(int topicIndex)
     {
-        VideoDownload d = new VideoDownload(topicIndex, topicAnimationsData);
+        new VideoDownload(topicIndex, topicAnimationsData);
     }
 
     /// <summary>
@@ -1271,8 +1270,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
         CalcDownloadedAmounts();
         if (downloadLength > 0)
         {
-            float percent = (float)downloadedAmount / (float)downloadLength;
-            return (percent);
+            return (float)downloadedAmount / (float)downloadLength;
         }
         return 0;
     }
