@@ -696,10 +696,10 @@ public class videoclipPanel : MonoBehaviour {
                 if (subtitleTextBoxNoPanel.GetComponentInChildren<RectTransform>(true).rect.height > subtitleUnderlayMaxHeight)
                 {
                     subtitleUnderlayMaxHeight = subtitleTextBoxNoPanel.GetComponentInChildren<RectTransform>(true).rect.height;
-                    var b = subtitleUnderlay.GetComponentInChildren<RectTransform>(true);
-                    var v = b.sizeDelta;
-                    v.y = subtitleUnderlayMaxHeight + 40;
-                    b.sizeDelta = v;
+                    var underlayRect = subtitleUnderlay.GetComponentInChildren<RectTransform>(true);
+                    var underlaySize = underlayRect.sizeDelta;
+                    underlaySize.y = subtitleUnderlayMaxHeight + 40;
+                    underlayRect.sizeDelta = underlaySize;
                 }
                 subtitleTextBoxNoPanel.color = Color.clear;
 
@@ -763,7 +763,7 @@ public class videoclipPanel : MonoBehaviour {
 							// decoded, so that quote is not lost as an invalid UTF-8 byte.
 							if (response.Data[i] == 0x92)
 							{
-								response.Data[i] = (byte)39;
+								response.Data[i] = 39;
 							}
 						}
 						subtitleText = response.DataAsText;
@@ -805,11 +805,11 @@ public class videoclipPanel : MonoBehaviour {
 
 
 				//	try encrypted
-				string encHttpFilename = GameDataJSON_Data.ReadJSONStringFromFile(filenameAndPath + ".enc");
-				string tempHttpFilename = CryptoString.Decrypt(encHttpFilename);
+				string encryptedSubtitles = GameDataJSON_Data.ReadJSONStringFromFile(filenameAndPath + ".enc");
+				string decryptedSubtitles = CryptoString.Decrypt(encryptedSubtitles);
 
 				// A null decrypt result parses as an empty stream instead of throwing.
-				using (var subFile = new MemoryStream(Encoding.UTF8.GetBytes(tempHttpFilename ?? string.Empty)))
+				using (var subFile = new MemoryStream(Encoding.UTF8.GetBytes(decryptedSubtitles ?? string.Empty)))
 				{
 					subtitles = parser.ParseStream(subFile);
 				}
@@ -891,7 +891,7 @@ public class videoclipPanel : MonoBehaviour {
 			_mediaPlayer.CloseVideo();
 		}
 
-		Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
 		CharacterPanel.Close(false);
 
@@ -929,7 +929,7 @@ public class videoclipPanel : MonoBehaviour {
 			_mediaPlayer.Stop();
 		}
 
-		Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		UpdateHeatMapFromCurrentTime();
 	}
 
@@ -1086,7 +1086,7 @@ public class videoclipPanel : MonoBehaviour {
 					_mediaPlayer.Play();
 
 
-					Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+					Screen.sleepTimeout = SleepTimeout.NeverSleep;
 					timeSlider.value = 0.0f;
 					timeSlider.maxValue = _mediaPlayer.Info.GetDurationMs();
 					videoStats.videoDurationMilliseconds = (int) timeSlider.maxValue;
@@ -1121,13 +1121,13 @@ public class videoclipPanel : MonoBehaviour {
 				}
 				else if (bPaused || bPauseButtonPressed)
 				{
-					Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
+					Screen.sleepTimeout = SleepTimeout.SystemSetting;
 				}
 				else
 				{
 					if (!bPaused && !bPauseButtonPressed)
 					{
-						Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+						Screen.sleepTimeout = SleepTimeout.NeverSleep;
 					}
 
 				}
@@ -1297,15 +1297,15 @@ public class videoclipPanel : MonoBehaviour {
 
 		// First subtitle whose start is before the time and whose end is at or after it. A cue
 		// starting exactly at the time is not shown until the next millisecond.
-		var l = subtitles.Find(x => x.StartTime < timeInMS && !(x.EndTime < timeInMS));
+		var cue = subtitles.Find(x => x.StartTime < timeInMS && !(x.EndTime < timeInMS));
 
 
 
-		if (l != null)
+		if (cue != null)
 		{
 			string str = null;
 			bool firstTime = true;
-			foreach (var line in l.Lines)
+			foreach (var line in cue.Lines)
 			{
 				if (!firstTime)
 				{
