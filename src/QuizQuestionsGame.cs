@@ -72,7 +72,7 @@ public class QuizQuestionsGame:MonoBehaviour
 	public  LayoutElement titleNumberAndTimer;
 	EMOpenCloseMotion wrongAnswerOpenClose;
 
-	float dateTime;
+	float answerClockStart;
 
 	public enum AnswerResultType
 	{
@@ -361,7 +361,7 @@ public class QuizQuestionsGame:MonoBehaviour
 		quizPlaying = 2;
 		gameElapsedTime = 0;
 		// Starts the answer timer for the first question.
-		dateTime = Time.time;
+		answerClockStart = Time.time;
 
 		if (startCalled)
 		{
@@ -378,14 +378,14 @@ public class QuizQuestionsGame:MonoBehaviour
 
 	string GetQuestionTitle()
 	{
-		string str = string.Empty;
+		string title = string.Empty;
 		QD_Topic topic = QuizQuestionsData.GetCurrentTopic();
 		if (topic != null)
 		{
-			str = topic.heading;
+			title = topic.heading;
 		}
 
-		return str;
+		return title;
 	}
 
 	/// <summary>
@@ -541,10 +541,10 @@ public class QuizQuestionsGame:MonoBehaviour
 				case DebugQuestionMode.AllQuestions:
 				case DebugQuestionMode.AllQuestionsPlusAlternatives:
 					{
-						int qID;
-						int idAndIndex = QuizQuestionsData.Instance.GetCurrentQuestionIDAndIndex(out qID);
+						int alternativeIndex;
+						int questionID = QuizQuestionsData.Instance.GetCurrentQuestionIDAndIndex(out alternativeIndex);
 
-						QuestionNumber.text = "Question " + (questionCounter + 1) + " of " + QuizQuestionsData.GetQuestionsPerRound() + " - ID:" + idAndIndex+" (" + qID + ")";
+						QuestionNumber.text = "Question " + (questionCounter + 1) + " of " + QuizQuestionsData.GetQuestionsPerRound() + " - ID:" + questionID+" (" + alternativeIndex + ")";
 					}
 					break;
 
@@ -638,8 +638,8 @@ public class QuizQuestionsGame:MonoBehaviour
 		float				timeToAnswer;
 		// Measured from the previous answer or from OnEnable, not from when this question
 		// appeared.
-		timeToAnswer					= Time.time - dateTime;
-		dateTime						= Time.time;
+		timeToAnswer					= Time.time - answerClockStart;
+		answerClockStart						= Time.time;
 		scoreThisRound					+= ScoreSystem.Score(score, timerGraphic, scoreHoldTime);
 		ScoreSystem.AddToTime(timeToAnswer);
 		SendStats(-1, score, timeToAnswer, 2);
@@ -735,7 +735,7 @@ public class QuizQuestionsGame:MonoBehaviour
 
 		int score = 0;
 		List<int> answer_index = new List<int>();
-		float timeToAnswer = Time.time - dateTime;
+		float timeToAnswer = Time.time - answerClockStart;
 		switch (answerNumber)
 		{
 			// Button 4 is "don't know". It scores nothing and skips the locking and scoring path
@@ -761,7 +761,7 @@ public class QuizQuestionsGame:MonoBehaviour
 				answer_index.Add(-1);
 
 				SendStats(-1, 0, timeToAnswer, 3, answer_index);
-				dateTime					= Time.time;
+				answerClockStart					= Time.time;
 				SelectivelyAddQuesitonToRound3();
 
 				return;
@@ -915,8 +915,8 @@ public class QuizQuestionsGame:MonoBehaviour
 			}
 			else
 			{
-				bool notBad = QuizQuestionsData.Instance.IsPartialAnswer(answerNumber, QuizQuestionsGame.DEBUG.question);
-				if (notBad)
+				bool partial = QuizQuestionsData.Instance.IsPartialAnswer(answerNumber, QuizQuestionsGame.DEBUG.question);
+				if (partial)
 				{
 					answerButtonData.answerButtons.ShowCorrect(currentQuestion);
 					GeneralData.Instance.buttonAudio.Wrong();
@@ -954,7 +954,7 @@ public class QuizQuestionsGame:MonoBehaviour
 				correctAnswers++;
 				ScoreSystem.AddToTime(timeToAnswer);
 				// Resets the per-answer clock so the next answer time is measured from here.
-				dateTime					= Time.time;
+				answerClockStart					= Time.time;
 				SendStats(answerNumber, score, timeToAnswer, 1, answer_index);
 				MarkPassFail(AnswerResultType.CORRECT);
 				GAWrapper.Marker("Questions "+(GeneralData.Round).ToString(), "Correct");
@@ -964,7 +964,7 @@ public class QuizQuestionsGame:MonoBehaviour
 				scoreThisRound					+= ScoreSystem.Score(score, timerGraphic, scoreHoldTime);
 				wrongAnswers++;
 				ScoreSystem.AddToTime(timeToAnswer);
-				dateTime						= Time.time;
+				answerClockStart						= Time.time;
 				SendStats(answerNumber, score, timeToAnswer, 0);
 				MarkPassFail(AnswerResultType.WRONG);
 				GAWrapper.Marker("Questions " + (GeneralData.Round).ToString(), "Wrong");
@@ -1004,7 +1004,7 @@ public class QuizQuestionsGame:MonoBehaviour
 				correctAnswers++;
 				ScoreSystem.AddToTime(timeToAnswer);
 				SendStats(answerNumber, score, timeToAnswer, 1, answer_index);
-				dateTime					= Time.time;
+				answerClockStart					= Time.time;
 				// The stored time bonus is the round's bonus alone, not the base correct score.
 				MarkPassFail(AnswerResultType.CORRECT, GetCountDownScore());
 				GAWrapper.Marker("Questions "+(GeneralData.Round).ToString(), "Correct");
@@ -1017,7 +1017,7 @@ public class QuizQuestionsGame:MonoBehaviour
 				scoreThisRound					+= ScoreSystem.Score(score, timerGraphic, scoreHoldTime);
 				wrongAnswers++;
 				ScoreSystem.AddToTime(timeToAnswer);
-				dateTime					= Time.time;
+				answerClockStart					= Time.time;
 				SendStats(answerNumber, score, timeToAnswer, 0, answer_index);
 				GAWrapper.Marker("Questions "+(GeneralData.Round).ToString(), "Wrong");
 			}
@@ -1509,22 +1509,22 @@ public class QuizQuestionsGame:MonoBehaviour
 
 	string FormatSeconds(float elapsed)
 	{
-		// Works in hundredths of a second. For example, 3725.5 s gives d = 372550, so hours = 1,
-		// minutes = 62 (shown as 02 through % 60), seconds = 5 and hundredths = 50, printed as
-		// "01:02:05.50". The last field holds hundredths, not milliseconds.
-		int d = (int)(elapsed * 100.0f);
-		int hours = (d / (100 * 3600));
-		int minutes = (d / (100 * 60));
-		int seconds = (d % (100 * 60)) / 100;
-		int milliSeconds = (d % 100);
+		// Works in hundredths of a second. For example, 3725.5 s gives totalHundredths = 372550, so
+		// hours = 1, minutes = 62 (shown as 02 through % 60), seconds = 5 and hundredths = 50,
+		// printed as "01:02:05.50".
+		int totalHundredths = (int)(elapsed * 100.0f);
+		int hours = (totalHundredths / (100 * 3600));
+		int minutes = (totalHundredths / (100 * 60));
+		int seconds = (totalHundredths % (100 * 60)) / 100;
+		int hundredths = (totalHundredths % 100);
 
 		if (hours > 0)
 		{
-			return string.Format("{0:00}:{1:00}:{2:00}.{3:00}", hours, minutes % 60, seconds, milliSeconds);
+			return string.Format("{0:00}:{1:00}:{2:00}.{3:00}", hours, minutes % 60, seconds, hundredths);
 		}
 		else
 		{
-			return string.Format("{0:00}:{1:00}.{2:00}", minutes, seconds, milliSeconds);
+			return string.Format("{0:00}:{1:00}.{2:00}", minutes, seconds, hundredths);
 		}
 	}
 
