@@ -50,11 +50,11 @@ public class ProgressItem : MonoBehaviour
 		for(int i = 1; i <= 3; i++)
 		{
 			// Example: numStars 2 turns on stars 1 and 2 and turns off star 3.
-			progressStars[i].SetStarOn(i <= numStars ? true : false);
+			progressStars[i].SetStarOn(i <= numStars);
 		}
 
 		UnityEngine.UI.Button button = GetComponentInChildren<UnityEngine.UI.Button>();
-		bool bDone = false;
+		bool bLocked = false;
 
 		if (GeneralData.debugInfo.unlockAllLevels)
 		{
@@ -76,7 +76,7 @@ public class ProgressItem : MonoBehaviour
 			{
 				colour = passed;
 				progressStars[0].SetOnMultiWay (0);
-				bDone = false;
+				bLocked = false;
 			}
 			else
 			{
@@ -85,7 +85,7 @@ public class ProgressItem : MonoBehaviour
 				{
 					colour = failed;
 					progressStars[0].SetOnMultiWay(1);
-					bDone = false;
+					bLocked = false;
 					if(button)
 						button.enabled = true;
 				}
@@ -94,7 +94,7 @@ public class ProgressItem : MonoBehaviour
 					progressStars[0].SetOnMultiWay (2);
 					// Only a topic that was never started hides its score and time and disables
 					// its button; unlockAllLevels forces started first.
-					bDone = true;
+					bLocked = true;
 					if (button)
 						button.enabled = false;
 				}
@@ -131,7 +131,7 @@ public class ProgressItem : MonoBehaviour
 			UI_Time.text = GeneralData.FormatSeconds(fTime);
 		}
 
-		if(bDone == true)
+		if(bLocked == true)
 		{
 			if (UI_Time != null)
 			{
@@ -177,10 +177,10 @@ public class ProgressItem : MonoBehaviour
         }
         GeneralData.SetGameStartRound();
         int oldScoreByTopic = GeneralData.ScoreEntry_GetTotalScoreByTopicID(topicID);
-        int ccommunalScore = ScoreSystem.GetScore();
+        int communalScore = ScoreSystem.GetScore();
         // The topic's old score is taken out of the shared total before replay. Example: total 500
         // with 120 from this topic gives 380.
-        int updatedScore = ccommunalScore - oldScoreByTopic;
+        int updatedScore = communalScore - oldScoreByTopic;
         ScoreSystem.ForceScoreAfterLoad(updatedScore); // reset the score back to the one prior
         // Has to run after reading the old topic score above, or the amount taken away would be
         // zero.
