@@ -21,11 +21,7 @@ public class leaderboardItem : MonoBehaviour, ISelectHandler
 
     public static string GetStringFromScore(int score, float nTime = 0f)
     {
-        string ret;
-
-        ret = score.ToString("00000");
-
-        return ret;
+        return score.ToString("00000");
     }
 
     public static string GetStringFromTime(float nTime)
@@ -61,11 +57,11 @@ public class leaderboardItem : MonoBehaviour, ISelectHandler
                 case NudgeData.TableType.total:
                 case NudgeData.TableType.streak:
                 case NudgeData.TableType.week:
-                    UI_Score.text = (score).ToString();
+                    UI_Score.text = score.ToString();
                     break;
 
                 default:
-                    float f = (float)score / 10000.0f;
+                    float f = score / 10000.0f;
                     UI_Score.text = f.ToString("P");
                     break;
             }

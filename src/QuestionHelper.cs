@@ -121,7 +121,7 @@ public class QuestionHelper : MonoBehaviour
 
 		QuestionHelper helper = obj as QuestionHelper;
 
-		if (helper == (QuestionHelper)null)
+		if (helper == null)
 		{
 			return false;
 		}
