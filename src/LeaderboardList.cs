@@ -64,8 +64,8 @@ public class leaderboardlist : MonoBehaviour
         }
         else
         {
-            var lists = scrollRect.gameObject.GetComponentsInChildren<DummyListItem>(true);
-            foreach (DummyListItem d in lists)
+            var dummyItems = scrollRect.gameObject.GetComponentsInChildren<DummyListItem>(true);
+            foreach (DummyListItem d in dummyItems)
             {
                 if (d.gameObject == scrollRect.gameObject)
                     continue;
@@ -161,12 +161,12 @@ public class leaderboardlist : MonoBehaviour
                 if (scrollEntries >= 2)
                 {
                     // Calculate content height so scrolling doens't go on forever
-                    var oldVal = scrollContent.sizeDelta;
-                    var newHeight = -(list[scrollEntries - 1].transform.localPosition.y - list[scrollEntries - 2].transform.localPosition.y);
-                    oldVal.y = newHeight * (scrollEntries - 2);
-                    if (oldVal.y >= 0)
+                    var size = scrollContent.sizeDelta;
+                    var rowHeight = -(list[scrollEntries - 1].transform.localPosition.y - list[scrollEntries - 2].transform.localPosition.y);
+                    size.y = rowHeight * (scrollEntries - 2);
+                    if (size.y >= 0)
                     {
-                        scrollContent.sizeDelta = oldVal;
+                        scrollContent.sizeDelta = size;
                     }
                 }
 
@@ -179,8 +179,8 @@ public class leaderboardlist : MonoBehaviour
             else
             {
                 var h = 0f;
-                var lists = scrollRect.gameObject.GetComponentsInChildren<DummyListItem>();
-                foreach (DummyListItem d in lists)
+                var dummyItems = scrollRect.gameObject.GetComponentsInChildren<DummyListItem>();
+                foreach (DummyListItem d in dummyItems)
                 {
                     if (d.gameObject == scrollRect.gameObject)
                         continue;
@@ -189,7 +189,7 @@ public class leaderboardlist : MonoBehaviour
                 var layout = scrollRect.content.gameObject.GetComponent<VerticalLayoutGroup>();
                 if (layout)
                 {
-                    h += layout.spacing * (lists.Length - 1);
+                    h += layout.spacing * (dummyItems.Length - 1);
                 }
                 h -= scrollRect.viewport.GetComponent<RectTransform>().sizeDelta.y;
 
@@ -385,9 +385,9 @@ public class leaderboardlist : MonoBehaviour
             {
                 im.enabled = true;
             }
-            float i = Time.time % pulseTime;
-            i /= pulseTime;
-            float val = (1.0f + Mathf.Sin(i * Mathf.PI * 2.0f)) * 0.5f * pulseScale;
+            float phase = Time.time % pulseTime;
+            phase /= pulseTime;
+            float blend = (1.0f + Mathf.Sin(phase * Mathf.PI * 2.0f)) * 0.5f * pulseScale;
 
             Color startC = StandardButton.ColorModV(itemColor, colorBaseV);
             Color endC = StandardButton.ColorModV(itemColor, colorFlashV);
@@ -396,7 +396,7 @@ public class leaderboardlist : MonoBehaviour
                 startC = ninjaBaseColor;
                 endC = ninjaFlashColor;
             }
-            im.color = Color.Lerp(startC, endC, val);
+            im.color = Color.Lerp(startC, endC, blend);
         }
     }
 
