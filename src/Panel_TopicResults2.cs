@@ -70,7 +70,7 @@ public class Panel_TopicResults2 : IntroPanel
         new System.Collections.Generic.List<System.Collections.Generic.List<QuizQuestionsGame.AnswerResult>>();
 
     private int targetStars   = 0;
-    private bool startsDisplayOn = false;
+    private bool starsDisplayOn = false;
 
     private void Start()
     {
@@ -182,7 +182,7 @@ public class Panel_TopicResults2 : IntroPanel
             }
         }
 
-        startsDisplayOn = false;
+        starsDisplayOn = false;
 
         scoreDiscIntro = true;
 
@@ -386,7 +386,7 @@ public class Panel_TopicResults2 : IntroPanel
             if (scoreDiscRow >= roundRow.Length)
             {
                 scoreDiscIntro = false;
-                startsDisplayOn = true;
+                starsDisplayOn = true;
                 starStateCount = 0;
             }
         }
@@ -436,7 +436,7 @@ public class Panel_TopicResults2 : IntroPanel
     //star animation
     private void HandleStarsDisplay()
     {
-        if (startsDisplayOn == false)
+        if (starsDisplayOn == false)
             return;
 
 
@@ -466,7 +466,7 @@ public class Panel_TopicResults2 : IntroPanel
         else
         {
             // Runs once. With zero stars or no starsAndScore it runs on the first star tick.
-            startsDisplayOn = false;
+            starsDisplayOn = false;
 
             if (rivals)
             {
