@@ -60,8 +60,7 @@ public class Leaderboards : MonoBehaviour
                 }
 
                 MemoryStream ms = new MemoryStream(Convert.FromBase64String(sData));
-                object o = bf.Deserialize(ms);
-                scores = o as Dictionary<uint, LeaderboardScores>;
+                scores = bf.Deserialize(ms) as Dictionary<uint, LeaderboardScores>;
             }
         }
         catch (Exception ex)

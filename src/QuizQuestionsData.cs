@@ -232,8 +232,7 @@ public class QuizQuestionsData : MonoBehaviour {
             return 0;
         }
 
-        int nIndex = GeneralData.savedData.shuffledQuestionsData.GetCurrentQuestionIndex(TopicIndex, round);
-        return nIndex;
+        return GeneralData.savedData.shuffledQuestionsData.GetCurrentQuestionIndex(TopicIndex, round);
     }
 
     public static QD_Topic GetCurrentTopic()
@@ -812,9 +811,7 @@ public class QuizQuestionsData : MonoBehaviour {
 
     public static string Serialize(QD_Topics value)
     {
-        var output = JsonConvert.SerializeObject(value, Formatting.Indented);
-
-        return output;
+        return JsonConvert.SerializeObject(value, Formatting.Indented);
     }
 
     static int[] ShuffleArray(int[] array)
