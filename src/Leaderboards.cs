@@ -138,12 +138,12 @@ public class Leaderboards : MonoBehaviour
 
     public static void GetLeaderboardFromServer(uint topicID = 0, int numberOfScores = 100)
     {
-        LeaderboardScores ret;
-        if (!scores.TryGetValue(topicID, out ret))
+        LeaderboardScores board;
+        if (!scores.TryGetValue(topicID, out board))
         {
-            ret = new LeaderboardScores();
-            scores.Add(topicID, ret);
+            board = new LeaderboardScores();
+            scores.Add(topicID, board);
         }
-        ret.GetDataFromServer(topicID, numberOfScores);
+        board.GetDataFromServer(topicID, numberOfScores);
     }
 }
