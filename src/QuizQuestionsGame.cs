@@ -1107,10 +1107,10 @@ public class QuizQuestionsGame:MonoBehaviour
 			wrongOrDontKnowDialog.gameObject.SetActive(true);
 
 			float timer = 1;
-			float time = 0f;
+			float duration = 0f;
 			if (answerButtonData != null)
 			{
-				time = answerButtonData.answerButtonsOpenClose.closeProp.moveEasing.time;
+				duration = answerButtonData.answerButtonsOpenClose.closeProp.moveEasing.time;
 			}
 			Vector2 wTo = Vector3.zero;
 			wTo.x = wrongOrDontKnowDialog.transform.position.x;
@@ -1118,7 +1118,7 @@ public class QuizQuestionsGame:MonoBehaviour
 
 			while (timer > 0)
 			{
-				timer -= Time.deltaTime / time;
+				timer -= Time.deltaTime / duration;
 				timer = Mathf.Clamp(timer, 0, 1);
 				questionAndAnswer.GetComponent<RectTransform>().localPosition = Vector2.Lerp(qTo, questionAndAnswer.GetComponent<RectTransform>().localPosition, timer);
 
@@ -1178,11 +1178,11 @@ public class QuizQuestionsGame:MonoBehaviour
 			Vector2 qTo = questionAndAnswerStartPosition;
 
 			float timer = 1;
-			float time = 0f;
+			float duration = 0f;
 			if (answerButtonData != null)
 			{
 				answerButtonData.answerButtonsOpenClose.Close(false);
-				time = answerButtonData.answerButtonsOpenClose.closeProp.moveEasing.time;
+				duration = answerButtonData.answerButtonsOpenClose.closeProp.moveEasing.time;
 			}
 			Vector2 wTo = Vector3.zero;
 			wTo.x = wrongOrDontKnowDialog.transform.position.x;
@@ -1192,8 +1192,8 @@ public class QuizQuestionsGame:MonoBehaviour
 			while (timer > 0)
 			{
 				// The duration comes from the answer buttons' close easing. When answerButtonData
-				// is null, time stays 0 and the loop ends in one step.
-				timer -= Time.deltaTime / time;
+				// is null, duration stays 0 and the loop ends in one step.
+				timer -= Time.deltaTime / duration;
 				timer = Mathf.Clamp(timer, 0, 1);
 				// Lerping towards the current position with a falling t eases the block in and
 				// always lands on the target when t reaches 0.
