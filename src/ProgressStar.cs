@@ -46,14 +46,14 @@ public class ProgressStar : MonoBehaviour
             if (scaler == null)
             {
                 {
-                    ParticleScaler scaler1 = gameObject.GetComponentInChildren<ParticleScaler>(true);
-                    if (scaler1 == null)
+                    ParticleScaler particleScaler = gameObject.GetComponentInChildren<ParticleScaler>(true);
+                    if (particleScaler == null)
                     {
                         Debug.LogError("Missing particle effect on the stars - could not find UIParticleScaler or ParticleScaler");
                     }
                     else
                     {
-                        particleEffect = scaler1.gameObject;
+                        particleEffect = particleScaler.gameObject;
                         particleEffect.SetActive(false);
                     }
                 }
