@@ -624,13 +624,13 @@ public class QuizQuestionsData : MonoBehaviour {
     {
         int indexIndex = GetIndexIndex(question);
 
-        string str = "Index Mashup :";
+        string text = "Index Mashup :";
         for (int n = 0; n < indexMashup[indexIndex].Length; n++)
         {
-            str += indexMashup[indexIndex][n] + " ";
+            text += indexMashup[indexIndex][n] + " ";
         }
 
-        return str;
+        return text;
     }
 
     //---------------------------------------------------
