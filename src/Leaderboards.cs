@@ -60,8 +60,7 @@ public class Leaderboards : MonoBehaviour
                 }
 
                 MemoryStream ms = new MemoryStream(Convert.FromBase64String(sData));
-                object o = bf.Deserialize(ms);
-                scores = o as Dictionary<uint, LeaderboardScores>;
+                scores = bf.Deserialize(ms) as Dictionary<uint, LeaderboardScores>;
             }
         }
         catch (Exception ex)
@@ -139,12 +138,12 @@ public class Leaderboards : MonoBehaviour
 
     public static void GetLeaderboardFromServer(uint topicID = 0, int numberOfScores = 100)
     {
-        LeaderboardScores ret;
-        if (!scores.TryGetValue(topicID, out ret))
+        LeaderboardScores board;
+        if (!scores.TryGetValue(topicID, out board))
         {
-            ret = new LeaderboardScores();
-            scores.Add(topicID, ret);
+            board = new LeaderboardScores();
+            scores.Add(topicID, board);
         }
-        ret.GetDataFromServer(topicID, numberOfScores);
+        board.GetDataFromServer(topicID, numberOfScores);
     }
 }

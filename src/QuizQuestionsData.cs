@@ -232,8 +232,7 @@ public class QuizQuestionsData : MonoBehaviour {
             return 0;
         }
 
-        int nIndex = GeneralData.savedData.shuffledQuestionsData.GetCurrentQuestionIndex(TopicIndex, round);
-        return nIndex;
+        return GeneralData.savedData.shuffledQuestionsData.GetCurrentQuestionIndex(TopicIndex, round);
     }
 
     public static QD_Topic GetCurrentTopic()
@@ -625,13 +624,13 @@ public class QuizQuestionsData : MonoBehaviour {
     {
         int indexIndex = GetIndexIndex(question);
 
-        string str = "Index Mashup :";
+        string text = "Index Mashup :";
         for (int n = 0; n < indexMashup[indexIndex].Length; n++)
         {
-            str += indexMashup[indexIndex][n] + " ";
+            text += indexMashup[indexIndex][n] + " ";
         }
 
-        return str;
+        return text;
     }
 
     //---------------------------------------------------
@@ -812,9 +811,7 @@ public class QuizQuestionsData : MonoBehaviour {
 
     public static string Serialize(QD_Topics value)
     {
-        var output = JsonConvert.SerializeObject(value, Formatting.Indented);
-
-        return output;
+        return JsonConvert.SerializeObject(value, Formatting.Indented);
     }
 
     static int[] ShuffleArray(int[] array)
