@@ -82,7 +82,7 @@ public class Minigame_NHS_Data : Minigame_data_base
     {
        
         if (questions.Length > 0)
-            return questions[QuestionIndexes[(int)QuestionIndex]];
+            return questions[QuestionIndexes[QuestionIndex]];
         return null;
     }
 }
@@ -597,7 +597,7 @@ public class Minigame_NHS : MonoBehaviour
             }
             // Replaces the schedule from the data with the rounded time worked out in
             // QuestionReady.
-            drugSchedule.text = dateTime.ToShortTimeString().ToString();
+            drugSchedule.text = dateTime.ToShortTimeString();
         }
 
 

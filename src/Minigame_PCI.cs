@@ -39,7 +39,7 @@ public class Minigame_PCI_Data : Minigame_data_base
     public Minigame_PCI_Question GetQuestion()
     {
         if (questions.Count > 0)
-            return questions[QuestionIndexes[(int)QuestionIndex]];
+            return questions[QuestionIndexes[QuestionIndex]];
         return null;
     }
 }
