@@ -123,8 +123,7 @@ public class GeneralDataAssetBundle : MonoBehaviour
         }
 
         Scene scene = SceneManager.GetSceneByName(levelName);
-        GameObject[] gos = scene.GetRootGameObjects();
-        GameObject go = gos[0];
+        GameObject go = scene.GetRootGameObjects()[0];
 
         var courseDataLoaders = GeneralData.Instance.GetComponentsInChildren<CourseDataLoader>(true);
         foreach(var c in courseDataLoaders)

@@ -184,8 +184,7 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
 
         summaryBox.SetActive(true);
 
-        EMOpenCloseMotion openCloseMotion = summaryBox.GetComponent<EMOpenCloseMotion>();
-        openCloseMotion.Open(false);
+        summaryBox.GetComponent<EMOpenCloseMotion>().Open(false);
 
         // Example: 7 right out of 10 gives "You got 7 right out of 10". Zero asked counts as
         // equal, so it also adds "Well done."
@@ -224,8 +223,7 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
 
         explanationBox.SetActive(true);
 
-        EMOpenCloseMotion openCloseMotion = explanationBox.GetComponent<EMOpenCloseMotion>();
-        openCloseMotion.Open(false);
+        explanationBox.GetComponent<EMOpenCloseMotion>().Open(false);
     }
 
     public void GotIt(Transform place)

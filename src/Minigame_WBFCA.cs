@@ -51,8 +51,7 @@ public class Minigame_WBFCA : MonoBehaviour
 
     void Awake()
     {
-        var tmp = GetComponentsInChildren<EMOpenCloseMotion>();
-        foreach (EMOpenCloseMotion o in tmp)
+        foreach (EMOpenCloseMotion o in GetComponentsInChildren<EMOpenCloseMotion>())
         {
             // Objects tagged "exclude" are left out of the animated set.
             if(o.tag != "exclude")
