@@ -135,8 +135,8 @@ public class GeneralDataAssetBundle : MonoBehaviour
             }
         }
 
-        MinigameIntro[] mi = go.GetComponentsInChildren<MinigameIntro>(true);
-        foreach (MinigameIntro m in mi)
+        MinigameIntro[] intros = go.GetComponentsInChildren<MinigameIntro>(true);
+        foreach (MinigameIntro m in intros)
         {
             m.transform.SetParent(minigameParent,false);
             translate.instance.ProcessStrings(m.gameObject);
@@ -145,8 +145,8 @@ public class GeneralDataAssetBundle : MonoBehaviour
             break;   // first one SHOULD be the parent
         }
 
-        Minigame[] m2 = go.GetComponentsInChildren<Minigame>(true);
-        foreach (Minigame m in m2)
+        Minigame[] minigames = go.GetComponentsInChildren<Minigame>(true);
+        foreach (Minigame m in minigames)
         {
             m.transform.SetParent(minigameParent,false);
             translate.instance.ProcessStrings(m.gameObject);

@@ -62,9 +62,9 @@ public class Minigame_ClientAssets : MonoBehaviour, IPointerDownHandler
     // Use this for initialization
     void Awake()
     {
-        foreach (var a in animationObjects)
+        foreach (EMOpenCloseMotion animObj in animationObjects)
         {
-            a.Close(true);
+            animObj.Close(true);
         }
         explanationBox.SetActive(false);
         summaryBox.SetActive(false);
