@@ -119,30 +119,30 @@ public class Minigame_MediaPanel : MonoBehaviour {
             personsFace.enabled = true;
 		}
 
-		int val = 0;
+		int elapsed = 0;
 		string time = string.Empty;
 		switch (mgq.SocialMediaType) {
 		case 0:
 			// The value 20..129 maps to seconds below 59, minutes 0..59 after subtracting 59, and
 			// hours beyond that. For example, 125 gives 125-59=66, then 66-59=7, so "7 hours ago".
-			val = Random.Range (20, 130);
+			elapsed = Random.Range (20, 130);
 			time = "1 minute ago";
 
-			if (val < 59) {
-				if (val < 2)
-					val = 2;
-				time = val.ToString () + " seconds ago";
+			if (elapsed < 59) {
+				if (elapsed < 2)
+					elapsed = 2;
+				time = elapsed.ToString () + " seconds ago";
 			} else {
-				val -= 59;
-				if (val < 60) {
-					if (val < 2)
-						val = 2;
-					time = val.ToString () + " minutes ago";
+				elapsed -= 59;
+				if (elapsed < 60) {
+					if (elapsed < 2)
+						elapsed = 2;
+					time = elapsed.ToString () + " minutes ago";
 				} else {
-					val -= 59;
-					if (val < 2)
-						val = 2;
-					time = val.ToString () + " hours ago";
+					elapsed -= 59;
+					if (elapsed < 2)
+						elapsed = 2;
+					time = elapsed.ToString () + " hours ago";
 				}
 			}
 			break;
