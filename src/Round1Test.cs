@@ -257,23 +257,23 @@ public class Round1Test : MonoBehaviour
         string topicHeading = topic.heading;
         QuestionGroup questionGroup = topic.round[infobox.round].questionGroup[nQuestionGroup[infobox.round]];
         QD_Question question = questionGroup.question[nQuestion[infobox.round]];
-        foreach (GameObject topics in topicText)
+        foreach (GameObject topicObject in topicText)
         {
-            if (topics == null)
+            if (topicObject == null)
                 continue;
-            InputField input = topics.GetComponentInChildren<InputField>();
+            InputField input = topicObject.GetComponentInChildren<InputField>();
             // When an InputField is found, the first Text under the object is disabled and the
             // field carries the heading.
             if (input)
             {
                 input.text = topicHeading;
-                Text actualText = topics.GetComponentInChildren<Text>();
+                Text actualText = topicObject.GetComponentInChildren<Text>();
                 if (actualText != null)
                     actualText.enabled = false;
             }
             else
             {
-                Text textBox = topics.GetComponentInChildren<Text>();
+                Text textBox = topicObject.GetComponentInChildren<Text>();
                 if (textBox != null)
                     textBox.text = topicHeading;
             }
@@ -281,18 +281,18 @@ public class Round1Test : MonoBehaviour
 
         string questionText = question.question;
 
-        foreach (GameObject questions in this.questionText)
+        foreach (GameObject questionObject in this.questionText)
         {
-            if (questions == null)
+            if (questionObject == null)
                 continue;
-            InputField input = questions.GetComponentInChildren<InputField>();
+            InputField input = questionObject.GetComponentInChildren<InputField>();
             if (input != null)
             {
                 input.text = questionText;
             }
             else
             {
-                Text textBox = questions.GetComponentInChildren<Text>();
+                Text textBox = questionObject.GetComponentInChildren<Text>();
                 if (textBox != null)
                     textBox.text = questionText;
             }
