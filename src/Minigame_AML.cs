@@ -188,12 +188,11 @@ public class Minigame_AML : Minigame
 		base.Awake();
 		instance = this;
 		summary.SetCallbacks(SummaryDone, SummaryDone, RetryCallback);
-		EMOpenCloseMotion[] componentsInChildren = GetComponentsInChildren<EMOpenCloseMotion>();
-		foreach (EMOpenCloseMotion eMOpenCloseMotion in componentsInChildren)
+		foreach (EMOpenCloseMotion motion in GetComponentsInChildren<EMOpenCloseMotion>())
 		{
-			if (eMOpenCloseMotion.tag != "exclude")
+			if (motion.tag != "exclude")
 			{
-				animationObjects.Add(eMOpenCloseMotion);
+				animationObjects.Add(motion);
 			}
 		}
 		animationNameOccupation = NameOccupation.GetComponentsInChildren<EMOpenCloseMotion>();
@@ -206,12 +205,11 @@ public class Minigame_AML : Minigame
 		WrongOrDontKnow_Popup.GetComponent<WrongOrDontKnowDialog>().SetButtonCallback(OnClicked_WongAnswer_Ok);
 		WrongOrDontKnow_Popup.GetComponent<WrongOrDontKnowDialog>().SetDialogueAsWrongDialog(true, false);
 		WrongOrDontKnow_Popup.SetActive(false);
-		int num = 0;
-		GameObject[] array = minigameTabs;
-		foreach (GameObject gameObject in array)
+		int tabIndex = 0;
+		foreach (GameObject tab in minigameTabs)
 		{
-			mgTabHandler[num] = gameObject.GetComponent<Minigame_AML_TabHandler>();
-			num++;
+			mgTabHandler[tabIndex] = tab.GetComponent<Minigame_AML_TabHandler>();
+			tabIndex++;
 		}
 	}
 
@@ -467,12 +465,10 @@ public class Minigame_AML : Minigame
 
 	private IEnumerator OpenCloseTabs(bool bOpen, bool bForce, float fDelay)
 	{
-		Minigame_AML_TabHandler[] array = mgTabHandler;
-		foreach (Minigame_AML_TabHandler mgth in array)
+		foreach (Minigame_AML_TabHandler tabHandler in mgTabHandler)
 		{
-			mgth.HideScore();
-			EMOpenCloseMotion[] eoc = mgth.GetComponentsInChildren<EMOpenCloseMotion>();
-			OpenCloseAllAnimations(eoc, bOpen, bForce);
+			tabHandler.HideScore();
+			OpenCloseAllAnimations(tabHandler.GetComponentsInChildren<EMOpenCloseMotion>(), bOpen, bForce);
 			yield return new WaitForSeconds(fDelay);
 		}
 	}
@@ -484,10 +480,9 @@ public class Minigame_AML : Minigame
 			StartCoroutine(OpenCloseTabs(true, bForce, fDelay));
 			return;
 		}
-		List<EMOpenCloseMotion>.Enumerator enumerator = animationObjects.GetEnumerator();
-		while (enumerator.MoveNext())
+		foreach (EMOpenCloseMotion motion in animationObjects)
 		{
-			enumerator.Current.Open(bForce);
+			motion.Open(bForce);
 		}
 	}
 
@@ -498,25 +493,23 @@ public class Minigame_AML : Minigame
 			StartCoroutine(OpenCloseTabs(false, bForce, fDelay));
 			return;
 		}
-		List<EMOpenCloseMotion>.Enumerator enumerator = animationObjects.GetEnumerator();
-		while (enumerator.MoveNext())
+		foreach (EMOpenCloseMotion motion in animationObjects)
 		{
-			enumerator.Current.Close(bForce);
+			motion.Close(bForce);
 		}
 	}
 
 	private void OpenCloseAllAnimations(EMOpenCloseMotion[] anims, bool bOpen, bool bForce)
 	{
-		EMOpenCloseMotion[] array = anims;
-		foreach (EMOpenCloseMotion eMOpenCloseMotion in array)
+		foreach (EMOpenCloseMotion motion in anims)
 		{
 			if (bOpen)
 			{
-				eMOpenCloseMotion.Open(bForce);
+				motion.Open(bForce);
 			}
 			else
 			{
-				eMOpenCloseMotion.Close(bForce);
+				motion.Close(bForce);
 			}
 		}
 	}
