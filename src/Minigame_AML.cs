@@ -300,28 +300,28 @@ public class Minigame_AML : Minigame
 
 	private void EnableHandAnimations()
 	{
-		RejectReferAccept componentInChildren = Reject.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.ShowText();
-		componentInChildren.ShowHandAnimation();
-		componentInChildren = Accept.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.ShowText();
-		componentInChildren.ShowHandAnimation();
-		componentInChildren = Refer.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.ShowText();
-		componentInChildren.ShowHandAnimation();
+		RejectReferAccept choice = Reject.GetComponentInChildren<RejectReferAccept>();
+		choice.ShowText();
+		choice.ShowHandAnimation();
+		choice = Accept.GetComponentInChildren<RejectReferAccept>();
+		choice.ShowText();
+		choice.ShowHandAnimation();
+		choice = Refer.GetComponentInChildren<RejectReferAccept>();
+		choice.ShowText();
+		choice.ShowHandAnimation();
 	}
 
 	private void HideHandAnimations()
 	{
-		RejectReferAccept componentInChildren = Reject.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.HideText();
-		componentInChildren.HideHandAnimation();
-		componentInChildren = Accept.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.HideText();
-		componentInChildren.HideHandAnimation();
-		componentInChildren = Refer.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.HideText();
-		componentInChildren.HideHandAnimation();
+		RejectReferAccept choice = Reject.GetComponentInChildren<RejectReferAccept>();
+		choice.HideText();
+		choice.HideHandAnimation();
+		choice = Accept.GetComponentInChildren<RejectReferAccept>();
+		choice.HideText();
+		choice.HideHandAnimation();
+		choice = Refer.GetComponentInChildren<RejectReferAccept>();
+		choice.HideText();
+		choice.HideHandAnimation();
 	}
 
 	private void DisableTimerScore()
@@ -377,10 +377,10 @@ public class Minigame_AML : Minigame
 		MinigameQuestionsData.Instance.AdvanceToNextQuestion();
 		if ((bool)outOfTimePanel && outOfTimePanel.activeSelf)
 		{
-			EMOpenCloseMotion component = outOfTimePanel.GetComponent<EMOpenCloseMotion>();
-			if (component != null)
+			EMOpenCloseMotion outOfTimeMotion = outOfTimePanel.GetComponent<EMOpenCloseMotion>();
+			if (outOfTimeMotion != null)
 			{
-				component.Close(true);
+				outOfTimeMotion.Close(true);
 			}
 			else
 			{
@@ -447,11 +447,11 @@ public class Minigame_AML : Minigame
 		countDown.SetCountDownAmount(MG_Time);
 		countDown.StartCountDown();
 		AsksFor.text = currentQuestion.AsksFor;
-		Image component = Character.GetComponent<Image>();
+		Image characterImage = Character.GetComponent<Image>();
 		Sprite sprite = iconMapping.FindSpriteFromIconName(currentQuestion.Character);
-		if (sprite != null && component != null)
+		if (sprite != null && characterImage != null)
 		{
-			component.sprite = sprite;
+			characterImage.sprite = sprite;
 		}
 		for (int i = 0; i < currentQuestion.Tabs.Length; i++)
 		{
@@ -596,52 +596,52 @@ public class Minigame_AML : Minigame
 			wrongAnswers++;
 			scoreType = MinigameSummary.MinigameScore.ScoreType.wrong;
 		}
-		GameObject gameObject = null;
+		GameObject pressedButton = null;
 		switch (buttonPressed)
 		{
 		case AnswerButtons.Accept:
 		{
-			gameObject = Accept;
-			RejectReferAccept componentInChildren2 = Reject.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren2.HideText();
-			componentInChildren2 = Refer.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren2.HideText();
+			pressedButton = Accept;
+			RejectReferAccept choice = Reject.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
+			choice = Refer.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
 			break;
 		}
 		case AnswerButtons.Refer:
 		{
-			gameObject = Refer;
-			RejectReferAccept componentInChildren3 = Accept.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren3.HideText();
-			componentInChildren3 = Reject.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren3.HideText();
+			pressedButton = Refer;
+			RejectReferAccept choice = Accept.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
+			choice = Reject.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
 			break;
 		}
 		case AnswerButtons.Reject:
 		{
-			gameObject = Reject;
-			RejectReferAccept componentInChildren = Accept.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren.HideText();
-			componentInChildren = Refer.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren.HideText();
+			pressedButton = Reject;
+			RejectReferAccept choice = Accept.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
+			choice = Refer.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
 			break;
 		}
 		}
 		questionStats.answerButtonPressed = (int)buttonPressed;
 		questionStats.timeToAnswer = (int)instance.countDown.TimeFromStart();
 		wrong = true;
-		if ((bool)gameObject)
+		if ((bool)pressedButton)
 		{
 			if (buttonPressed == correctAnswer)
 			{
-				int num = instance.summary.GetScore(scoreType) + instance.countDown.GetCountDownScore();
-				gameObject.GetComponentInChildren<RejectReferAccept>().correct.SetActive(true);
-				gameObject.GetComponentInChildren<RejectReferAccept>().ShowPoints(num);
+				int points = instance.summary.GetScore(scoreType) + instance.countDown.GetCountDownScore();
+				pressedButton.GetComponentInChildren<RejectReferAccept>().correct.SetActive(true);
+				pressedButton.GetComponentInChildren<RejectReferAccept>().ShowPoints(points);
 				wrong = false;
 			}
 			else
 			{
-				gameObject.GetComponentInChildren<RejectReferAccept>().inCorrect.SetActive(true);
+				pressedButton.GetComponentInChildren<RejectReferAccept>().inCorrect.SetActive(true);
 			}
 		}
 		StartCoroutine(HandleAnswerPart2());
