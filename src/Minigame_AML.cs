@@ -237,7 +237,7 @@ public class Minigame_AML : Minigame
 		}
 		summary.Hide(true);
 		PreventUserInput();
-		if ((bool)outOfTimePanel)
+		if (outOfTimePanel)
 		{
 			outOfTimePanel.SetActive(false);
 		}
@@ -277,7 +277,7 @@ public class Minigame_AML : Minigame
 		{
 			InitialSetup();
 		}
-		if ((bool)outOfTimePanel)
+		if (outOfTimePanel)
 		{
 			outOfTimePanel.SetActive(false);
 		}
@@ -375,7 +375,7 @@ public class Minigame_AML : Minigame
 			return;
 		}
 		MinigameQuestionsData.Instance.AdvanceToNextQuestion();
-		if ((bool)outOfTimePanel && outOfTimePanel.activeSelf)
+		if (outOfTimePanel && outOfTimePanel.activeSelf)
 		{
 			EMOpenCloseMotion outOfTimeMotion = outOfTimePanel.GetComponent<EMOpenCloseMotion>();
 			if (outOfTimeMotion != null)
@@ -416,7 +416,7 @@ public class Minigame_AML : Minigame
 	private void OutOfTime()
 	{
 		PreventUserInput();
-		if ((bool)outOfTimePanel)
+		if (outOfTimePanel)
 		{
 			outOfTimePanel.SetActive(true);
 		}
@@ -630,7 +630,7 @@ public class Minigame_AML : Minigame
 		questionStats.answerButtonPressed = (int)buttonPressed;
 		questionStats.timeToAnswer = (int)instance.countDown.TimeFromStart();
 		wrong = true;
-		if ((bool)pressedButton)
+		if (pressedButton)
 		{
 			if (buttonPressed == correctAnswer)
 			{
@@ -896,7 +896,7 @@ public class Minigame_AML : Minigame
 	{
 		Vector2 swipeDelta = finger.SwipeDelta;
 		Button button = null;
-		if (swipeDelta.x < 0f - Mathf.Abs(swipeDelta.y))
+		if (swipeDelta.x < -Mathf.Abs(swipeDelta.y))
 		{
 			Debug.Log("You swiped left!");
 			button = Reject.GetComponentInChildren<Button>();
@@ -906,7 +906,7 @@ public class Minigame_AML : Minigame
 			Debug.Log("You swiped right!");
 			button = Accept.GetComponentInChildren<Button>();
 		}
-		if (swipeDelta.y < 0f - Mathf.Abs(swipeDelta.x))
+		if (swipeDelta.y < -Mathf.Abs(swipeDelta.x))
 		{
 			Debug.Log("You swiped down!");
 		}
