@@ -125,13 +125,13 @@ public class Minigame_CyberSecurity_Page : MonoBehaviour
             // running Awake again never stacks a second one.
             if (details.gameObject.GetComponentInChildren<InputWebGL>() == null)
             {
-                InputWebGL InputWebGL = details.gameObject.AddComponent<InputWebGL>();
+                InputWebGL inputWebGL = details.gameObject.AddComponent<InputWebGL>();
 
                 // A freshly added component may have a null onSelect event, and the event is
                 // created here so listeners can be added without a null check.
-                if (InputWebGL && InputWebGL.onSelect == null)
+                if (inputWebGL && inputWebGL.onSelect == null)
                 {
-                    InputWebGL.onSelect = new UnityEvent();
+                    inputWebGL.onSelect = new UnityEvent();
                 }
             }
         }
