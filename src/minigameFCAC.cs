@@ -138,7 +138,7 @@ public class minigameFCAC : Minigame
     public void SetQuestionData()
     {
         if (MinigameQuestionsData.Instance != null) {
-            currentQuestion = (GameDataJSON_Data.data.minigame_FCAC.GetQuestion());
+            currentQuestion = GameDataJSON_Data.data.minigame_FCAC.GetQuestion();
         }
 
         if (currentQuestion != null) {
