@@ -188,12 +188,11 @@ public class Minigame_AML : Minigame
 		base.Awake();
 		instance = this;
 		summary.SetCallbacks(SummaryDone, SummaryDone, RetryCallback);
-		EMOpenCloseMotion[] componentsInChildren = GetComponentsInChildren<EMOpenCloseMotion>();
-		foreach (EMOpenCloseMotion eMOpenCloseMotion in componentsInChildren)
+		foreach (EMOpenCloseMotion motion in GetComponentsInChildren<EMOpenCloseMotion>())
 		{
-			if (eMOpenCloseMotion.tag != "exclude")
+			if (motion.tag != "exclude")
 			{
-				animationObjects.Add(eMOpenCloseMotion);
+				animationObjects.Add(motion);
 			}
 		}
 		animationNameOccupation = NameOccupation.GetComponentsInChildren<EMOpenCloseMotion>();
@@ -206,12 +205,11 @@ public class Minigame_AML : Minigame
 		WrongOrDontKnow_Popup.GetComponent<WrongOrDontKnowDialog>().SetButtonCallback(OnClicked_WongAnswer_Ok);
 		WrongOrDontKnow_Popup.GetComponent<WrongOrDontKnowDialog>().SetDialogueAsWrongDialog(true, false);
 		WrongOrDontKnow_Popup.SetActive(false);
-		int num = 0;
-		GameObject[] array = minigameTabs;
-		foreach (GameObject gameObject in array)
+		int tabIndex = 0;
+		foreach (GameObject tab in minigameTabs)
 		{
-			mgTabHandler[num] = gameObject.GetComponent<Minigame_AML_TabHandler>();
-			num++;
+			mgTabHandler[tabIndex] = tab.GetComponent<Minigame_AML_TabHandler>();
+			tabIndex++;
 		}
 	}
 
@@ -239,7 +237,7 @@ public class Minigame_AML : Minigame
 		}
 		summary.Hide(true);
 		PreventUserInput();
-		if ((bool)outOfTimePanel)
+		if (outOfTimePanel)
 		{
 			outOfTimePanel.SetActive(false);
 		}
@@ -279,7 +277,7 @@ public class Minigame_AML : Minigame
 		{
 			InitialSetup();
 		}
-		if ((bool)outOfTimePanel)
+		if (outOfTimePanel)
 		{
 			outOfTimePanel.SetActive(false);
 		}
@@ -302,28 +300,28 @@ public class Minigame_AML : Minigame
 
 	private void EnableHandAnimations()
 	{
-		RejectReferAccept componentInChildren = Reject.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.ShowText();
-		componentInChildren.ShowHandAnimation();
-		componentInChildren = Accept.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.ShowText();
-		componentInChildren.ShowHandAnimation();
-		componentInChildren = Refer.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.ShowText();
-		componentInChildren.ShowHandAnimation();
+		RejectReferAccept choice = Reject.GetComponentInChildren<RejectReferAccept>();
+		choice.ShowText();
+		choice.ShowHandAnimation();
+		choice = Accept.GetComponentInChildren<RejectReferAccept>();
+		choice.ShowText();
+		choice.ShowHandAnimation();
+		choice = Refer.GetComponentInChildren<RejectReferAccept>();
+		choice.ShowText();
+		choice.ShowHandAnimation();
 	}
 
 	private void HideHandAnimations()
 	{
-		RejectReferAccept componentInChildren = Reject.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.HideText();
-		componentInChildren.HideHandAnimation();
-		componentInChildren = Accept.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.HideText();
-		componentInChildren.HideHandAnimation();
-		componentInChildren = Refer.GetComponentInChildren<RejectReferAccept>();
-		componentInChildren.HideText();
-		componentInChildren.HideHandAnimation();
+		RejectReferAccept choice = Reject.GetComponentInChildren<RejectReferAccept>();
+		choice.HideText();
+		choice.HideHandAnimation();
+		choice = Accept.GetComponentInChildren<RejectReferAccept>();
+		choice.HideText();
+		choice.HideHandAnimation();
+		choice = Refer.GetComponentInChildren<RejectReferAccept>();
+		choice.HideText();
+		choice.HideHandAnimation();
 	}
 
 	private void DisableTimerScore()
@@ -377,12 +375,12 @@ public class Minigame_AML : Minigame
 			return;
 		}
 		MinigameQuestionsData.Instance.AdvanceToNextQuestion();
-		if ((bool)outOfTimePanel && outOfTimePanel.activeSelf)
+		if (outOfTimePanel && outOfTimePanel.activeSelf)
 		{
-			EMOpenCloseMotion component = outOfTimePanel.GetComponent<EMOpenCloseMotion>();
-			if (component != null)
+			EMOpenCloseMotion outOfTimeMotion = outOfTimePanel.GetComponent<EMOpenCloseMotion>();
+			if (outOfTimeMotion != null)
 			{
-				component.Close(true);
+				outOfTimeMotion.Close(true);
 			}
 			else
 			{
@@ -418,7 +416,7 @@ public class Minigame_AML : Minigame
 	private void OutOfTime()
 	{
 		PreventUserInput();
-		if ((bool)outOfTimePanel)
+		if (outOfTimePanel)
 		{
 			outOfTimePanel.SetActive(true);
 		}
@@ -449,11 +447,11 @@ public class Minigame_AML : Minigame
 		countDown.SetCountDownAmount(MG_Time);
 		countDown.StartCountDown();
 		AsksFor.text = currentQuestion.AsksFor;
-		Image component = Character.GetComponent<Image>();
+		Image characterImage = Character.GetComponent<Image>();
 		Sprite sprite = iconMapping.FindSpriteFromIconName(currentQuestion.Character);
-		if (sprite != null && component != null)
+		if (sprite != null && characterImage != null)
 		{
-			component.sprite = sprite;
+			characterImage.sprite = sprite;
 		}
 		for (int i = 0; i < currentQuestion.Tabs.Length; i++)
 		{
@@ -467,12 +465,10 @@ public class Minigame_AML : Minigame
 
 	private IEnumerator OpenCloseTabs(bool bOpen, bool bForce, float fDelay)
 	{
-		Minigame_AML_TabHandler[] array = mgTabHandler;
-		foreach (Minigame_AML_TabHandler mgth in array)
+		foreach (Minigame_AML_TabHandler tabHandler in mgTabHandler)
 		{
-			mgth.HideScore();
-			EMOpenCloseMotion[] eoc = mgth.GetComponentsInChildren<EMOpenCloseMotion>();
-			OpenCloseAllAnimations(eoc, bOpen, bForce);
+			tabHandler.HideScore();
+			OpenCloseAllAnimations(tabHandler.GetComponentsInChildren<EMOpenCloseMotion>(), bOpen, bForce);
 			yield return new WaitForSeconds(fDelay);
 		}
 	}
@@ -484,10 +480,9 @@ public class Minigame_AML : Minigame
 			StartCoroutine(OpenCloseTabs(true, bForce, fDelay));
 			return;
 		}
-		List<EMOpenCloseMotion>.Enumerator enumerator = animationObjects.GetEnumerator();
-		while (enumerator.MoveNext())
+		foreach (EMOpenCloseMotion motion in animationObjects)
 		{
-			enumerator.Current.Open(bForce);
+			motion.Open(bForce);
 		}
 	}
 
@@ -498,25 +493,23 @@ public class Minigame_AML : Minigame
 			StartCoroutine(OpenCloseTabs(false, bForce, fDelay));
 			return;
 		}
-		List<EMOpenCloseMotion>.Enumerator enumerator = animationObjects.GetEnumerator();
-		while (enumerator.MoveNext())
+		foreach (EMOpenCloseMotion motion in animationObjects)
 		{
-			enumerator.Current.Close(bForce);
+			motion.Close(bForce);
 		}
 	}
 
 	private void OpenCloseAllAnimations(EMOpenCloseMotion[] anims, bool bOpen, bool bForce)
 	{
-		EMOpenCloseMotion[] array = anims;
-		foreach (EMOpenCloseMotion eMOpenCloseMotion in array)
+		foreach (EMOpenCloseMotion motion in anims)
 		{
 			if (bOpen)
 			{
-				eMOpenCloseMotion.Open(bForce);
+				motion.Open(bForce);
 			}
 			else
 			{
-				eMOpenCloseMotion.Close(bForce);
+				motion.Close(bForce);
 			}
 		}
 	}
@@ -603,52 +596,52 @@ public class Minigame_AML : Minigame
 			wrongAnswers++;
 			scoreType = MinigameSummary.MinigameScore.ScoreType.wrong;
 		}
-		GameObject gameObject = null;
+		GameObject pressedButton = null;
 		switch (buttonPressed)
 		{
 		case AnswerButtons.Accept:
 		{
-			gameObject = Accept;
-			RejectReferAccept componentInChildren2 = Reject.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren2.HideText();
-			componentInChildren2 = Refer.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren2.HideText();
+			pressedButton = Accept;
+			RejectReferAccept choice = Reject.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
+			choice = Refer.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
 			break;
 		}
 		case AnswerButtons.Refer:
 		{
-			gameObject = Refer;
-			RejectReferAccept componentInChildren3 = Accept.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren3.HideText();
-			componentInChildren3 = Reject.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren3.HideText();
+			pressedButton = Refer;
+			RejectReferAccept choice = Accept.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
+			choice = Reject.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
 			break;
 		}
 		case AnswerButtons.Reject:
 		{
-			gameObject = Reject;
-			RejectReferAccept componentInChildren = Accept.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren.HideText();
-			componentInChildren = Refer.GetComponentInChildren<RejectReferAccept>();
-			componentInChildren.HideText();
+			pressedButton = Reject;
+			RejectReferAccept choice = Accept.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
+			choice = Refer.GetComponentInChildren<RejectReferAccept>();
+			choice.HideText();
 			break;
 		}
 		}
 		questionStats.answerButtonPressed = (int)buttonPressed;
 		questionStats.timeToAnswer = (int)instance.countDown.TimeFromStart();
 		wrong = true;
-		if ((bool)gameObject)
+		if (pressedButton)
 		{
 			if (buttonPressed == correctAnswer)
 			{
-				int num = instance.summary.GetScore(scoreType) + instance.countDown.GetCountDownScore();
-				gameObject.GetComponentInChildren<RejectReferAccept>().correct.SetActive(true);
-				gameObject.GetComponentInChildren<RejectReferAccept>().ShowPoints(num);
+				int points = instance.summary.GetScore(scoreType) + instance.countDown.GetCountDownScore();
+				pressedButton.GetComponentInChildren<RejectReferAccept>().correct.SetActive(true);
+				pressedButton.GetComponentInChildren<RejectReferAccept>().ShowPoints(points);
 				wrong = false;
 			}
 			else
 			{
-				gameObject.GetComponentInChildren<RejectReferAccept>().inCorrect.SetActive(true);
+				pressedButton.GetComponentInChildren<RejectReferAccept>().inCorrect.SetActive(true);
 			}
 		}
 		StartCoroutine(HandleAnswerPart2());
@@ -903,7 +896,7 @@ public class Minigame_AML : Minigame
 	{
 		Vector2 swipeDelta = finger.SwipeDelta;
 		Button button = null;
-		if (swipeDelta.x < 0f - Mathf.Abs(swipeDelta.y))
+		if (swipeDelta.x < -Mathf.Abs(swipeDelta.y))
 		{
 			Debug.Log("You swiped left!");
 			button = Reject.GetComponentInChildren<Button>();
@@ -913,7 +906,7 @@ public class Minigame_AML : Minigame
 			Debug.Log("You swiped right!");
 			button = Accept.GetComponentInChildren<Button>();
 		}
-		if (swipeDelta.y < 0f - Mathf.Abs(swipeDelta.x))
+		if (swipeDelta.y < -Mathf.Abs(swipeDelta.x))
 		{
 			Debug.Log("You swiped down!");
 		}
