@@ -346,8 +346,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            var url = (UV.Url)GeneralData.VideoViewingStatsURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, stats);
+            UV.Url url = GeneralData.VideoViewingStatsURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, stats);
             if (req != null)
             {
                 string text = JsonUtility.ToJson(stats);
@@ -378,8 +378,8 @@ public class ServerDataSender : MonoBehaviour
             // -120 and one at UTC-5 sends 300.
             TimeSpan timeDifference = DateTime.UtcNow - DateTime.Now;
             float timezone = (float)timeDifference.TotalMinutes;
-			UV.Url url = (UV.Url)GeneralData.TimezoneURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.TimezoneURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -403,8 +403,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)GeneralData.AvatarURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.AvatarURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -446,8 +446,8 @@ public class ServerDataSender : MonoBehaviour
         {
 			// The URL holds both the public id and the device id, so the query is specific to this
 			// device.
-			var url = (UV.Url)(GeneralData.ResetSettingsURL + "/"+GeneralData.Public_id+"/"+GeneralData.UniqueID);
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Get, item);
+			UV.Url url = GeneralData.ResetSettingsURL + "/"+GeneralData.Public_id+"/"+GeneralData.UniqueID;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Get, item);
             if (req != null)
                 if (req.Send() != null) return true;
         }
@@ -463,8 +463,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)GeneralData.PassFail_URL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.PassFail_URL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -506,8 +506,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            UV.Url url = (UV.Url)(GeneralData.NudgeSession_URL + "/" + GeneralData.Public_id);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+            UV.Url url = GeneralData.NudgeSession_URL + "/" + GeneralData.Public_id;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
 			if (req != null)
 			{
 				req.AddField("public_id", GeneralData.Public_id);
@@ -532,8 +532,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)(GeneralData.StudentProgress_URL + "/" + item.ID);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Get, item);
+			UV.Url url = GeneralData.StudentProgress_URL + "/" + item.ID;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Get, item);
 			if (req != null)
 			{
 				req.DisableCache = true;
@@ -593,8 +593,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)(GeneralData.PassFail_URL + "/" +GeneralData.Public_id);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Get, item);
+			UV.Url url = GeneralData.PassFail_URL + "/" +GeneralData.Public_id;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Get, item);
 			if (req != null)
 			{
 				req.DisableCache = true;
@@ -618,8 +618,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            var url = (UV.Url)(GeneralData.ResetSettingsURL + "/" + GeneralData.Public_id + "/" + GeneralData.UniqueID);
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Put, item);
+            UV.Url url = GeneralData.ResetSettingsURL + "/" + GeneralData.Public_id + "/" + GeneralData.UniqueID;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Put, item);
             if (req != null)
             {
 				string resetTypesString = ResetRequestHandler.ResetRequest_ResetTypesToString(item.resetTypes);
@@ -645,8 +645,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)(GeneralData.PlayerSessionURL + "/"+ GeneralData.Public_id);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Put, item);
+			UV.Url url = GeneralData.PlayerSessionURL + "/"+ GeneralData.Public_id;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Put, item);
 			if (req != null)
 			{
 				req.AddField("session", item.progressJSON);
@@ -666,8 +666,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            var url = (UV.Url)GeneralData.OneSignalURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+            UV.Url url = GeneralData.OneSignalURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -887,8 +887,8 @@ public class ServerDataSender : MonoBehaviour
 	{
 		try
 		{
-			var url = (UV.Url)GeneralData.Minigame_stats_URL;
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.Minigame_stats_URL;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
 			if (req != null)
 			{
 				req.AddField("public_id", GeneralData.Public_id);

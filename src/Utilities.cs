@@ -559,8 +559,8 @@ public class HUB_Feedback
 		public bool GetProgress()
 		{
 			Debug.Log("GetProgress " + public_id + " " + card.courseNameText.text + " " + card.courseExplanationText.text);
-			var uri = (UV.Url)(StudentProgress_url + "/" + public_id);
-			var request = new BestHTTP.HTTPRequest(new System.Uri((string)uri), BestHTTP.HTTPMethods.Get, OnGetProgressFinished);
+			UV.Url uri = StudentProgress_url + "/" + public_id;
+			var request = new BestHTTP.HTTPRequest(new System.Uri(uri), BestHTTP.HTTPMethods.Get, OnGetProgressFinished);
 			if (request != null)
 			{
 				request.DisableCache = true;
@@ -577,8 +577,8 @@ public class HUB_Feedback
 			var jsonData = JsonUtility.ToJson(progressData);
 			// The whole Data is serialised to JSON and sent as the single form field "progress".
 			// The URL uses GeneralData.Public_id.
-			var uri = (UV.Url)(StudentProgress_url + "/" + GeneralData.Public_id);
-			var request = new BestHTTP.HTTPRequest(new System.Uri((string)uri), BestHTTP.HTTPMethods.Post, OnPutProgressFinished);
+			UV.Url uri = StudentProgress_url + "/" + GeneralData.Public_id;
+			var request = new BestHTTP.HTTPRequest(new System.Uri(uri), BestHTTP.HTTPMethods.Post, OnPutProgressFinished);
 			if ((request != null) && (request != null))
 			{
 				request.AddField("progress", jsonData);
