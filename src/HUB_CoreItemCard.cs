@@ -60,7 +60,7 @@ public class HUB_CoreItemCard : MonoBehaviour
 		Image buttonImage = launchButton.gameObject.GetComponent<Image>();
 		if (buttonImage)
 		{
-			buttonImage.color = new Color(1, 1, 1, 1);
+			buttonImage.color = Color.white;
 
 		}
 		SetButtonNormal();
@@ -209,7 +209,7 @@ public class HUB_CoreItemCard : MonoBehaviour
 			{
 				if (response != null)
 				{
-					if (response.StatusCode == 404)
+					if (response.StatusCode == GeneralData.Reply_NOT_FOUND)
 					{
 						Debug.LogError("Error, course file missing, code:" + response.StatusCode + " url:" + remoteFilename);
 					}

@@ -801,7 +801,7 @@ public class HUB_Main : IntroPanel
                 case BestHTTP.HTTPRequestStates.Finished:
                     Debug.Log("Finished " + response.StatusCode);
 
-                    if (response.StatusCode == 200 || response.StatusCode == 201)
+                    if (response.StatusCode == GeneralData.Reply_OK || response.StatusCode == GeneralData.Reply_CREATED)
                     {
                         HUB_CourseList newCourseList = new HUB_CourseList();
                         newCourseList.Decode(response.DataAsText);

@@ -286,15 +286,15 @@ public class ServerDataSender : MonoBehaviour
     {
         switch (StatusCode)
         {
-            case 200:
-            case 304:
+            case GeneralData.Reply_OK:
+            case GeneralData.Reply_NO_CHANGE:
                 if (ResetRequestHandler.ResetRequest_DecodePayload(responseText))
                 {
                     ResetRequestHandler.needToDoAReset = true;
                     ResetRequestHandler.ResetRequest_Check_Logout();
                 }
                 break;
-            case 204:
+            case GeneralData.Reply_NO_CONTENT:
                 ResetRequestHandler.needToDoAReset = false;
                 break;
             default:
@@ -310,8 +310,8 @@ public class ServerDataSender : MonoBehaviour
     {
         switch (StatusCode)
         {
-            case 200:
-            case 304:
+            case GeneralData.Reply_OK:
+            case GeneralData.Reply_NO_CHANGE:
                 if (GeneralData.PassFail_DecodeQueryPayload(responseText))
                 {
                 }
@@ -1110,7 +1110,7 @@ public class ServerDataSender : MonoBehaviour
     {
         switch (error)
         {
-            case 401:
+            case GeneralData.Reply_UNAUTHORIZED:
                 GeneralData.LoggedIn = false;  // we dont want to continue - as we got fail response from server
                 Debug.LogError("Not signed in (got a " + error + " so setting loggedin to False");
 
@@ -1276,7 +1276,7 @@ public class ServerDataSender : MonoBehaviour
     {
         public HTTPRequestStates currentState = HTTPRequestStates.Finished;
         public HTTPRequestStates lastErrorState = HTTPRequestStates.Finished;
-        public int lastErrorResponse = 200;
+        public int lastErrorResponse = GeneralData.Reply_OK;
         public string lastErrorMessage = string.Empty;
     }
 

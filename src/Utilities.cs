@@ -633,16 +633,16 @@ public class HUB_Feedback
 				case BestHTTP.HTTPRequestStates.Finished:
 					// 404 and 204 leave the card as it is. 200 or 304 with a body replaces the
 					// data. Any other code logs the error and re-renders the last data.
-					if (response.StatusCode == 404)
+					if (response.StatusCode == GeneralData.Reply_NOT_FOUND)
 					{
 						return;
 					}
-					if (response.StatusCode == 204)
+					if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
 					{
 						Debug.Log("No change to data");
 						return;
 					}
-					if ((response.StatusCode == 200) || (response.StatusCode == 304))
+					if ((response.StatusCode == GeneralData.Reply_OK) || (response.StatusCode == GeneralData.Reply_NO_CHANGE))
 					{
 						if (response.DataAsText != null)
 						{

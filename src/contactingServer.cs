@@ -102,7 +102,7 @@ public class contactingServer : MonoBehaviour
         }
 
         Debug.Log("Login reply " + response.StatusCode + "\n" + response.DataAsText);
-        if (response.StatusCode == 200 || response.StatusCode == 201)
+        if (response.StatusCode == GeneralData.Reply_OK || response.StatusCode == GeneralData.Reply_CREATED)
         {
             if (GeneralData.DecodeLoginRequest(response.DataAsText))
                 SignIn.instance.ShowEnterPinScreen();
@@ -132,7 +132,7 @@ public class contactingServer : MonoBehaviour
         }
 
         Debug.Log("Pin reply " + response.StatusCode + "\n" + response.DataAsText);
-        if (response.StatusCode == 201)
+        if (response.StatusCode == GeneralData.Reply_CREATED)
         {
             bool decoded;
             try
@@ -181,7 +181,7 @@ public class contactingServer : MonoBehaviour
             contactUs.SetSubject(ContactUs.ContactSendServerData.SubjectType.trial_request);
             Help(contactUs.Error406(), null, ContactUsButton);
         }
-        else if (response.StatusCode == 401 && failSessionTokenResults != null && !string.IsNullOrEmpty(failSessionTokenResults.error))
+        else if (response.StatusCode == GeneralData.Reply_UNAUTHORIZED && failSessionTokenResults != null && !string.IsNullOrEmpty(failSessionTokenResults.error))
         {
             contactUs.SetSubject(ContactUs.ContactSendServerData.SubjectType.trial_request);
             Help(failSessionTokenResults.error, null, ContactUsButton);

@@ -145,7 +145,7 @@ public class contactingServer_Hub : MonoBehaviour
 			//The request finished without any problem.
 			case HTTPRequestStates.Finished:
 				Debug.Log("Request Finished Successfully!\n" + response.DataAsText);
-				if (response.StatusCode == 201)
+				if (response.StatusCode == GeneralData.Reply_CREATED)
 				{
 					// Success!
 					if (!GeneralData.DecodePinCodeResponse(response.DataAsText))
@@ -377,7 +377,7 @@ public class contactingServer_Hub : MonoBehaviour
 					// Both 200 and 201 count as success. The hub path decodes the reply and goes
 					// straight to pin verification. The other path shows the pin screen and
 					// rebuilds the course list from the reply.
-					if (response.StatusCode == 200 || response.StatusCode == 201)
+					if (response.StatusCode == GeneralData.Reply_OK || response.StatusCode == GeneralData.Reply_CREATED)
 					{
 						if (hubLoginAttempt)
 						{
@@ -432,7 +432,7 @@ public class contactingServer_Hub : MonoBehaviour
 						{
 							// This returns without reaching the FailData handling below, whether
 							// or not the body parsed.
-							case 401: // password change, usually
+							case GeneralData.Reply_UNAUTHORIZED: // password change, usually
 								if (contactingServer.failSessionTokenResults != null)
 								{
 									HelpMessage(contactingServer.failSessionTokenResults.error, ContactUsBackButton, ContactUsButton,

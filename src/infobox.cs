@@ -80,7 +80,7 @@ public class infobox : MonoBehaviour
 
                 // Only a 201 whose body DecodePinCodeResponse rejects leads to a version check.
                 // Other states and codes are ignored.
-                if ((response.StatusCode == 201) && !GeneralData.DecodePinCodeResponse(response.DataAsText))
+                if ((response.StatusCode == GeneralData.Reply_CREATED) && !GeneralData.DecodePinCodeResponse(response.DataAsText))
                 {
                     GeneralData.CheckForVersionOfServerQuestions(null);
                 }
@@ -199,13 +199,13 @@ public class infobox : MonoBehaviour
             case HTTPRequestStates.Finished:
                 UnityEngine.Debug.Log("Request Finished Successfully!\n" + response.StatusCode);
                 // 204 means there is no newer data. 200 and 304 carry a body to decode.
-                if (response.StatusCode == 204)
+                if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
                 {
                     popupDialog.SetOK("Data is up to date");
 
                     SetupVersionInfo();
                 }
-                else if ((response.StatusCode == 200) || (response.StatusCode == 304))
+                else if ((response.StatusCode == GeneralData.Reply_OK) || (response.StatusCode == GeneralData.Reply_NO_CHANGE))
                 {
                     if (response.DataAsText != null)
                     {
@@ -285,13 +285,13 @@ public class infobox : MonoBehaviour
                 UnityEngine.Debug.Log("Request Finished Successfully!\n" + response.StatusCode);
                 // Known status codes map to fixed messages. Any other code shows the code and the
                 // server message.
-                if (response.StatusCode == 204)
+                if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
                 {
                     popupDialog.SetOK("Data is up to date");
 
                     SetupVersionInfo();
                 }
-                else if (response.StatusCode == 200)
+                else if (response.StatusCode == GeneralData.Reply_OK)
                 {
                     if (response.DataAsText != null)
                     {
