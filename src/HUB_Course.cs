@@ -32,12 +32,12 @@ public class HUB_Course  {
 
 		if (!(obj is HUB_Course))
 			return false;
-		HUB_Course obj2 = obj as HUB_Course;
-		if (this.name != obj2.name)
+		HUB_Course other = obj as HUB_Course;
+		if (this.name != other.name)
 			return false;
-		if (this.mnemonic != obj2.mnemonic)
+		if (this.mnemonic != other.mnemonic)
 			return false;
-		if (this.icon_colour != obj2.icon_colour)
+		if (this.icon_colour != other.icon_colour)
 			return false;
 		return true;
 	}

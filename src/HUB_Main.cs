@@ -511,12 +511,12 @@ public class HUB_Main : IntroPanel
             {
                 disabledButtonList.Remove(pair.Key);
 
-                ButtonChangeInfo bci2 = pair.Value;
-                if (bci2 != null)
+                ButtonChangeInfo bci = pair.Value;
+                if (bci != null)
                 {
-                    if (bci2.remove)
+                    if (bci.remove)
                     {
-                        bci2.cardItem.feedback.PostRun();
+                        bci.cardItem.feedback.PostRun();
                     }
                 }
             }

@@ -205,10 +205,10 @@ public class PingAPI : MonoBehaviour
 					{
 						// The reply counts as OK only when its pong field parses as a long; JSON
 						// that is valid but lacks that field counts as failed.
-						Pong Pingreply = JsonUtility.FromJson<Pong>(response.DataAsText);
+						Pong reply = JsonUtility.FromJson<Pong>(response.DataAsText);
 						Debug.Log (response.DataAsText);
 						long value;
-						if (long.TryParse (Pingreply.pong, out value))
+						if (long.TryParse (reply.pong, out value))
 						{
 							state = PingAPIState.OK;
 						}

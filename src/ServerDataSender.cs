@@ -996,11 +996,11 @@ public class ServerDataSender : MonoBehaviour
     {
         if (GeneralData.AvatarSprite_global)
         {
-            DataListObject item2 = dataSendQueue.Find(item => item.GetType() == typeof(SendAvatarInfo));
-            if (item2 != null)
+            DataListObject existing = dataSendQueue.Find(item => item.GetType() == typeof(SendAvatarInfo));
+            if (existing != null)
             {
-                if ((item2 as SendAvatarInfo).AvatarSprite_global_name == GeneralData.AvatarSprite_global.name) return; // already there duplicate
-                dataSendQueue.Remove(item2);
+                if ((existing as SendAvatarInfo).AvatarSprite_global_name == GeneralData.AvatarSprite_global.name) return; // already there duplicate
+                dataSendQueue.Remove(existing);
             }
 
             SendAvatarInfo item = new SendAvatarInfo();
@@ -1081,15 +1081,15 @@ public class ServerDataSender : MonoBehaviour
             dataSendQueue.Remove(item);
         } // cannot add it more than once - if there are any we need to remove them first and other duplicates
 
-        SendPassFailResult item3 = new SendPassFailResult();
+        SendPassFailResult passFailResult = new SendPassFailResult();
 
-        item3.score = GeneralData.ScoreEntry_CalculateRealTotalScore(0);
-        item3.app_duration = (int)GeneralData.PlayTime_GetTime();
-        item3.app_duration_focused = (int)GeneralData.PlayTime_GetTime_focused();
-        item3.passed = ComplianceGame.HasPlayerPassedAllTopics();
-        item3.ninja = GeneralData.IsNinjaMode();
+        passFailResult.score = GeneralData.ScoreEntry_CalculateRealTotalScore(0);
+        passFailResult.app_duration = (int)GeneralData.PlayTime_GetTime();
+        passFailResult.app_duration_focused = (int)GeneralData.PlayTime_GetTime_focused();
+        passFailResult.passed = ComplianceGame.HasPlayerPassedAllTopics();
+        passFailResult.ninja = GeneralData.IsNinjaMode();
 
-        dataSendQueue.Add(item3);
+        dataSendQueue.Add(passFailResult);
     }
 
     public static bool AnyPending_Reset_Confirms()

@@ -38,13 +38,13 @@ public class HUB_CourseWrapper
 		{
 			return false;
 		}
-		HUB_CourseWrapper me = obj as HUB_CourseWrapper;
+		HUB_CourseWrapper other = obj as HUB_CourseWrapper;
 
-		if (this.public_id != me.public_id)
+		if (this.public_id != other.public_id)
 		{
 			return false;
 		}
-		if (me.course != this.course)
+		if (other.course != this.course)
 		{
 			return false;
 		}
@@ -99,22 +99,22 @@ public class HUB_CourseList
 		{
 			return false;
 		}
-		HUB_CourseList me = obj as HUB_CourseList;
+		HUB_CourseList other = obj as HUB_CourseList;
 
-		if (this.hub_download_url != me.hub_download_url)
+		if (this.hub_download_url != other.hub_download_url)
 		{
 			return false;
 		}
 		// Two null arrays count as equal, and one null array makes the lists unequal.
-		if (me.player_registrations == null || this.player_registrations == null)
+		if (other.player_registrations == null || this.player_registrations == null)
 		{
-			if (me.player_registrations == null && this.player_registrations == null)
+			if (other.player_registrations == null && this.player_registrations == null)
 			{
 				return true;
 			}
 			return false;
 		}
-		if (me.player_registrations.Length != this.player_registrations.Length)
+		if (other.player_registrations.Length != this.player_registrations.Length)
 		{
 			return false;
 		}
@@ -122,7 +122,7 @@ public class HUB_CourseList
 		// unequal. Each pair goes through the wrapper's overloaded != operator.
 		for (int i = 0; i < this.player_registrations.Length; i++)
 		{
-			if (me.player_registrations[i] != this.player_registrations[i])
+			if (other.player_registrations[i] != this.player_registrations[i])
 			{
 				return false;
 			}

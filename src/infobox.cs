@@ -470,9 +470,9 @@ public class infobox : MonoBehaviour
             // A blank INCORRECT 2 cell puts the row in round 0 with one wrong answer; otherwise it
             // goes to round 1 with three. A missing column reads as "Error :(" and so counts as
             // round 1.
-            string incorrect3 = GetEntryAsString(csvFile, row, "INCORRECT 2");
-            incorrect3 = incorrect3.Trim();
-            if (incorrect3 == string.Empty)
+            string incorrect2 = GetEntryAsString(csvFile, row, "INCORRECT 2");
+            incorrect2 = incorrect2.Trim();
+            if (incorrect2 == string.Empty)
                 round = 0;
 
             //
@@ -484,7 +484,7 @@ public class infobox : MonoBehaviour
             {
                 continue;
             }
-            uint unusedQuestionID;
+            uint questionGroupID;
             if (csvFile[row].ContainsKey("NUMBER"))
             {
                 string number = csvFile[row]["NUMBER"].ToString();
@@ -493,19 +493,19 @@ public class infobox : MonoBehaviour
                 // gets a fallback id that no other row shares.
                 if (int.TryParse(number, out n))
                 {
-                    unusedQuestionID = (uint)n;
+                    questionGroupID = (uint)n;
                 }
                 else
                 {
-                    unusedQuestionID = unusedNumber++;
+                    questionGroupID = unusedNumber++;
                 }
             }
             else
             {
-                unusedQuestionID = unusedNumber++;
+                questionGroupID = unusedNumber++;
             }
             // Rows with the same NUMBER in the same topic and round join one group.
-            QuestionGroup currentQuestionGroup = GetQuestionGroup(currentTopic.round[round], unusedQuestionID);
+            QuestionGroup currentQuestionGroup = GetQuestionGroup(currentTopic.round[round], questionGroupID);
 
             //
             // Create the question structure in moment
@@ -513,9 +513,9 @@ public class infobox : MonoBehaviour
             QD_Question q = new QD_Question();
             if (csvFile[row].ContainsKey("UNIQUE ID"))
             {
-                string s = csvFile[row]["UNIQUE ID"].ToString();
+                string uniqueID = csvFile[row]["UNIQUE ID"].ToString();
                 int n;
-                if (int.TryParse(s, out n))
+                if (int.TryParse(uniqueID, out n))
                 {
                     q.uniqueID = (uint)n;
                 }
