@@ -108,8 +108,7 @@ public class HUB_Main : IntroPanel
         // against.
         mainThread = Thread.CurrentThread;
 
-        UnityMainThreadDispatcher currentThreadDispatcher = EMSingleton<UnityMainThreadDispatcher>.instance;
-        currentThreadDispatcher.CreateInstance();
+        EMSingleton<UnityMainThreadDispatcher>.instance.CreateInstance();
 
         needUpdatePanel.SetActive(false);
         downloadCoursePanel.SetActive(false);

@@ -979,10 +979,8 @@ public class ServerDataSender : MonoBehaviour
 
         if (answer_index != null)
         {
-            int[] temp = answer_index.ToArray();
-
             // For example, the list [2, 0, 1] is sent as "2,0,1".
-            item.answer_index_string = String.Join(",", Array.ConvertAll(temp, x => x.ToString()));
+            item.answer_index_string = String.Join(",", Array.ConvertAll(answer_index.ToArray(), x => x.ToString()));
         }
 
         dataSendQueue.Add(item);

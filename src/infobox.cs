@@ -51,7 +51,7 @@ public class infobox : MonoBehaviour
         cx = (int)(cx * 0.8f);
         // Height is taken from the scaled width to give a 4:3 shape, then both are floored to
         // multiples of 16. Example: width 1366 gives 1092 x 819, then 1088 x 816.
-        cy = (int)(cx * 3 / 4);
+        cy = cx * 3 / 4;
 
         // Rectify it due to rounding
         cx = (cx / 16) * 16;
@@ -583,8 +583,7 @@ public class infobox : MonoBehaviour
         }
         else
         {
-            object temp = csvFile[row][entry];
-            return temp.ToString();
+            return csvFile[row][entry].ToString();
         }
         return "Error :(";
     }
