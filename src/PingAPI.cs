@@ -261,7 +261,6 @@ public class PingAPI : MonoBehaviour
 	private static bool doneSending = true;
 	private static PingAPIState state = PingAPIState.NotCompleted;
 	private static Coroutine task = null;
-	private static BestHTTP.OnRequestFinishedDelegate tz;
 
 	private float timeBetweenOkPings = 120.0f;
 	private float timeBetweenFailPings = 1.0f;

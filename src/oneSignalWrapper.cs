@@ -14,9 +14,6 @@ public class oneSignalWrapper : MonoBehaviour
   /// </summary>
   static OSPermissionSubscriptionState status;
 
-  static OneSignal.NotificationReceived tx;
-  static OneSignal.NotificationOpened ty;
-
   void Start()
   {
     OneSignal.StartInit(oneSignalKey, googleSenderID)
