@@ -42,7 +42,7 @@ public class HUB_Main : IntroPanel
     public const string PassedText = "PASSED";
     public const string DoneText = "Done";
     public const string ViewText = "View";
-    public const string PlayerMoreText = "Play More";
+    public const string PlayMoreText = "Play More";
     /// <summary>
     /// Set in Awake; if several instances awake, the last one wins.
     /// </summary>

@@ -98,7 +98,7 @@ public class PingAPI : MonoBehaviour
 				case PingAPIState.ConnectionFailed:
 				{
 					// ping until LANVITOR reachable or we timeout
-					var startTime = Time.realtimeSinceStartup + 30.0f;
+					var giveUpTime = Time.realtimeSinceStartup + 30.0f;
 					if(state != lastState)
 					{
 						lastState = state;
@@ -119,7 +119,7 @@ public class PingAPI : MonoBehaviour
 						}
 						else
 						{
-							if(Time.realtimeSinceStartup < startTime)
+							if(Time.realtimeSinceStartup < giveUpTime)
 							{
 								yield return new WaitForSecondsRealtime(timeBetweenFailPings);	
 							}
