@@ -42,7 +42,7 @@ public class HUB_Main : IntroPanel
     public const string PassedText = "PASSED";
     public const string DoneText = "Done";
     public const string ViewText = "View";
-    public const string PlayerMoreText = "Play More";
+    public const string PlayMoreText = "Play More";
     /// <summary>
     /// Set in Awake; if several instances awake, the last one wins.
     /// </summary>
@@ -108,8 +108,7 @@ public class HUB_Main : IntroPanel
         // against.
         mainThread = Thread.CurrentThread;
 
-        UnityMainThreadDispatcher currentThreadDispatcher = EMSingleton<UnityMainThreadDispatcher>.instance;
-        currentThreadDispatcher.CreateInstance();
+        EMSingleton<UnityMainThreadDispatcher>.instance.CreateInstance();
 
         needUpdatePanel.SetActive(false);
         downloadCoursePanel.SetActive(false);
@@ -511,12 +510,12 @@ public class HUB_Main : IntroPanel
             {
                 disabledButtonList.Remove(pair.Key);
 
-                ButtonChangeInfo bci2 = pair.Value;
-                if (bci2 != null)
+                ButtonChangeInfo bci = pair.Value;
+                if (bci != null)
                 {
-                    if (bci2.remove)
+                    if (bci.remove)
                     {
-                        bci2.cardItem.feedback.PostRun();
+                        bci.cardItem.feedback.PostRun();
                     }
                 }
             }
@@ -801,7 +800,7 @@ public class HUB_Main : IntroPanel
                 case BestHTTP.HTTPRequestStates.Finished:
                     Debug.Log("Finished " + response.StatusCode);
 
-                    if (response.StatusCode == 200 || response.StatusCode == 201)
+                    if (response.StatusCode == GeneralData.Reply_OK || response.StatusCode == GeneralData.Reply_CREATED)
                     {
                         HUB_CourseList newCourseList = new HUB_CourseList();
                         newCourseList.Decode(response.DataAsText);

@@ -98,7 +98,7 @@ public class PingAPI : MonoBehaviour
 				case PingAPIState.ConnectionFailed:
 				{
 					// ping until LANVITOR reachable or we timeout
-					var startTime = Time.realtimeSinceStartup + 30.0f;
+					var giveUpTime = Time.realtimeSinceStartup + 30.0f;
 					if(state != lastState)
 					{
 						lastState = state;
@@ -119,7 +119,7 @@ public class PingAPI : MonoBehaviour
 						}
 						else
 						{
-							if(Time.realtimeSinceStartup < startTime)
+							if(Time.realtimeSinceStartup < giveUpTime)
 							{
 								yield return new WaitForSecondsRealtime(timeBetweenFailPings);	
 							}
@@ -205,10 +205,10 @@ public class PingAPI : MonoBehaviour
 					{
 						// The reply counts as OK only when its pong field parses as a long; JSON
 						// that is valid but lacks that field counts as failed.
-						Pong Pingreply = JsonUtility.FromJson<Pong>(response.DataAsText);
+						Pong reply = JsonUtility.FromJson<Pong>(response.DataAsText);
 						Debug.Log (response.DataAsText);
 						long value;
-						if (long.TryParse (Pingreply.pong, out value))
+						if (long.TryParse (reply.pong, out value))
 						{
 							state = PingAPIState.OK;
 						}
@@ -261,7 +261,6 @@ public class PingAPI : MonoBehaviour
 	private static bool doneSending = true;
 	private static PingAPIState state = PingAPIState.NotCompleted;
 	private static Coroutine task = null;
-	private static BestHTTP.OnRequestFinishedDelegate tz;
 
 	private float timeBetweenOkPings = 120.0f;
 	private float timeBetweenFailPings = 1.0f;

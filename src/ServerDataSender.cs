@@ -286,15 +286,15 @@ public class ServerDataSender : MonoBehaviour
     {
         switch (StatusCode)
         {
-            case 200:
-            case 304:
+            case GeneralData.Reply_OK:
+            case GeneralData.Reply_NO_CHANGE:
                 if (ResetRequestHandler.ResetRequest_DecodePayload(responseText))
                 {
                     ResetRequestHandler.needToDoAReset = true;
                     ResetRequestHandler.ResetRequest_Check_Logout();
                 }
                 break;
-            case 204:
+            case GeneralData.Reply_NO_CONTENT:
                 ResetRequestHandler.needToDoAReset = false;
                 break;
             default:
@@ -310,8 +310,8 @@ public class ServerDataSender : MonoBehaviour
     {
         switch (StatusCode)
         {
-            case 200:
-            case 304:
+            case GeneralData.Reply_OK:
+            case GeneralData.Reply_NO_CHANGE:
                 if (GeneralData.PassFail_DecodeQueryPayload(responseText))
                 {
                 }
@@ -346,8 +346,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            var url = (UV.Url)GeneralData.VideoViewingStatsURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, stats);
+            UV.Url url = GeneralData.VideoViewingStatsURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, stats);
             if (req != null)
             {
                 string text = JsonUtility.ToJson(stats);
@@ -378,8 +378,8 @@ public class ServerDataSender : MonoBehaviour
             // -120 and one at UTC-5 sends 300.
             TimeSpan timeDifference = DateTime.UtcNow - DateTime.Now;
             float timezone = (float)timeDifference.TotalMinutes;
-			UV.Url url = (UV.Url)GeneralData.TimezoneURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.TimezoneURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -403,8 +403,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)GeneralData.AvatarURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.AvatarURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -446,8 +446,8 @@ public class ServerDataSender : MonoBehaviour
         {
 			// The URL holds both the public id and the device id, so the query is specific to this
 			// device.
-			var url = (UV.Url)(GeneralData.ResetSettingsURL + "/"+GeneralData.Public_id+"/"+GeneralData.UniqueID);
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Get, item);
+			UV.Url url = GeneralData.ResetSettingsURL + "/"+GeneralData.Public_id+"/"+GeneralData.UniqueID;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Get, item);
             if (req != null)
                 if (req.Send() != null) return true;
         }
@@ -463,8 +463,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)GeneralData.PassFail_URL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.PassFail_URL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -506,8 +506,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            UV.Url url = (UV.Url)(GeneralData.NudgeSession_URL + "/" + GeneralData.Public_id);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+            UV.Url url = GeneralData.NudgeSession_URL + "/" + GeneralData.Public_id;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
 			if (req != null)
 			{
 				req.AddField("public_id", GeneralData.Public_id);
@@ -532,8 +532,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)(GeneralData.StudentProgress_URL + "/" + item.ID);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Get, item);
+			UV.Url url = GeneralData.StudentProgress_URL + "/" + item.ID;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Get, item);
 			if (req != null)
 			{
 				req.DisableCache = true;
@@ -593,8 +593,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)(GeneralData.PassFail_URL + "/" +GeneralData.Public_id);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Get, item);
+			UV.Url url = GeneralData.PassFail_URL + "/" +GeneralData.Public_id;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Get, item);
 			if (req != null)
 			{
 				req.DisableCache = true;
@@ -618,8 +618,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            var url = (UV.Url)(GeneralData.ResetSettingsURL + "/" + GeneralData.Public_id + "/" + GeneralData.UniqueID);
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Put, item);
+            UV.Url url = GeneralData.ResetSettingsURL + "/" + GeneralData.Public_id + "/" + GeneralData.UniqueID;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Put, item);
             if (req != null)
             {
 				string resetTypesString = ResetRequestHandler.ResetRequest_ResetTypesToString(item.resetTypes);
@@ -645,8 +645,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-			var url = (UV.Url)(GeneralData.PlayerSessionURL + "/"+ GeneralData.Public_id);
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Put, item);
+			UV.Url url = GeneralData.PlayerSessionURL + "/"+ GeneralData.Public_id;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Put, item);
 			if (req != null)
 			{
 				req.AddField("session", item.progressJSON);
@@ -666,8 +666,8 @@ public class ServerDataSender : MonoBehaviour
     {
         try
         {
-            var url = (UV.Url)GeneralData.OneSignalURL;
-            HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+            UV.Url url = GeneralData.OneSignalURL;
+            HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
             if (req != null)
             {
 				req.AddField("public_id", GeneralData.Public_id);
@@ -887,8 +887,8 @@ public class ServerDataSender : MonoBehaviour
 	{
 		try
 		{
-			var url = (UV.Url)GeneralData.Minigame_stats_URL;
-			HTTPRequest req = CreateHTTPRequest(new Uri((string)url), HTTPMethods.Post, item);
+			UV.Url url = GeneralData.Minigame_stats_URL;
+			HTTPRequest req = CreateHTTPRequest(new Uri(url), HTTPMethods.Post, item);
 			if (req != null)
 			{
 				req.AddField("public_id", GeneralData.Public_id);
@@ -979,10 +979,8 @@ public class ServerDataSender : MonoBehaviour
 
         if (answer_index != null)
         {
-            int[] temp = answer_index.ToArray();
-
             // For example, the list [2, 0, 1] is sent as "2,0,1".
-            item.answer_index_string = String.Join(",", Array.ConvertAll(temp, x => x.ToString()));
+            item.answer_index_string = String.Join(",", Array.ConvertAll(answer_index.ToArray(), x => x.ToString()));
         }
 
         dataSendQueue.Add(item);
@@ -996,11 +994,11 @@ public class ServerDataSender : MonoBehaviour
     {
         if (GeneralData.AvatarSprite_global)
         {
-            DataListObject item2 = dataSendQueue.Find(item => item.GetType() == typeof(SendAvatarInfo));
-            if (item2 != null)
+            DataListObject existing = dataSendQueue.Find(item => item.GetType() == typeof(SendAvatarInfo));
+            if (existing != null)
             {
-                if ((item2 as SendAvatarInfo).AvatarSprite_global_name == GeneralData.AvatarSprite_global.name) return; // already there duplicate
-                dataSendQueue.Remove(item2);
+                if ((existing as SendAvatarInfo).AvatarSprite_global_name == GeneralData.AvatarSprite_global.name) return; // already there duplicate
+                dataSendQueue.Remove(existing);
             }
 
             SendAvatarInfo item = new SendAvatarInfo();
@@ -1081,15 +1079,15 @@ public class ServerDataSender : MonoBehaviour
             dataSendQueue.Remove(item);
         } // cannot add it more than once - if there are any we need to remove them first and other duplicates
 
-        SendPassFailResult item3 = new SendPassFailResult();
+        SendPassFailResult passFailResult = new SendPassFailResult();
 
-        item3.score = GeneralData.ScoreEntry_CalculateRealTotalScore(0);
-        item3.app_duration = (int)GeneralData.PlayTime_GetTime();
-        item3.app_duration_focused = (int)GeneralData.PlayTime_GetTime_focused();
-        item3.passed = ComplianceGame.HasPlayerPassedAllTopics();
-        item3.ninja = GeneralData.IsNinjaMode();
+        passFailResult.score = GeneralData.ScoreEntry_CalculateRealTotalScore(0);
+        passFailResult.app_duration = (int)GeneralData.PlayTime_GetTime();
+        passFailResult.app_duration_focused = (int)GeneralData.PlayTime_GetTime_focused();
+        passFailResult.passed = ComplianceGame.HasPlayerPassedAllTopics();
+        passFailResult.ninja = GeneralData.IsNinjaMode();
 
-        dataSendQueue.Add(item3);
+        dataSendQueue.Add(passFailResult);
     }
 
     public static bool AnyPending_Reset_Confirms()
@@ -1110,7 +1108,7 @@ public class ServerDataSender : MonoBehaviour
     {
         switch (error)
         {
-            case 401:
+            case GeneralData.Reply_UNAUTHORIZED:
                 GeneralData.LoggedIn = false;  // we dont want to continue - as we got fail response from server
                 Debug.LogError("Not signed in (got a " + error + " so setting loggedin to False");
 
@@ -1276,7 +1274,7 @@ public class ServerDataSender : MonoBehaviour
     {
         public HTTPRequestStates currentState = HTTPRequestStates.Finished;
         public HTTPRequestStates lastErrorState = HTTPRequestStates.Finished;
-        public int lastErrorResponse = 200;
+        public int lastErrorResponse = GeneralData.Reply_OK;
         public string lastErrorMessage = string.Empty;
     }
 

@@ -38,13 +38,13 @@ public class HUB_CourseWrapper
 		{
 			return false;
 		}
-		HUB_CourseWrapper me = obj as HUB_CourseWrapper;
+		HUB_CourseWrapper other = obj as HUB_CourseWrapper;
 
-		if (this.public_id != me.public_id)
+		if (this.public_id != other.public_id)
 		{
 			return false;
 		}
-		if (me.course != this.course)
+		if (other.course != this.course)
 		{
 			return false;
 		}
@@ -99,22 +99,22 @@ public class HUB_CourseList
 		{
 			return false;
 		}
-		HUB_CourseList me = obj as HUB_CourseList;
+		HUB_CourseList other = obj as HUB_CourseList;
 
-		if (this.hub_download_url != me.hub_download_url)
+		if (this.hub_download_url != other.hub_download_url)
 		{
 			return false;
 		}
 		// Two null arrays count as equal, and one null array makes the lists unequal.
-		if (me.player_registrations == null || this.player_registrations == null)
+		if (other.player_registrations == null || this.player_registrations == null)
 		{
-			if (me.player_registrations == null && this.player_registrations == null)
+			if (other.player_registrations == null && this.player_registrations == null)
 			{
 				return true;
 			}
 			return false;
 		}
-		if (me.player_registrations.Length != this.player_registrations.Length)
+		if (other.player_registrations.Length != this.player_registrations.Length)
 		{
 			return false;
 		}
@@ -122,7 +122,7 @@ public class HUB_CourseList
 		// unequal. Each pair goes through the wrapper's overloaded != operator.
 		for (int i = 0; i < this.player_registrations.Length; i++)
 		{
-			if (me.player_registrations[i] != this.player_registrations[i])
+			if (other.player_registrations[i] != this.player_registrations[i])
 			{
 				return false;
 			}
@@ -559,8 +559,8 @@ public class HUB_Feedback
 		public bool GetProgress()
 		{
 			Debug.Log("GetProgress " + public_id + " " + card.courseNameText.text + " " + card.courseExplanationText.text);
-			var uri = (UV.Url)(StudentProgress_url + "/" + public_id);
-			var request = new BestHTTP.HTTPRequest(new System.Uri((string)uri), BestHTTP.HTTPMethods.Get, OnGetProgressFinished);
+			UV.Url uri = StudentProgress_url + "/" + public_id;
+			var request = new BestHTTP.HTTPRequest(new System.Uri(uri), BestHTTP.HTTPMethods.Get, OnGetProgressFinished);
 			if (request != null)
 			{
 				request.DisableCache = true;
@@ -577,8 +577,8 @@ public class HUB_Feedback
 			var jsonData = JsonUtility.ToJson(progressData);
 			// The whole Data is serialised to JSON and sent as the single form field "progress".
 			// The URL uses GeneralData.Public_id.
-			var uri = (UV.Url)(StudentProgress_url + "/" + GeneralData.Public_id);
-			var request = new BestHTTP.HTTPRequest(new System.Uri((string)uri), BestHTTP.HTTPMethods.Post, OnPutProgressFinished);
+			UV.Url uri = StudentProgress_url + "/" + GeneralData.Public_id;
+			var request = new BestHTTP.HTTPRequest(new System.Uri(uri), BestHTTP.HTTPMethods.Post, OnPutProgressFinished);
 			if ((request != null) && (request != null))
 			{
 				request.AddField("progress", jsonData);
@@ -633,16 +633,16 @@ public class HUB_Feedback
 				case BestHTTP.HTTPRequestStates.Finished:
 					// 404 and 204 leave the card as it is. 200 or 304 with a body replaces the
 					// data. Any other code logs the error and re-renders the last data.
-					if (response.StatusCode == 404)
+					if (response.StatusCode == GeneralData.Reply_NOT_FOUND)
 					{
 						return;
 					}
-					if (response.StatusCode == 204)
+					if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
 					{
 						Debug.Log("No change to data");
 						return;
 					}
-					if ((response.StatusCode == 200) || (response.StatusCode == 304))
+					if ((response.StatusCode == GeneralData.Reply_OK) || (response.StatusCode == GeneralData.Reply_NO_CHANGE))
 					{
 						if (response.DataAsText != null)
 						{

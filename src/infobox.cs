@@ -51,7 +51,7 @@ public class infobox : MonoBehaviour
         cx = (int)(cx * 0.8f);
         // Height is taken from the scaled width to give a 4:3 shape, then both are floored to
         // multiples of 16. Example: width 1366 gives 1092 x 819, then 1088 x 816.
-        cy = (int)(cx * 3 / 4);
+        cy = cx * 3 / 4;
 
         // Rectify it due to rounding
         cx = (cx / 16) * 16;
@@ -80,7 +80,7 @@ public class infobox : MonoBehaviour
 
                 // Only a 201 whose body DecodePinCodeResponse rejects leads to a version check.
                 // Other states and codes are ignored.
-                if ((response.StatusCode == 201) && !GeneralData.DecodePinCodeResponse(response.DataAsText))
+                if ((response.StatusCode == GeneralData.Reply_CREATED) && !GeneralData.DecodePinCodeResponse(response.DataAsText))
                 {
                     GeneralData.CheckForVersionOfServerQuestions(null);
                 }
@@ -199,13 +199,13 @@ public class infobox : MonoBehaviour
             case HTTPRequestStates.Finished:
                 UnityEngine.Debug.Log("Request Finished Successfully!\n" + response.StatusCode);
                 // 204 means there is no newer data. 200 and 304 carry a body to decode.
-                if (response.StatusCode == 204)
+                if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
                 {
                     popupDialog.SetOK("Data is up to date");
 
                     SetupVersionInfo();
                 }
-                else if ((response.StatusCode == 200) || (response.StatusCode == 304))
+                else if ((response.StatusCode == GeneralData.Reply_OK) || (response.StatusCode == GeneralData.Reply_NO_CHANGE))
                 {
                     if (response.DataAsText != null)
                     {
@@ -285,13 +285,13 @@ public class infobox : MonoBehaviour
                 UnityEngine.Debug.Log("Request Finished Successfully!\n" + response.StatusCode);
                 // Known status codes map to fixed messages. Any other code shows the code and the
                 // server message.
-                if (response.StatusCode == 204)
+                if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
                 {
                     popupDialog.SetOK("Data is up to date");
 
                     SetupVersionInfo();
                 }
-                else if (response.StatusCode == 200)
+                else if (response.StatusCode == GeneralData.Reply_OK)
                 {
                     if (response.DataAsText != null)
                     {
@@ -470,9 +470,9 @@ public class infobox : MonoBehaviour
             // A blank INCORRECT 2 cell puts the row in round 0 with one wrong answer; otherwise it
             // goes to round 1 with three. A missing column reads as "Error :(" and so counts as
             // round 1.
-            string incorrect3 = GetEntryAsString(csvFile, row, "INCORRECT 2");
-            incorrect3 = incorrect3.Trim();
-            if (incorrect3 == string.Empty)
+            string incorrect2 = GetEntryAsString(csvFile, row, "INCORRECT 2");
+            incorrect2 = incorrect2.Trim();
+            if (incorrect2 == string.Empty)
                 round = 0;
 
             //
@@ -484,7 +484,7 @@ public class infobox : MonoBehaviour
             {
                 continue;
             }
-            uint unusedQuestionID;
+            uint questionGroupID;
             if (csvFile[row].ContainsKey("NUMBER"))
             {
                 string number = csvFile[row]["NUMBER"].ToString();
@@ -493,19 +493,19 @@ public class infobox : MonoBehaviour
                 // gets a fallback id that no other row shares.
                 if (int.TryParse(number, out n))
                 {
-                    unusedQuestionID = (uint)n;
+                    questionGroupID = (uint)n;
                 }
                 else
                 {
-                    unusedQuestionID = unusedNumber++;
+                    questionGroupID = unusedNumber++;
                 }
             }
             else
             {
-                unusedQuestionID = unusedNumber++;
+                questionGroupID = unusedNumber++;
             }
             // Rows with the same NUMBER in the same topic and round join one group.
-            QuestionGroup currentQuestionGroup = GetQuestionGroup(currentTopic.round[round], unusedQuestionID);
+            QuestionGroup currentQuestionGroup = GetQuestionGroup(currentTopic.round[round], questionGroupID);
 
             //
             // Create the question structure in moment
@@ -513,9 +513,9 @@ public class infobox : MonoBehaviour
             QD_Question q = new QD_Question();
             if (csvFile[row].ContainsKey("UNIQUE ID"))
             {
-                string s = csvFile[row]["UNIQUE ID"].ToString();
+                string uniqueID = csvFile[row]["UNIQUE ID"].ToString();
                 int n;
-                if (int.TryParse(s, out n))
+                if (int.TryParse(uniqueID, out n))
                 {
                     q.uniqueID = (uint)n;
                 }
@@ -583,8 +583,7 @@ public class infobox : MonoBehaviour
         }
         else
         {
-            object temp = csvFile[row][entry];
-            return temp.ToString();
+            return csvFile[row][entry].ToString();
         }
         return "Error :(";
     }
