@@ -1755,9 +1755,9 @@ public class GeneralData : MonoBehaviour
             if (NeedAnswerTimes())
             {
                 answerTimes = new float[3 * QuizQuestionsData.MaxQuestionsPerRound];
-                for (int tmp = 0; tmp < answerTimes.Length; ++tmp)
+                for (int i = 0; i < answerTimes.Length; ++i)
                 {
-                    answerTimes[tmp] = -1.0f;
+                    answerTimes[i] = -1.0f;
                 }
             }
         }
@@ -2545,10 +2545,10 @@ public class GeneralData : MonoBehaviour
             return;
         }
 
-        for (int tmp = 0; tmp < QuizQuestionsData.GetTopicCount(); ++tmp)
+        for (int i = 0; i < QuizQuestionsData.GetTopicCount(); ++i)
         {
-            string topic = QuizQuestionsData.GetCurrentTopicHeading(tmp);
-            uint topicID = QuizQuestionsData.GetTopicID(tmp);
+            string topic = QuizQuestionsData.GetCurrentTopicHeading(i);
+            uint topicID = QuizQuestionsData.GetTopicID(i);
             AddNewScoreIfDoesNotExist(ScoresList, topicID, topic);
             AddNewScoreIfDoesNotExist(LastPlayedScoresList, topicID, topic);
         }
@@ -2620,13 +2620,13 @@ public class GeneralData : MonoBehaviour
     public static void ScoreEntry_ResetValues()
     {
         // Since we've wiped topic data they don't have any questions answered in the day/round
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            ScoresList[tmp].ResetValues();
+            ScoresList[i].ResetValues();
         }
-        for (int tmp = 0; tmp < LastPlayedScoresList.Count; ++tmp)
+        for (int i = 0; i < LastPlayedScoresList.Count; ++i)
         {
-            LastPlayedScoresList[tmp].ResetValues();
+            LastPlayedScoresList[i].ResetValues();
         }
     }
 
@@ -2694,22 +2694,22 @@ public class GeneralData : MonoBehaviour
         int totalScore = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalScore += ScoresList[tmp].GetTotalScore();
+                    totalScore += ScoresList[i].GetTotalScore();
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
                 // A minigame seeded for ninja mode scores the minigameUnlocked sentinel, which
                 // ProgressItem shows as unlocked; it adds nothing to the course total.
-                int score = ScoresList[tmp].GetTotalScore();
+                int score = ScoresList[i].GetTotalScore();
                 totalScore += (score == minigameUnlocked) ? 0 : score;
             }
         }
@@ -2721,20 +2721,20 @@ public class GeneralData : MonoBehaviour
         int maxScore = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    maxScore += ScoresList[tmp].GetMaxScore();
+                    maxScore += ScoresList[i].GetMaxScore();
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                maxScore += ScoresList[tmp].GetMaxScore();
+                maxScore += ScoresList[i].GetMaxScore();
             }
         }
         return maxScore;
@@ -2745,20 +2745,20 @@ public class GeneralData : MonoBehaviour
         int totalScore = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalScore += ScoresList[tmp].GetStars();
+                    totalScore += ScoresList[i].GetStars();
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                totalScore += ScoresList[tmp].GetStars();
+                totalScore += ScoresList[i].GetStars();
             }
         }
         return totalScore;
@@ -2769,21 +2769,21 @@ public class GeneralData : MonoBehaviour
         int totalScore = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalScore += ScoreEntry_GetTotalScore(tmp);
+                    totalScore += ScoreEntry_GetTotalScore(i);
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
                 // As in ScoreEntry_CalculateRealTotalScore, a seeded minigame's sentinel is left out.
-                int score = ScoreEntry_GetTotalScore(tmp);
+                int score = ScoreEntry_GetTotalScore(i);
                 totalScore += (score == minigameUnlocked) ? 0 : score;
             }
         }
@@ -2804,20 +2804,20 @@ public class GeneralData : MonoBehaviour
         float totalTime = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalTime += ScoreEntry_GetTotalTime(tmp);
+                    totalTime += ScoreEntry_GetTotalTime(i);
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
-                totalTime += ScoreEntry_GetTotalTime(tmp);
+                totalTime += ScoreEntry_GetTotalTime(i);
             }
         }
         return totalTime;
@@ -2871,11 +2871,11 @@ public class GeneralData : MonoBehaviour
             return new ScoreEntry();
         }
 
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].topicID == topicID)
+            if (ScoresList[i].topicID == topicID)
             {
-                return ScoresList[tmp];
+                return ScoresList[i];
             }
         }
         //Return new empty if we're trying to find a type that does not exist
@@ -2894,13 +2894,13 @@ public class GeneralData : MonoBehaviour
 
     private static void SetScoreEntryForTopicID(uint topicID, ScoreEntry newEntry)
     {
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].topicID == topicID)
+            if (ScoresList[i].topicID == topicID)
             {
                 // Stores a JSON deep copy so later edits to the last-played entry cannot change
                 // the stored best.
-                ScoresList[tmp] = DeepCopy(newEntry);
+                ScoresList[i] = DeepCopy(newEntry);
                 return;
             }
         }
@@ -2915,11 +2915,11 @@ public class GeneralData : MonoBehaviour
         {
             return new ScoreEntry(topicID);
         }
-        for (int tmp = 0; tmp < LastPlayedScoresList.Count; ++tmp)
+        for (int i = 0; i < LastPlayedScoresList.Count; ++i)
         {
-            if (LastPlayedScoresList[tmp].topicID == topicID)
+            if (LastPlayedScoresList[i].topicID == topicID)
             {
-              return LastPlayedScoresList[tmp];
+              return LastPlayedScoresList[i];
             }
         }
         // Return new empty if we're trying to find a type that does not exist
@@ -3022,9 +3022,9 @@ public class GeneralData : MonoBehaviour
     public static int ScoreEntry_CountTopicsPassed()
     {
         int count = 0;
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoreEntry_IsPassed(tmp))
+            if (ScoreEntry_IsPassed(i))
             {
                 count++;
             }
@@ -3037,15 +3037,15 @@ public class GeneralData : MonoBehaviour
     /// </summary>
     public static void PassAllTopics(bool pass)
     {
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
             /// for testing when all topics are pass.
             if (devVersion_NoInternet || SalesVersion)
             {
-                ScoresList[tmp].bTopicPassed = pass;
-                ScoresList[tmp].bTopicCompleted = pass;
-                ScoresList[tmp].correctAnswers[0] = 1;
-                ScoresList[tmp].correctAnswers[1] = 1;
+                ScoresList[i].bTopicPassed = pass;
+                ScoresList[i].bTopicCompleted = pass;
+                ScoresList[i].correctAnswers[0] = 1;
+                ScoresList[i].correctAnswers[1] = 1;
             }
         }
     }
@@ -3054,9 +3054,9 @@ public class GeneralData : MonoBehaviour
     public static int ScoreEntry_CountTopicsCompleted()
     {
         int count = 0;
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].HasCompletedTopic())
+            if (ScoresList[i].HasCompletedTopic())
             {
                 count++;
             }
@@ -3073,11 +3073,11 @@ public class GeneralData : MonoBehaviour
 
     public static bool ScoreEntry_HaveAllPlayedPassed()
     {
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].HasCompletedTopic())
+            if (ScoresList[i].HasCompletedTopic())
             {
-                if (ScoreEntry_IsPassed(tmp) == false)
+                if (ScoreEntry_IsPassed(i) == false)
                 {
                     return false;
                 }
@@ -3407,7 +3407,7 @@ public class GeneralData : MonoBehaviour
         if (singleTopicStats == null || singleTopicStats.Count < 3)
         {
             singleTopicStats = new List<List<QuizQuestionsGame.AnswerResult>>();
-            for (int tmp = 0; tmp < 3; ++tmp)
+            for (int i = 0; i < 3; ++i)
             {
                 singleTopicStats.Add(null);
             }
