@@ -2137,7 +2137,7 @@ public class GeneralData : MonoBehaviour
                     }
                     else
                     {
-                        float rounRatio = (float)(totalCorrectAnswers) / (float)(totalAskedQuestions);
+                        float rounRatio = (float)totalCorrectAnswers / totalAskedQuestions;
                         if (rounRatio >= 0.25)
                         {
                             numStars = 1;
@@ -2270,8 +2270,8 @@ public class GeneralData : MonoBehaviour
                 // Weights each round by its share of the combined pass marks. Example: pass marks
                 // 80 and 60 give ratios 0.571 and 0.429, so 77% and 90% adjust to 44.0 and 38.6.
                 // Both pass marks being 0 divides 0 by 0 and gives NaN.
-                percentageRatio[0] = (float)round1PassPercent / (float)(round1PassPercent + round2PassPercent);
-                percentageRatio[1] = (float)round2PassPercent / (float)(round1PassPercent + round2PassPercent);
+                percentageRatio[0] = (float)round1PassPercent / (round1PassPercent + round2PassPercent);
+                percentageRatio[1] = (float)round2PassPercent / (round1PassPercent + round2PassPercent);
 
                 adjustedPercentage[0] = percentage[0] * percentageRatio[0];
                 adjustedPercentage[1] = percentage[1] * percentageRatio[1];
@@ -2313,8 +2313,7 @@ public class GeneralData : MonoBehaviour
                 return -1;
             }
 
-            int score = wrongAnswers[nRound] + timeOutAnswers[nRound] + dontKnowAnswers[nRound];
-            return score;
+            return wrongAnswers[nRound] + timeOutAnswers[nRound] + dontKnowAnswers[nRound];
         }
 
         public void GetWrongAndTimeoutAnswersForRounds(out int[] result)
@@ -2339,8 +2338,7 @@ public class GeneralData : MonoBehaviour
             {
                 return -1;
             }
-            int time = dontKnowAnswers[nRound];
-            return time;
+            return dontKnowAnswers[nRound];
         }
 
         /// <summary>
@@ -2353,8 +2351,7 @@ public class GeneralData : MonoBehaviour
                 return 0;
             }
 
-            int time = wrongAnswers[nRound] * scoreForWrong + timeOutAnswers[nRound] * scoreForTimeout;
-            return time;
+            return wrongAnswers[nRound] * scoreForWrong + timeOutAnswers[nRound] * scoreForTimeout;
         }
 
         /// <summary>
@@ -2844,7 +2841,7 @@ public class GeneralData : MonoBehaviour
 
     public static void ScoreEntry_ResetLatest(uint topicID)
     {
-        ScoreEntry ls = GetLatestScoreEntryFromTopicID((uint)topicID);
+        ScoreEntry ls = GetLatestScoreEntryFromTopicID(topicID);
         ls.ResetValues();
     }
 
@@ -3003,8 +3000,7 @@ public class GeneralData : MonoBehaviour
     public static string GetExtraTopicDataJSON(uint topicID)
     {
         ScoreEntry scoreEntry = GetScoreEntryFromTopicID(topicID);
-        string data = JsonUtility.ToJson(scoreEntry, true);
-        return data;
+        return JsonUtility.ToJson(scoreEntry, true);
     }
 
     public static bool ScoreEntry_HasStarted(int index)
@@ -3066,9 +3062,7 @@ public class GeneralData : MonoBehaviour
 
     public static int ScoreEntry_CountTopics()
     {
-        int count = 0;
-        count = ScoresList.Count;
-        return count;
+        return ScoresList.Count;
     }
 
     public static bool ScoreEntry_HaveAllPlayedPassed()
@@ -3951,8 +3945,7 @@ public class GeneralData : MonoBehaviour
     {
         GeneralData.SaveAvatarData();
         savedData.dateTimeSaved = System.DateTime.Now.ToString("O");
-        string rs = JsonUtility.ToJson(GeneralData.savedData);
-        return rs;
+        return JsonUtility.ToJson(GeneralData.savedData);
     }
 
     private static float PlayTime_playtime
@@ -4292,8 +4285,7 @@ public class GeneralData : MonoBehaviour
 
     public static TimeSpan TimeSpanToCourseStart()
     {
-        TimeSpan timeSpan = courseStartDate - DateTime.Now;
-        return timeSpan;
+        return courseStartDate - DateTime.Now;
     }
 
     public static double TimeUntilCanStartCourse()
