@@ -2137,8 +2137,8 @@ public class GeneralData : MonoBehaviour
                     }
                     else
                     {
-                        float rounRatio = (float)totalCorrectAnswers / totalAskedQuestions;
-                        if (rounRatio >= 0.25)
+                        float ratio = (float)totalCorrectAnswers / totalAskedQuestions;
+                        if (ratio >= 0.25)
                         {
                             numStars = 1;
                         }
@@ -2739,14 +2739,14 @@ public class GeneralData : MonoBehaviour
     // this returns the star count
     public static int ScoreEntryTotalStars(uint topicID)
     {
-        int totalScore = 0;
+        int totalStars = 0;
         if (NudgeData.IsNudgeMode())
         {
             for (int i = 0; i < ScoresList.Count; ++i)
             {
                 if (ScoresList[i].topicID == topicID)
                 {
-                    totalScore += ScoresList[i].GetStars();
+                    totalStars += ScoresList[i].GetStars();
                     break; // we've only got one injected in a list
                 }
             }
@@ -2755,10 +2755,10 @@ public class GeneralData : MonoBehaviour
         {
             for (int i = 0; i < ScoresList.Count; ++i)
             {
-                totalScore += ScoresList[i].GetStars();
+                totalStars += ScoresList[i].GetStars();
             }
         }
-        return totalScore;
+        return totalStars;
     }
 
     public static int ScoreEntry_GetTotalScores(uint topicID)
@@ -2841,8 +2841,8 @@ public class GeneralData : MonoBehaviour
 
     public static void ScoreEntry_ResetLatest(uint topicID)
     {
-        ScoreEntry ls = GetLatestScoreEntryFromTopicID(topicID);
-        ls.ResetValues();
+        ScoreEntry latest = GetLatestScoreEntryFromTopicID(topicID);
+        latest.ResetValues();
     }
 
 
@@ -3179,12 +3179,12 @@ public class GeneralData : MonoBehaviour
     {
         try
         {
-            ScoreEntry ls = GetLatestScoreEntryFromTopicID(topic.topicID);
-            if (ls == null)
+            ScoreEntry latest = GetLatestScoreEntryFromTopicID(topic.topicID);
+            if (latest == null)
             {
                 Debug.LogError("Ls == null");
             }
-            ls.ForceRoundData(topic, 2, 0, -1, 0, 0, 0, 0.0f);
+            latest.ForceRoundData(topic, 2, 0, -1, 0, 0, 0, 0.0f);
         }
         catch (Exception ex)
         {
@@ -3201,23 +3201,23 @@ public class GeneralData : MonoBehaviour
     {
         try
         {
-            ScoreEntry ls = GetLatestScoreEntryFromTopicID(topicID);
-            ScoreEntry ts = GetScoreEntryFromTopicID(topicID);
+            ScoreEntry latest = GetLatestScoreEntryFromTopicID(topicID);
+            ScoreEntry best = GetScoreEntryFromTopicID(topicID);
 
-            int lastScore = ls.GetTotalScore();
-            float lastTime = ls.GetTotalTime();
-            int totalScore = ts.GetTotalScore();
-            float totalTime = ts.GetTotalTime();
+            int lastScore = latest.GetTotalScore();
+            float lastTime = latest.GetTotalTime();
+            int bestScore = best.GetTotalScore();
+            float bestTime = best.GetTotalTime();
 
-            if (force || (totalScore == 0 && totalTime == 0.0f))
+            if (force || (bestScore == 0 && bestTime == 0.0f))
             {
-                SetScoreEntryForTopicID(topicID, ls);
+                SetScoreEntryForTopicID(topicID, latest);
             }
             else
             {
-                if ((lastScore > totalScore) || (lastScore == totalScore && lastTime < totalTime))
+                if ((lastScore > bestScore) || (lastScore == bestScore && lastTime < bestTime))
                 {
-                    SetScoreEntryForTopicID(topicID, ls);
+                    SetScoreEntryForTopicID(topicID, latest);
                 }
             }
         }
@@ -3857,9 +3857,9 @@ public class GeneralData : MonoBehaviour
                     // Both stamps are written with ToString("O") in Save_SavedData and
                     // PlayerSessionToString. They must be parsed with the same round-trip format,
                     // or ParseExact throws and the local data is kept.
-                    DateTime ss = System.DateTime.ParseExact(server.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
-                    DateTime ls = System.DateTime.ParseExact(GeneralData.savedData.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
-                    int result = DateTime.Compare(ss, ls);
+                    DateTime serverSaved = System.DateTime.ParseExact(server.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
+                    DateTime localSaved = System.DateTime.ParseExact(GeneralData.savedData.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
+                    int result = DateTime.Compare(serverSaved, localSaved);
                     // A positive result means the server stamp is later than the local one.
                     if (result > 0)  // current time is greater than server time
                     {
