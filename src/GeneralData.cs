@@ -353,7 +353,7 @@ public class GeneralData : MonoBehaviour
         public PassFailQuery fromServer = new PassFailQuery();
     }
 
-    public static int passFailData_lastError_StatusCode = 200;
+    public static int passFailData_lastError_StatusCode = Reply_OK;
     public const int Reply_OK = 200, Reply_CREATED = 201, Reply_NO_CONTENT = 204, Reply_NO_CHANGE = 304, Reply_UNAUTHORIZED = 401, Reply_NOT_FOUND = 404;
 
     private static bool passFailDataSentOK = true;
@@ -3433,7 +3433,7 @@ public class GeneralData : MonoBehaviour
 
     public static string SendToServer_ErrorMessage = string.Empty;
 
-    public static int lastErrorCode = 200;
+    public static int lastErrorCode = Reply_OK;
     public static string lastErrorMessage;
 
     private static Dictionary<uint, SendData> sentScores = new Dictionary<uint, SendData>();
@@ -3554,7 +3554,7 @@ public class GeneralData : MonoBehaviour
                 else
                 {
                     SendToServer_Error = true;
-                    if (response.StatusCode == 401 || response.StatusCode == 403 || response.StatusCode == 450)
+                    if (response.StatusCode == Reply_UNAUTHORIZED || response.StatusCode == 403 || response.StatusCode == 450)
                     {
                         ErrorMessage(translate.instance.ConvertString("You appear not to be logged in. You will be asked to log in again.") + " " + translate.instance.ConvertString("(Code : ") + response.StatusCode + ")");
                     }
@@ -3602,8 +3602,8 @@ public class GeneralData : MonoBehaviour
         }
 
         passFailDataSentOK = false;
-        UpdateHandler_SentError(200, string.Empty);
-        PassFail_SentError(200, string.Empty);
+        UpdateHandler_SentError(Reply_OK, string.Empty);
+        PassFail_SentError(Reply_OK, string.Empty);
         string url = PassFail_URL;
 
         try
@@ -3662,7 +3662,7 @@ public class GeneralData : MonoBehaviour
             {
                 // A missing response is recorded as 200, which is later overwritten by the state
                 // handling below.
-                SendToServer_ErrorCode = 200;
+                SendToServer_ErrorCode = Reply_OK;
                 PassFail_SentError(SendToServer_ErrorCode, "Unknown error");
             }
 
@@ -3672,7 +3672,7 @@ public class GeneralData : MonoBehaviour
                 case HTTPRequestStates.Finished:
                     if (response != null)
                     {
-                        if (response.StatusCode == 200 || response.StatusCode == 304)
+                        if (response.StatusCode == Reply_OK || response.StatusCode == Reply_NO_CHANGE)
                         {
                             passFailDataSentOK = true;
                             PassFail_SentError(response.StatusCode, response.Message);
@@ -3749,7 +3749,7 @@ public class GeneralData : MonoBehaviour
             return false;
         }
 
-        if (((statusCode >= 200) && (statusCode <= 299)) || (statusCode == 304))
+        if (((statusCode >= 200) && (statusCode <= 299)) || (statusCode == Reply_NO_CHANGE))
         // 200 = OK, 304 - Not Modified
         {
             return false;
@@ -4012,7 +4012,7 @@ public class GeneralData : MonoBehaviour
                     {
                         Debug.LogError("response == null");
                     }
-                    else if (response.StatusCode == 200 || response.StatusCode == 304)
+                    else if (response.StatusCode == Reply_OK || response.StatusCode == Reply_NO_CHANGE)
                     {
                         if (response.DataAsText != null)
                         {
@@ -4495,7 +4495,7 @@ public class GeneralData : MonoBehaviour
     /// </summary>
     public static void UpdateHandler_SendUnsentData()
     {
-        UpdateHandler_SentError(200, string.Empty);
+        UpdateHandler_SentError(Reply_OK, string.Empty);
         List<SendData> unsent = new List<SendData>();
         foreach (KeyValuePair<uint, SendData> entry in sentScores)
         {

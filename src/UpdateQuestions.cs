@@ -165,13 +165,13 @@ public class UpdateQuestions : PlaceholderPanel
 		{
 			case HTTPRequestStates.Finished:
 				// No change to data on the server
-				if (response.StatusCode == 204)
+				if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
 				{
 					Debug.Log("No change to data");
 					ExitThisPanel();
 				}
 				// The server is telling us the file is at the state already (we tell the server the previous version we have)
-				else if (response.StatusCode == 200 || response.StatusCode == 304)
+				else if (response.StatusCode == GeneralData.Reply_OK || response.StatusCode == GeneralData.Reply_NO_CHANGE)
 				{
 					// We got the file but it was empty. probably due to being at the same version but the  server silently returned the file. return
 					if (response.DataAsText == null)
@@ -204,13 +204,13 @@ public class UpdateQuestions : PlaceholderPanel
 		{
 			case HTTPRequestStates.Finished:
 				// No change to data on the server
-				if (response.StatusCode == 204)
+				if (response.StatusCode == GeneralData.Reply_NO_CONTENT)
 				{
 					Debug.Log("No change to data");
 					ExitThisPanel();
 				}
 				// The server is telling us the file is at the state already (we tell the server the previous version we have)
-				else if (response.StatusCode == 200 || response.StatusCode == 304)
+				else if (response.StatusCode == GeneralData.Reply_OK || response.StatusCode == GeneralData.Reply_NO_CHANGE)
 				{
 					// We got the file but it was empty. probably due to being at the same version but the  server silently returned the file. return
 					if (response.DataAsText == null)
