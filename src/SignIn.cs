@@ -42,7 +42,7 @@ public class SignIn : MonoBehaviour
 
     GameObject panelToReturnTo;
 
-    int closed = 0;
+    int framesClosed = 0;
     bool firstRun = true;
 
     public ContactUs ContactUs { get; private set; }
@@ -395,12 +395,12 @@ public class SignIn : MonoBehaviour
         if (!signIn.gameObject.activeSelf && !enterPin.gameObject.activeSelf & !contact.gameObject.activeSelf &&
             !panelConnecting.gameObject.activeSelf && !serverErrorScreen.gameObject.activeSelf && !panelCountdownToStart.gameObject.activeSelf)
         {
-            ++closed;
-            if (closed > 99)
+            ++framesClosed;
+            if (framesClosed > 99)
                 this.gameObject.SetActive(false);
         }
         else
-            closed = 0;
+            framesClosed = 0;
     }
 
 }

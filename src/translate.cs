@@ -50,7 +50,7 @@ public class translate : MonoBehaviour
     private string usingLanguage = string.Empty;
     private bool processed = false;
     private List<Text> untranslated = new List<Text>();
-    private List<TextMeshProUGUI> untranslated2 = new List<TextMeshProUGUI>();
+    private List<TextMeshProUGUI> untranslatedTextMeshPros = new List<TextMeshProUGUI>();
     private StreamWriter writetext;
     /// <summary>
     /// Dictionaries are searched in load order and the first one holding a key wins. General files
@@ -199,8 +199,8 @@ public class translate : MonoBehaviour
             }
         }
 
-        TextMeshProUGUI[] texts2 = go.GetComponentsInChildren<TextMeshProUGUI>(true);
-        foreach (TextMeshProUGUI text in texts2)
+        TextMeshProUGUI[] textMeshPros = go.GetComponentsInChildren<TextMeshProUGUI>(true);
+        foreach (TextMeshProUGUI text in textMeshPros)
         {
             string trimmed = text.text;
 
@@ -214,7 +214,7 @@ public class translate : MonoBehaviour
             }
             else if (trimmed.StartsWith("![")) // mark items that do not need translation
             {
-                untranslated2.Add(text); // Debug marker
+                untranslatedTextMeshPros.Add(text); // Debug marker
                 text.text = trimmed.TrimEnd(']').TrimStart('!').TrimStart('[');
             }
             else if (trimmed != string.Empty)
@@ -288,7 +288,7 @@ public class translate : MonoBehaviour
                 text.text = replacement;
             }
         }
-        foreach (TextMeshProUGUI text in untranslated2)
+        foreach (TextMeshProUGUI text in untranslatedTextMeshPros)
         {
             if (text.text == lookupString)
             {
