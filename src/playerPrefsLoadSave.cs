@@ -48,8 +48,7 @@ public class playerPrefsLoadSave
     public static string GetKeyNameUsingPublicID(string keyName)
     {
         // Example: keyName "Settings" and public id "42" give "E3CT_MD5_Settings_42".
-        string key = "E3CT_MD5_" + keyName + "_" + GeneralData.Public_id;
-        return key;
+        return "E3CT_MD5_" + keyName + "_" + GeneralData.Public_id;
     }
 
     public static void DeleteKeyWithPublicID(string keyName)
@@ -164,7 +163,7 @@ public class playerPrefsLoadSave
     {
         try
         {
-            T d = null;
+            T loaded = null;
             string compressedData = UnityEngine.PlayerPrefs.GetString(GetKeyNameUsingPublicID(keyName), string.Empty);
             if (GeneralData.IsWebGLBuild==false || useWebGL)
             {
@@ -229,14 +228,14 @@ public class playerPrefsLoadSave
             {
                 // A payload that is corrupt or does not match gives null instead of an exception,
                 // so callers must handle null.
-                d = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(uncompressedStr,tempSettings);
+                loaded = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(uncompressedStr,tempSettings);
             }
             catch(System.Exception ex)
             {
 				Debug.LogError("playerPresLoadSave Exception " + keyName + " " + uncompressedStr + " " + ex.Message);
-                d = null;
+                loaded = null;
             }
-            return d;
+            return loaded;
         }
         catch (System.Exception ex)
         {
