@@ -299,8 +299,7 @@ public class playerPrefsLoadSave
         {
             UnityEngine.PlayerPrefs.DeleteKey(keyName);
         }
-        string tempKey = GetKeyNameUsingPublicID(keyName);
-        UnityEngine.PlayerPrefs.SetInt(tempKey, value);
+        UnityEngine.PlayerPrefs.SetInt(GetKeyNameUsingPublicID(keyName), value);
     }
 
     // call this to get bool/int values (32 bit) for a licence that have a public_id associated
@@ -354,7 +353,6 @@ public class playerPrefsLoadSave
         {
             UnityEngine.PlayerPrefs.DeleteKey(keyName);
         }
-        string tempKey = GetKeyNameUsingPublicID(keyName);
-        UnityEngine.PlayerPrefs.SetString(tempKey, value);
+        UnityEngine.PlayerPrefs.SetString(GetKeyNameUsingPublicID(keyName), value);
     }
 }
