@@ -353,7 +353,7 @@ public class GeneralData : MonoBehaviour
         public PassFailQuery fromServer = new PassFailQuery();
     }
 
-    public static int passFailData_lastError_StatusCode = 200;
+    public static int passFailData_lastError_StatusCode = Reply_OK;
     public const int Reply_OK = 200, Reply_CREATED = 201, Reply_NO_CONTENT = 204, Reply_NO_CHANGE = 304, Reply_UNAUTHORIZED = 401, Reply_NOT_FOUND = 404;
 
     private static bool passFailDataSentOK = true;
@@ -1755,9 +1755,9 @@ public class GeneralData : MonoBehaviour
             if (NeedAnswerTimes())
             {
                 answerTimes = new float[3 * QuizQuestionsData.MaxQuestionsPerRound];
-                for (int tmp = 0; tmp < answerTimes.Length; ++tmp)
+                for (int i = 0; i < answerTimes.Length; ++i)
                 {
-                    answerTimes[tmp] = -1.0f;
+                    answerTimes[i] = -1.0f;
                 }
             }
         }
@@ -2137,8 +2137,8 @@ public class GeneralData : MonoBehaviour
                     }
                     else
                     {
-                        float rounRatio = (float)(totalCorrectAnswers) / (float)(totalAskedQuestions);
-                        if (rounRatio >= 0.25)
+                        float ratio = (float)totalCorrectAnswers / totalAskedQuestions;
+                        if (ratio >= 0.25)
                         {
                             numStars = 1;
                         }
@@ -2270,8 +2270,8 @@ public class GeneralData : MonoBehaviour
                 // Weights each round by its share of the combined pass marks. Example: pass marks
                 // 80 and 60 give ratios 0.571 and 0.429, so 77% and 90% adjust to 44.0 and 38.6.
                 // Both pass marks being 0 divides 0 by 0 and gives NaN.
-                percentageRatio[0] = (float)round1PassPercent / (float)(round1PassPercent + round2PassPercent);
-                percentageRatio[1] = (float)round2PassPercent / (float)(round1PassPercent + round2PassPercent);
+                percentageRatio[0] = (float)round1PassPercent / (round1PassPercent + round2PassPercent);
+                percentageRatio[1] = (float)round2PassPercent / (round1PassPercent + round2PassPercent);
 
                 adjustedPercentage[0] = percentage[0] * percentageRatio[0];
                 adjustedPercentage[1] = percentage[1] * percentageRatio[1];
@@ -2313,8 +2313,7 @@ public class GeneralData : MonoBehaviour
                 return -1;
             }
 
-            int score = wrongAnswers[nRound] + timeOutAnswers[nRound] + dontKnowAnswers[nRound];
-            return score;
+            return wrongAnswers[nRound] + timeOutAnswers[nRound] + dontKnowAnswers[nRound];
         }
 
         public void GetWrongAndTimeoutAnswersForRounds(out int[] result)
@@ -2339,8 +2338,7 @@ public class GeneralData : MonoBehaviour
             {
                 return -1;
             }
-            int time = dontKnowAnswers[nRound];
-            return time;
+            return dontKnowAnswers[nRound];
         }
 
         /// <summary>
@@ -2353,8 +2351,7 @@ public class GeneralData : MonoBehaviour
                 return 0;
             }
 
-            int time = wrongAnswers[nRound] * scoreForWrong + timeOutAnswers[nRound] * scoreForTimeout;
-            return time;
+            return wrongAnswers[nRound] * scoreForWrong + timeOutAnswers[nRound] * scoreForTimeout;
         }
 
         /// <summary>
@@ -2545,10 +2542,10 @@ public class GeneralData : MonoBehaviour
             return;
         }
 
-        for (int tmp = 0; tmp < QuizQuestionsData.GetTopicCount(); ++tmp)
+        for (int i = 0; i < QuizQuestionsData.GetTopicCount(); ++i)
         {
-            string topic = QuizQuestionsData.GetCurrentTopicHeading(tmp);
-            uint topicID = QuizQuestionsData.GetTopicID(tmp);
+            string topic = QuizQuestionsData.GetCurrentTopicHeading(i);
+            uint topicID = QuizQuestionsData.GetTopicID(i);
             AddNewScoreIfDoesNotExist(ScoresList, topicID, topic);
             AddNewScoreIfDoesNotExist(LastPlayedScoresList, topicID, topic);
         }
@@ -2620,13 +2617,13 @@ public class GeneralData : MonoBehaviour
     public static void ScoreEntry_ResetValues()
     {
         // Since we've wiped topic data they don't have any questions answered in the day/round
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            ScoresList[tmp].ResetValues();
+            ScoresList[i].ResetValues();
         }
-        for (int tmp = 0; tmp < LastPlayedScoresList.Count; ++tmp)
+        for (int i = 0; i < LastPlayedScoresList.Count; ++i)
         {
-            LastPlayedScoresList[tmp].ResetValues();
+            LastPlayedScoresList[i].ResetValues();
         }
     }
 
@@ -2694,22 +2691,22 @@ public class GeneralData : MonoBehaviour
         int totalScore = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalScore += ScoresList[tmp].GetTotalScore();
+                    totalScore += ScoresList[i].GetTotalScore();
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
                 // A minigame seeded for ninja mode scores the minigameUnlocked sentinel, which
                 // ProgressItem shows as unlocked; it adds nothing to the course total.
-                int score = ScoresList[tmp].GetTotalScore();
+                int score = ScoresList[i].GetTotalScore();
                 totalScore += (score == minigameUnlocked) ? 0 : score;
             }
         }
@@ -2721,20 +2718,20 @@ public class GeneralData : MonoBehaviour
         int maxScore = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    maxScore += ScoresList[tmp].GetMaxScore();
+                    maxScore += ScoresList[i].GetMaxScore();
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                maxScore += ScoresList[tmp].GetMaxScore();
+                maxScore += ScoresList[i].GetMaxScore();
             }
         }
         return maxScore;
@@ -2742,26 +2739,26 @@ public class GeneralData : MonoBehaviour
     // this returns the star count
     public static int ScoreEntryTotalStars(uint topicID)
     {
-        int totalScore = 0;
+        int totalStars = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalScore += ScoresList[tmp].GetStars();
+                    totalStars += ScoresList[i].GetStars();
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+            for (int i = 0; i < ScoresList.Count; ++i)
             {
-                totalScore += ScoresList[tmp].GetStars();
+                totalStars += ScoresList[i].GetStars();
             }
         }
-        return totalScore;
+        return totalStars;
     }
 
     public static int ScoreEntry_GetTotalScores(uint topicID)
@@ -2769,21 +2766,21 @@ public class GeneralData : MonoBehaviour
         int totalScore = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalScore += ScoreEntry_GetTotalScore(tmp);
+                    totalScore += ScoreEntry_GetTotalScore(i);
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
                 // As in ScoreEntry_CalculateRealTotalScore, a seeded minigame's sentinel is left out.
-                int score = ScoreEntry_GetTotalScore(tmp);
+                int score = ScoreEntry_GetTotalScore(i);
                 totalScore += (score == minigameUnlocked) ? 0 : score;
             }
         }
@@ -2804,20 +2801,20 @@ public class GeneralData : MonoBehaviour
         float totalTime = 0;
         if (NudgeData.IsNudgeMode())
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
-                if (ScoresList[tmp].topicID == topicID)
+                if (ScoresList[i].topicID == topicID)
                 {
-                    totalTime += ScoreEntry_GetTotalTime(tmp);
+                    totalTime += ScoreEntry_GetTotalTime(i);
                     break; // we've only got one injected in a list
                 }
             }
         }
         else
         {
-            for (int tmp = 0; tmp < GetScoreDataEntryLength(); ++tmp)
+            for (int i = 0; i < GetScoreDataEntryLength(); ++i)
             {
-                totalTime += ScoreEntry_GetTotalTime(tmp);
+                totalTime += ScoreEntry_GetTotalTime(i);
             }
         }
         return totalTime;
@@ -2844,8 +2841,8 @@ public class GeneralData : MonoBehaviour
 
     public static void ScoreEntry_ResetLatest(uint topicID)
     {
-        ScoreEntry ls = GetLatestScoreEntryFromTopicID((uint)topicID);
-        ls.ResetValues();
+        ScoreEntry latest = GetLatestScoreEntryFromTopicID(topicID);
+        latest.ResetValues();
     }
 
 
@@ -2871,11 +2868,11 @@ public class GeneralData : MonoBehaviour
             return new ScoreEntry();
         }
 
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].topicID == topicID)
+            if (ScoresList[i].topicID == topicID)
             {
-                return ScoresList[tmp];
+                return ScoresList[i];
             }
         }
         //Return new empty if we're trying to find a type that does not exist
@@ -2894,13 +2891,13 @@ public class GeneralData : MonoBehaviour
 
     private static void SetScoreEntryForTopicID(uint topicID, ScoreEntry newEntry)
     {
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].topicID == topicID)
+            if (ScoresList[i].topicID == topicID)
             {
                 // Stores a JSON deep copy so later edits to the last-played entry cannot change
                 // the stored best.
-                ScoresList[tmp] = DeepCopy(newEntry);
+                ScoresList[i] = DeepCopy(newEntry);
                 return;
             }
         }
@@ -2915,11 +2912,11 @@ public class GeneralData : MonoBehaviour
         {
             return new ScoreEntry(topicID);
         }
-        for (int tmp = 0; tmp < LastPlayedScoresList.Count; ++tmp)
+        for (int i = 0; i < LastPlayedScoresList.Count; ++i)
         {
-            if (LastPlayedScoresList[tmp].topicID == topicID)
+            if (LastPlayedScoresList[i].topicID == topicID)
             {
-              return LastPlayedScoresList[tmp];
+              return LastPlayedScoresList[i];
             }
         }
         // Return new empty if we're trying to find a type that does not exist
@@ -3003,8 +3000,7 @@ public class GeneralData : MonoBehaviour
     public static string GetExtraTopicDataJSON(uint topicID)
     {
         ScoreEntry scoreEntry = GetScoreEntryFromTopicID(topicID);
-        string data = JsonUtility.ToJson(scoreEntry, true);
-        return data;
+        return JsonUtility.ToJson(scoreEntry, true);
     }
 
     public static bool ScoreEntry_HasStarted(int index)
@@ -3022,9 +3018,9 @@ public class GeneralData : MonoBehaviour
     public static int ScoreEntry_CountTopicsPassed()
     {
         int count = 0;
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoreEntry_IsPassed(tmp))
+            if (ScoreEntry_IsPassed(i))
             {
                 count++;
             }
@@ -3037,15 +3033,15 @@ public class GeneralData : MonoBehaviour
     /// </summary>
     public static void PassAllTopics(bool pass)
     {
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
             /// for testing when all topics are pass.
             if (devVersion_NoInternet || SalesVersion)
             {
-                ScoresList[tmp].bTopicPassed = pass;
-                ScoresList[tmp].bTopicCompleted = pass;
-                ScoresList[tmp].correctAnswers[0] = 1;
-                ScoresList[tmp].correctAnswers[1] = 1;
+                ScoresList[i].bTopicPassed = pass;
+                ScoresList[i].bTopicCompleted = pass;
+                ScoresList[i].correctAnswers[0] = 1;
+                ScoresList[i].correctAnswers[1] = 1;
             }
         }
     }
@@ -3054,9 +3050,9 @@ public class GeneralData : MonoBehaviour
     public static int ScoreEntry_CountTopicsCompleted()
     {
         int count = 0;
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].HasCompletedTopic())
+            if (ScoresList[i].HasCompletedTopic())
             {
                 count++;
             }
@@ -3066,18 +3062,16 @@ public class GeneralData : MonoBehaviour
 
     public static int ScoreEntry_CountTopics()
     {
-        int count = 0;
-        count = ScoresList.Count;
-        return count;
+        return ScoresList.Count;
     }
 
     public static bool ScoreEntry_HaveAllPlayedPassed()
     {
-        for (int tmp = 0; tmp < ScoresList.Count; ++tmp)
+        for (int i = 0; i < ScoresList.Count; ++i)
         {
-            if (ScoresList[tmp].HasCompletedTopic())
+            if (ScoresList[i].HasCompletedTopic())
             {
-                if (ScoreEntry_IsPassed(tmp) == false)
+                if (ScoreEntry_IsPassed(i) == false)
                 {
                     return false;
                 }
@@ -3185,12 +3179,12 @@ public class GeneralData : MonoBehaviour
     {
         try
         {
-            ScoreEntry ls = GetLatestScoreEntryFromTopicID(topic.topicID);
-            if (ls == null)
+            ScoreEntry latest = GetLatestScoreEntryFromTopicID(topic.topicID);
+            if (latest == null)
             {
                 Debug.LogError("Ls == null");
             }
-            ls.ForceRoundData(topic, 2, 0, -1, 0, 0, 0, 0.0f);
+            latest.ForceRoundData(topic, 2, 0, -1, 0, 0, 0, 0.0f);
         }
         catch (Exception ex)
         {
@@ -3207,23 +3201,23 @@ public class GeneralData : MonoBehaviour
     {
         try
         {
-            ScoreEntry ls = GetLatestScoreEntryFromTopicID(topicID);
-            ScoreEntry ts = GetScoreEntryFromTopicID(topicID);
+            ScoreEntry latest = GetLatestScoreEntryFromTopicID(topicID);
+            ScoreEntry best = GetScoreEntryFromTopicID(topicID);
 
-            int lastScore = ls.GetTotalScore();
-            float lastTime = ls.GetTotalTime();
-            int totalScore = ts.GetTotalScore();
-            float totalTime = ts.GetTotalTime();
+            int lastScore = latest.GetTotalScore();
+            float lastTime = latest.GetTotalTime();
+            int bestScore = best.GetTotalScore();
+            float bestTime = best.GetTotalTime();
 
-            if (force || (totalScore == 0 && totalTime == 0.0f))
+            if (force || (bestScore == 0 && bestTime == 0.0f))
             {
-                SetScoreEntryForTopicID(topicID, ls);
+                SetScoreEntryForTopicID(topicID, latest);
             }
             else
             {
-                if ((lastScore > totalScore) || (lastScore == totalScore && lastTime < totalTime))
+                if ((lastScore > bestScore) || (lastScore == bestScore && lastTime < bestTime))
                 {
-                    SetScoreEntryForTopicID(topicID, ls);
+                    SetScoreEntryForTopicID(topicID, latest);
                 }
             }
         }
@@ -3407,7 +3401,7 @@ public class GeneralData : MonoBehaviour
         if (singleTopicStats == null || singleTopicStats.Count < 3)
         {
             singleTopicStats = new List<List<QuizQuestionsGame.AnswerResult>>();
-            for (int tmp = 0; tmp < 3; ++tmp)
+            for (int i = 0; i < 3; ++i)
             {
                 singleTopicStats.Add(null);
             }
@@ -3439,7 +3433,7 @@ public class GeneralData : MonoBehaviour
 
     public static string SendToServer_ErrorMessage = string.Empty;
 
-    public static int lastErrorCode = 200;
+    public static int lastErrorCode = Reply_OK;
     public static string lastErrorMessage;
 
     private static Dictionary<uint, SendData> sentScores = new Dictionary<uint, SendData>();
@@ -3560,7 +3554,7 @@ public class GeneralData : MonoBehaviour
                 else
                 {
                     SendToServer_Error = true;
-                    if (response.StatusCode == 401 || response.StatusCode == 403 || response.StatusCode == 450)
+                    if (response.StatusCode == Reply_UNAUTHORIZED || response.StatusCode == 403 || response.StatusCode == 450)
                     {
                         ErrorMessage(translate.instance.ConvertString("You appear not to be logged in. You will be asked to log in again.") + " " + translate.instance.ConvertString("(Code : ") + response.StatusCode + ")");
                     }
@@ -3608,8 +3602,8 @@ public class GeneralData : MonoBehaviour
         }
 
         passFailDataSentOK = false;
-        UpdateHandler_SentError(200, string.Empty);
-        PassFail_SentError(200, string.Empty);
+        UpdateHandler_SentError(Reply_OK, string.Empty);
+        PassFail_SentError(Reply_OK, string.Empty);
         string url = PassFail_URL;
 
         try
@@ -3668,7 +3662,7 @@ public class GeneralData : MonoBehaviour
             {
                 // A missing response is recorded as 200, which is later overwritten by the state
                 // handling below.
-                SendToServer_ErrorCode = 200;
+                SendToServer_ErrorCode = Reply_OK;
                 PassFail_SentError(SendToServer_ErrorCode, "Unknown error");
             }
 
@@ -3678,7 +3672,7 @@ public class GeneralData : MonoBehaviour
                 case HTTPRequestStates.Finished:
                     if (response != null)
                     {
-                        if (response.StatusCode == 200 || response.StatusCode == 304)
+                        if (response.StatusCode == Reply_OK || response.StatusCode == Reply_NO_CHANGE)
                         {
                             passFailDataSentOK = true;
                             PassFail_SentError(response.StatusCode, response.Message);
@@ -3755,7 +3749,7 @@ public class GeneralData : MonoBehaviour
             return false;
         }
 
-        if (((statusCode >= 200) && (statusCode <= 299)) || (statusCode == 304))
+        if (((statusCode >= 200) && (statusCode <= 299)) || (statusCode == Reply_NO_CHANGE))
         // 200 = OK, 304 - Not Modified
         {
             return false;
@@ -3863,9 +3857,9 @@ public class GeneralData : MonoBehaviour
                     // Both stamps are written with ToString("O") in Save_SavedData and
                     // PlayerSessionToString. They must be parsed with the same round-trip format,
                     // or ParseExact throws and the local data is kept.
-                    DateTime ss = System.DateTime.ParseExact(server.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
-                    DateTime ls = System.DateTime.ParseExact(GeneralData.savedData.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
-                    int result = DateTime.Compare(ss, ls);
+                    DateTime serverSaved = System.DateTime.ParseExact(server.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
+                    DateTime localSaved = System.DateTime.ParseExact(GeneralData.savedData.dateTimeSaved, "O", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
+                    int result = DateTime.Compare(serverSaved, localSaved);
                     // A positive result means the server stamp is later than the local one.
                     if (result > 0)  // current time is greater than server time
                     {
@@ -3951,8 +3945,7 @@ public class GeneralData : MonoBehaviour
     {
         GeneralData.SaveAvatarData();
         savedData.dateTimeSaved = System.DateTime.Now.ToString("O");
-        string rs = JsonUtility.ToJson(GeneralData.savedData);
-        return rs;
+        return JsonUtility.ToJson(GeneralData.savedData);
     }
 
     private static float PlayTime_playtime
@@ -4019,7 +4012,7 @@ public class GeneralData : MonoBehaviour
                     {
                         Debug.LogError("response == null");
                     }
-                    else if (response.StatusCode == 200 || response.StatusCode == 304)
+                    else if (response.StatusCode == Reply_OK || response.StatusCode == Reply_NO_CHANGE)
                     {
                         if (response.DataAsText != null)
                         {
@@ -4292,8 +4285,7 @@ public class GeneralData : MonoBehaviour
 
     public static TimeSpan TimeSpanToCourseStart()
     {
-        TimeSpan timeSpan = courseStartDate - DateTime.Now;
-        return timeSpan;
+        return courseStartDate - DateTime.Now;
     }
 
     public static double TimeUntilCanStartCourse()
@@ -4503,7 +4495,7 @@ public class GeneralData : MonoBehaviour
     /// </summary>
     public static void UpdateHandler_SendUnsentData()
     {
-        UpdateHandler_SentError(200, string.Empty);
+        UpdateHandler_SentError(Reply_OK, string.Empty);
         List<SendData> unsent = new List<SendData>();
         foreach (KeyValuePair<uint, SendData> entry in sentScores)
         {
