@@ -76,8 +76,8 @@ namespace Tests
             foreach (string a in new[] { "exec", Path.Combine(AppContext.BaseDirectory, "Player.dll"), app, "--server", server, "--data", DataDir }.Concat(gameArgs))
                 info.ArgumentList.Add(a);
             process = Process.Start(info);
-            process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
-            process.BeginErrorReadLine();
+            // A thread of its own reads the log, so a busy thread pool cannot hold lines back from Log.
+            new Thread(() => { string line; while ((line = process.StandardError.ReadLine()) != null) lock (log) log.AppendLine(line); }) { IsBackground = true }.Start();
         }
 
         /// <summary>Runs the commands (one a line), then `show`, and gives back what show printed.</summary>
