@@ -85,7 +85,6 @@ namespace Tests
             Assert.Contains("UpdateVersion/Update: button", screen);
             Assert.DoesNotContain(Main, screen);
             player.Do("click UpdateVersion/Update");
-            Thread.Sleep(300);   // the click's log line comes on stderr, read apart from the screen
             Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.example.course.amll", player.Log);
         }
 

@@ -59,6 +59,8 @@ namespace Tests
     {
         readonly Process process;
         readonly StringBuilder log = new StringBuilder();
+        int showsAsked, showsLogged;
+        bool logEnded;
         public string DataDir { get; }
         public string Log { get { lock (log) return log.ToString(); } }
 
@@ -76,11 +78,18 @@ namespace Tests
             foreach (string a in new[] { "exec", Path.Combine(AppContext.BaseDirectory, "Player.dll"), app, "--server", server, "--data", DataDir }.Concat(gameArgs))
                 info.ArgumentList.Add(a);
             process = Process.Start(info);
-            // A thread of its own reads the log, so a busy thread pool cannot hold lines back from Log.
-            new Thread(() => { string line; while ((line = process.StandardError.ReadLine()) != null) lock (log) log.AppendLine(line); }) { IsBackground = true }.Start();
+            // A thread of its own reads the log; the empty line that each show writes to it is counted, not kept.
+            new Thread(() =>
+            {
+                string line;
+                while ((line = process.StandardError.ReadLine()) != null)
+                    lock (log) { if (line.Length > 0) log.AppendLine(line); else { showsLogged++; Monitor.PulseAll(log); } }
+                lock (log) { logEnded = true; Monitor.PulseAll(log); }
+            }) { IsBackground = true }.Start();
         }
 
-        /// <summary>Runs the commands (one a line), then `show`, and gives back what show printed.</summary>
+        /// <summary>Runs the commands (one a line), then `show`, and gives back what show printed, once Log holds
+        /// all that was logged before it.</summary>
         public string Do(string commands)
         {
             process.StandardInput.Write(commands.Replace("\r", "") + "\nshow\n");
@@ -88,6 +97,7 @@ namespace Tests
             StringBuilder screen = new StringBuilder();
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null && line.Length > 0) screen.AppendLine(line);
+            lock (log) { showsAsked++; while (showsLogged < showsAsked && !logEnded) Monitor.Wait(log); }
             return screen.ToString();
         }
 

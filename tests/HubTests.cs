@@ -16,13 +16,6 @@ namespace Tests
             return hub.Do($"type panelEnterPin/pin {pin ?? GameServer.ServerApp.LastPin(email)}\nclick panelEnterPin/Next\nwait 1");
         }
 
-        /// <summary>The Debug log, once the lines written with the last screen have been read.</summary>
-        static string LogAfter(Player hub)
-        {
-            Thread.Sleep(300);
-            return hub.Log;
-        }
-
         /// <summary>Sends the form as the game would; gives back the reply.</summary>
         static string Send(Server server, HttpMethod method, string path, params (string, string)[] fields)
         {
@@ -159,7 +152,7 @@ namespace Tests
             SignIn(hub);
             hub.Do("wait 61\nwait 1");
             server.Register(Email, "pulse");
-            string screen = hub.Do("wait 61\nwait 1"), log = LogAfter(hub);
+            string screen = hub.Do("wait 61\nwait 1"), log = hub.Log;
             Assert.Equal(2, Regex.Matches(log, "OnPollCourseList").Count);
             Assert.Equal(1, Regex.Matches(log, "Courses changed").Count);
             Assert.Contains("Grid/pulse/Launch:", screen);
@@ -178,7 +171,7 @@ namespace Tests
             Assert.Contains("amll/Launch/Text: text \"Download\"", screen);   // kept, whichever reply comes first: the HEAD or the progress
             Assert.Equal(3, Regex.Matches(screen, "Launch/Text: text \"Unavailable\"").Count);
             Assert.Contains("Hub/HUB_Main/downloadCoursePanel", hub.Do("click Grid/amll/Launch"));
-            Assert.Contains("course file missing, code:404 url:" + server.Url + "/files/pulse/pulse.exe.gz", LogAfter(hub));
+            Assert.Contains("course file missing, code:404 url:" + server.Url + "/files/pulse/pulse.exe.gz", hub.Log);
             string nudges = Regex.Match(hub.Log, @"GetProgress (\w+) Nudges").Groups[1].Value;
             Send(server, HttpMethod.Put, "/player_registrations/" + nudges, ("confirmation_code_response", GameServer.ServerApp.LastPin(Email)));   // as the course signs in
             Send(server, HttpMethod.Post, "/nudges/session/" + nudges, ("notify", "true"), ("date_of_next_nudge", DateTime.Today.ToString("yyyy-MM-dd")));

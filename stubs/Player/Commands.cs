@@ -32,7 +32,7 @@ namespace Player
             {
                 switch (verb)
                 {
-                    case "show": output.Write(Show()); break;
+                    case "show": output.Write(Show()); Console.Error.WriteLine(); break;   // an empty log line marks where the screen was taken
                     case "click": Click(Find(rest == null ? arg : arg + " " + rest)); break;   // a name may hold spaces
                     case "type": Type(Find(arg), rest ?? ""); break;
                     case "call": Call(arg, rest); break;
