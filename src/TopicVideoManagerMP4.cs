@@ -1172,8 +1172,7 @@ public class TopicVideoManagerMP4 : MonoBehaviour
 
             case HTTPRequestStates.Finished:
 
-                int statusCode = response.StatusCode;
-                if (statusCode == 404 || !response.IsSuccess)
+                if (!response.IsSuccess)
                 {
                     topicAnimationsData.topicAnimations[tag.topicAnimationIndex].subtitleDownloadState = DownloadState.FileNotFound;
                     return;
