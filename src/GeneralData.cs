@@ -3514,6 +3514,15 @@ public class GeneralData : MonoBehaviour
     }
 
     /// <summary>
+    /// What a failed request shows: its exception's message, or its state when it carries none, as a
+    /// time-out or an abort does.
+    /// </summary>
+    public static string RequestFailure(HTTPRequest request)
+    {
+        return request.Exception != null ? request.Exception.Message : request.State.ToString();
+    }
+
+    /// <summary>
     /// Any tagged response marks its score as handled, even a failure. Only a success also sets
     /// bRetried, through UpdateHandler_SentOK.
     /// </summary>

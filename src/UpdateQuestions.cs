@@ -193,8 +193,7 @@ public class UpdateQuestions : PlaceholderPanel
 				}
 				break;
 			default:
-				// A time-out or an abort sets no exception: its state is shown instead.
-				ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
+				ErrorMessage(GeneralData.RequestFailure(request));
 				break;
 		}
 	}
@@ -234,8 +233,7 @@ public class UpdateQuestions : PlaceholderPanel
 				}
 				break;
 			default:
-				// A time-out or an abort sets no exception: its state is shown instead.
-				ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
+				ErrorMessage(GeneralData.RequestFailure(request));
 				break;
 		}
 	}

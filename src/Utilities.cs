@@ -666,8 +666,7 @@ public class HUB_Feedback
 
 				// Any other state is treated as an error.
 				default:
-					// A time-out or abort may carry no exception.
-					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
+					ErrorMessage(GeneralData.RequestFailure(request));
 					OnGotData();
 					break;
 			}

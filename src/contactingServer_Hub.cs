@@ -199,8 +199,7 @@ public class contactingServer_Hub : MonoBehaviour
 				{
 					emoc.Close();
 				}
-				// These states may carry no exception; the state then names the failure.
-				ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
+				ErrorMessage(GeneralData.RequestFailure(request));
 				break;
 		}
 	}
@@ -538,7 +537,7 @@ public class contactingServer_Hub : MonoBehaviour
 						emoc.Close();
 					}
 					HelpMessage(translate.instance.ConvertString("The login attempt has failed (Aborted). Please try again. Thank you. (Code:470)"));
-					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
+					ErrorMessage(GeneralData.RequestFailure(request));
 					break;
 
 				// Connecting to the server is timed out.
@@ -550,7 +549,7 @@ public class contactingServer_Hub : MonoBehaviour
 					{
 						emoc.Close();
 					}
-					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
+					ErrorMessage(GeneralData.RequestFailure(request));
 
 					break;
 
@@ -564,7 +563,7 @@ public class contactingServer_Hub : MonoBehaviour
 						emoc.Close();
 					}
 
-					ErrorMessage(request.Exception != null ? request.Exception.Message : request.State.ToString());
+					ErrorMessage(GeneralData.RequestFailure(request));
 					break;
 			}
 		}
