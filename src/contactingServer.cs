@@ -219,8 +219,13 @@ public class contactingServer : MonoBehaviour
         error.Sprite(null);
     }
 
+    /// <summary>
+    /// The form opens over the e-mail panel, as from the panel's own Contact us, so its Back leaves
+    /// the player there.
+    /// </summary>
     void ContactUsButton()
     {
+        SignIn.instance.signIn.Open();
         SignIn.instance.contact.Open();
     }
 }
