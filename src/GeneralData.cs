@@ -1131,6 +1131,18 @@ public class GeneralData : MonoBehaviour
     }
 
     /// <summary>
+    /// The completed topic's name is kept only for the run that completed it, so a Continue saved
+    /// by an earlier run, here or on another device, reads Welcome back.
+    /// </summary>
+    static void WelcomeBackUnlessATopicWasCompletedThisRun()
+    {
+        if (gameStateMode == GameStateMode.Continue && nameofTopicCompleted == null)
+        {
+            SetGameStateModeTo_WelcomeBack();
+        }
+    }
+
+    /// <summary>
     /// A launch parameter avatar overrides the saved one.
     /// </summary>
     public static void Load_SavedData()
@@ -1140,11 +1152,7 @@ public class GeneralData : MonoBehaviour
         {
             savedData = new GeneralData_SavedData("Load_SavedData");
         }
-        // The completed topic's name is kept only for the run that completed it.
-        if (gameStateMode == GameStateMode.Continue && nameofTopicCompleted == null)
-        {
-            SetGameStateModeTo_WelcomeBack();
-        }
+        WelcomeBackUnlessATopicWasCompletedThisRun();
         Debug.Log("Loaded save data");
         if (AvatarParameter != null && AvatarParameter != string.Empty)
         {
@@ -3819,6 +3827,7 @@ public class GeneralData : MonoBehaviour
     public static void ProcessPlayerSession(string dataAsText)
     {
         ProcessPlayerSessionSave(dataAsText);
+        WelcomeBackUnlessATopicWasCompletedThisRun();
     }
 
     /// <summary>

@@ -195,13 +195,15 @@ namespace Tests
         }
 
         [Fact]
-        public void EmptyEmail_IsRefusedWithItsMessage_AndTryAgainGoesBack()
+        public void EmptyEmail_IsRefusedWithItsMessage_AndTryAgainOrTheContactFormsBackGoesBack()
         {
             using Server server = new Server();
             using Player player = new Player("course", server.Url);
             Assert.Contains("Please enter your email address to sign in.", player.Do("click SignIn/Email/SignIn\nwait 1"));
             Assert.Contains(EmailPanel, player.Do("click SignIn/ServerError/TryAgain\nwait 1"));
             Assert.DoesNotContain("SendLoginRequest", player.Log);
+            player.Do("click SignIn/Email/SignIn\nwait 1\nclick SignIn/ServerError/Option\nwait 1");
+            Assert.Contains(EmailPanel, player.Do("click SignIn/Contact/Back\nwait 3"));   // past SignIn's 100 frames with no panel
         }
 
         [Fact]
@@ -247,7 +249,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SecondStart_WithTheSameData_FindsThePlayerSignedIn()
+        public void SecondStart_WithTheSameData_FindsThePlayerSignedIn_AndTakesAnotherDevicesPlayAsWelcomeBack()
         {
             using Server server = new Server();
             string dataDir;
@@ -258,8 +260,15 @@ namespace Tests
                 player.Do("key Escape\nclick QuitDialog/Quit");
                 dataDir = player.DataDir;
             }
+            using (Player other = FromHub(server))
+            {
+                other.Do("wait 3");
+                QuizTests.PlayTopic(other, "WWW");
+                other.Do("click TopicResults/Continue\nwait 1\nkey Escape\nclick QuitDialog/Quit");
+            }
             using Player again = new Player("course", server.Url, dataDir);
-            Assert.Contains(Main, again.Do("wait 2"));
+            Assert.Contains("welcomeText: text \"Welcome back\"", again.Do("wait 2"));
+            Assert.Contains("Using server saveData", again.Log);
             Assert.DoesNotContain("SendLoginRequest", again.Log);
         }
     }
