@@ -155,9 +155,12 @@ namespace Tests
             int n;
             try
             {
-                while ((n = await from.GetStream().ReadAsync(buffer)) > 0 && (Refuse == null || !Encoding.ASCII.GetString(buffer, 0, n).Contains(Refuse)))
-                    if (Stall == null || !Encoding.ASCII.GetString(buffer, 0, n).Contains(Stall))
-                        await to.GetStream().WriteAsync(buffer.AsMemory(0, n));
+                while ((n = await from.GetStream().ReadAsync(buffer)) > 0)
+                {
+                    string text = Encoding.ASCII.GetString(buffer, 0, n);
+                    if (Refuse != null && text.Contains(Refuse)) break;
+                    if (Stall == null || !text.Contains(Stall)) await to.GetStream().WriteAsync(buffer.AsMemory(0, n));
+                }
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
             to.Dispose();
